@@ -1,0 +1,10 @@
+using System;
+using UnityEngine;
+
+
+public class UserUnitChatBroadcast
+{
+    public string UserName;
+    public UserUnitData UserUnit;
+    public UserUnitChatBroadcastType Type;
+}

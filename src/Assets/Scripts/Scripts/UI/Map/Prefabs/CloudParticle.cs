@@ -1,0 +1,5 @@
+using UnityEngine;
+
+public class CloudParticle : SolvaraMonoBehaviour {
+    public tk2dSprite Sprite;
+}

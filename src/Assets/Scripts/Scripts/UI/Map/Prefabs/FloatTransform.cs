@@ -1,0 +1,19 @@
+using UnityEngine;
+
+public class FloatTransform : MonoBehaviour {
+
+    System.Collections.IEnumerator Start()
+    {
+        var t = transform;
+        var timeOffset = Random.Range(0f, 100f);
+        var buf = t.localPosition;
+
+        while(this)
+        {
+            buf.y = Mathf.Sin(timeOffset + (Time.timeSinceLevelLoad * 4f)) * 5f;
+            t.localPosition = buf;
+
+            yield return null;
+        }
+    }
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class UnitsSelectionGridScrollItemRow : SolvaraMonoBehaviour
+{
+	public UnitSelectionGridUnitIcon[] UnitIcons;
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class FusionAnimationMaterialUnitItem : SolvaraMonoBehaviour {
+    public SpriteRenderer UnitSprite;
+    public tk2dSprite Flare;
+}

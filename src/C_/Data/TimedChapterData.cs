@@ -1,0 +1,10 @@
+using UnityEngine;
+using System;
+
+[Serializable]
+public class UserTimedChapterRecord
+{
+	public int World;
+	public int Chapter;
+	public int StartTime;
+}

@@ -1,0 +1,7 @@
+using LevelStates.Web;
+using UnityEngine;
+
+public abstract class SceneTransitionTipsBase: SolvaraMonoBehaviour
+{
+    public abstract void Initialise();
+}

@@ -1,0 +1,51 @@
+using UnityEngine;
+
+public class NullifyingTouchPS : PassiveSkillBase
+{
+    public float PercentageChance;
+    public float ChanceGain;
+
+    private UnityRandom _random = null;
+
+    public override string GetDescription (int skillLvl, bool creepVersion = false)
+    {
+        return (PercentageChance + ChanceGain * (skillLvl - 1)).ToString("#0.#%") + " chance to remove a random positive status on an enemy upon striking.";
+    }
+
+    public override void Init (UnitEntity unitEntity, int skillLvl)
+    {
+        base.Init (unitEntity, skillLvl);
+        _random = new UnityRandom(unitEntity.UnitIdx + CoreGameManager.Setup.RandomSeed);
+
+        WanJiaQiu userUnit = unitEntity as WanJiaQiu;
+        if (userUnit == null)
+        {
+            Debug.LogError ("NullifyingTouchPS is User unit only skill");
+            return;
+        }
+
+        userUnit.AfterStrikeHit += (DamageObject dmgObj) => 
+        {
+	        if(dmgObj.Target == null) return;
+            if(_random.Range(0f, 1f) < PercentageChance + ChanceGain * (skillLvl - 1))
+            {
+                var statusIdx = _random.Range(0, dmgObj.Target.StatusControl.Statuses.Count);
+                for (var l = 0; l < dmgObj.Target.StatusControl.Statuses.Count; l++)
+                {
+                    var idx = (l + statusIdx) % dmgObj.Target.StatusControl.Statuses.Count;
+                    if (dmgObj.Target.StatusControl.Statuses[idx].BuffType == StatusBuffType.Buff &&
+                        dmgObj.Target.StatusControl.Statuses[idx].Duration != -1)
+                    {
+                        Vector3 p = dmgObj.Target.transform.position;
+                        p.x += UnityEngine.Random.Range(-60f, 60f);
+                        p.y += UnityEngine.Random.Range(-60f, 60f);
+                        SolvaraMonoSingleton<UIToastController>.Instance.CreateTextToast(p, "-" + dmgObj.Target.StatusControl.Statuses[idx].ShortForm, SolvaraColor.Green, SolvaraColor.Green, 0.8f);
+                        dmgObj.Target.StatusControl.Remove(dmgObj.Target.StatusControl.Statuses[idx]);
+                        break;
+                    }
+                }
+                SolvaraMonoSingleton<UIToastController>.Instance.CreateTextToast(dmgObj.WorldPos, "TOUCH", SolvaraColor.ElementColor1[(int)unitEntity.AssignedUnitData.Elem], SolvaraColor.ElementColor2[(int)unitEntity.AssignedUnitData.Elem], 0.7f);
+            };
+        };
+    }
+}

@@ -1,0 +1,89 @@
+public class PetrifyingSmogPS : PassiveSkillBase
+{
+    public float PercentChance = 10;
+    public float PercentGainPerLvl = 1;
+    public int NumTurns = 1;
+    
+    private UnityRandom _random;
+    private Job _removeDelegates;
+    private System.Collections.Generic.List<FriendshipSkillEntity> _curEntities = new System.Collections.Generic.List<FriendshipSkillEntity>();
+    
+    
+    public override string GetDescription (int skillLvl, bool creepVersion = false)
+    {
+
+        return "Support skill hits have a " + (PercentChance + PercentGainPerLvl * (skillLvl - 1)).ToString("#0.#%") + " chance to inflict the 'Stun' status for " + NumTurns + (NumTurns > 1 ? " turns." : " turn."); 
+    }
+
+    public override bool IsActive
+    {
+        get 
+        {
+            for (int i = 0; i < _curEntities.Count; i++)
+            {
+                if (_curEntities[i].gameObject.activeSelf)
+                    return true;
+            }
+            _curEntities.Clear();
+            return false;
+        }
+    }
+    public override void Init (UnitEntity unitEntity, int skillLvl)
+    {
+        base.Init (unitEntity, skillLvl);
+        _random = new UnityRandom(unitEntity.UnitIdx + CoreGameManager.Setup.RandomSeed);
+
+        WanJiaQiu userUnit = unitEntity as WanJiaQiu;
+        if (userUnit != null)
+        {
+            userUnit.FSSkill.OnInitialiseFSProjectile += (FriendshipSkillEntity obj) =>
+            {
+                _curEntities.Add(obj);
+                obj.AfterFSDamageTarget += ChanceToStun;
+                obj.OnCleanUp += EntityCleanUp;
+            };
+        }
+        else
+        {
+            CreepUnit creepUnit = unitEntity as CreepUnit;
+            for (int i = 0; i < creepUnit.FSSkills.Length; i++)
+            {
+                creepUnit.FSSkills[i].OnInitialiseFSProjectile += (FriendshipSkillEntity obj) =>
+                {
+                    _curEntities.Add(obj);
+                    obj.AfterFSDamageTarget += ChanceToStun;
+                    obj.OnCleanUp += EntityCleanUp;
+                };
+            }
+        }
+    }
+
+    void ChanceToStun(FriendshipSkillEntity fsEntity, DamageObject dmgObj, bool lastHit)
+    {
+        if (dmgObj.Target == null) return;
+        if (PercentChance + PercentGainPerLvl * (_skillLvl - 1) >= _random.Range(0f, 1f))
+        {
+            var s = dmgObj.Target.StatusControl.Find<StunStatus>(null, null);
+            if (s == null)
+            {
+                s = new StunStatus();
+                s.Name = name;
+                s.Duration = NumTurns;      
+                dmgObj.Target.StatusControl.Add(s, _unitEntity);
+                SolvaraMonoSingleton<UIToastController>.Instance.CreateTextToast(dmgObj.WorldPos, "SMOG", SolvaraColor.ElementColor1[(int)_unitEntity.AssignedUnitData.Elem], SolvaraColor.ElementColor2[(int)_unitEntity.AssignedUnitData.Elem], 0.7f);
+            }
+            else
+            {
+                s.Name = name;
+                s.Duration = NumTurns;
+                s.Remaining = s.Duration;
+            }
+        }
+    }
+
+    void EntityCleanUp(FriendshipSkillEntity fsEntity)
+    {
+        fsEntity.AfterFSDamageTarget -= ChanceToStun;
+        fsEntity.OnCleanUp -= EntityCleanUp;
+    }
+}

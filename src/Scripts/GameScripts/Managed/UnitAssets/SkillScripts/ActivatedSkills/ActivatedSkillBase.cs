@@ -1,0 +1,7 @@
+using System;
+
+[Serializable]
+public abstract class ActivatedSkillBase : SkillBase
+{
+  public abstract void Activate();
+}

@@ -1,0 +1,3 @@
+public static class StackablePanelStacks {
+	public static PanelBase[]				Stacks			= new PanelBase[10];
+}
