@@ -1,18 +1,9 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using DarkTonic.MasterAudio;
-using FullInspector;
-using com.mosframe.ExpansionMethod;
-using I2.Loc;
 using JetBrains.Annotations;
-using Pathfinding.RVO.Sampled;
-using RedBlueGames.Tools.TextTyper;
-using SimpleJSON;
-using Spine;
 using TMPro;
 using UnityEngine;
-using UnityEngine.Jobs;
 
 /*
  * SummonPanel.cs

@@ -1,11 +1,7 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
-using GA.SimpleJSON;
 using System;
-using CodeStage.AntiCheat.ObscuredTypes;
-using ArabicSupport;
-using Cross;
 
 public class CoreGameManager : SolvaraMonoSingleton<CoreGameManager>
 {

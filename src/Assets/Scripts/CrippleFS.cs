@@ -1,9 +1,6 @@
 using System.Collections;
-using HeroXReborn.DataModel;
-using tk2dRuntime.TileMap;
 using UnityEngine;
 using System;
-using ArabicSupport;
 
 public class CrippleFS : FriendshipSkillBase
 {

@@ -1,4 +1,3 @@
-using tk2dRuntime.TileMap;
 using UnityEngine;
 
 public class DeathNovaFS : FriendshipSkillBase

@@ -1,5 +1,4 @@
 using System.Collections;
-using HeroXReborn.DataModel;
 using UnityEngine;
 using System;
 

@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using System.Collections;
-using HeroXReborn.DataModel;
-using tk2dRuntime.TileMap;
 using UnityEngine;
 using System;
 

@@ -1,5 +1,3 @@
-using HeroXReborn.DataModel;
-using tk2dRuntime.TileMap;
 using UnityEngine;
 
 public class EnergyNovaFS : FriendshipSkillBase

@@ -1,6 +1,5 @@
 using System.Collections;
 using System.Collections.Generic;
-using HeroXReborn.DataModel;
 using UnityEngine;
 
 public class ExplosiveOrbFS : FriendshipSkillBase

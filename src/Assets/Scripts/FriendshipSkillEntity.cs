@@ -1,5 +1,4 @@
 using System;
-using HeroXReborn.DataModel;
 using UnityEngine;
 
 public class FriendshipSkillEntity : GameEntity

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using HeroXReborn.DataModel;
 using UnityEngine;
 
 public class HealFS : FriendshipSkillBase

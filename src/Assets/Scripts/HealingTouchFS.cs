@@ -1,4 +1,3 @@
-using HeroXReborn.DataModel;
 using UnityEngine;
 
 public class HealingTouchFS : FriendshipSkillBase

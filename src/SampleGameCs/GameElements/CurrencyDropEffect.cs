@@ -12,6 +12,7 @@ public class CurrencyDropEffect : SolvaraMonoBehaviour
 		Orb,
 		Gem,
 		EventToken,
+		GreenCoin,
 	}
 
 	[SerializeField]

@@ -1,4 +1,3 @@
-using I2.Loc;
 using System.Collections;
 using TMPro;
 using UnityEngine;

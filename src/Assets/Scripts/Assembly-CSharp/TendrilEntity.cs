@@ -2,8 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System;
 using UnityEngine;
-using com.ootii.Messages;
-using Lean;
 
 
 public class TendrilEntity : FriendshipSkillEntity

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections;
-using ArabicSupport;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
 

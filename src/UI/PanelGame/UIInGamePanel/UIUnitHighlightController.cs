@@ -1,4 +1,3 @@
-using CoreLibrary;
 using ExitGames.Client.Photon;
 using System.Collections;
 using System.Collections.Generic;

@@ -1,6 +1,4 @@
 using System.Collections;
-using ZENDADOR.TRPG.Services;
-using ZENDADOR.Utils;
 using UnityEngine;
 
 public partial class CoreGameCutscenesManager : SolvaraMonoSingleton<CoreGameCutscenesManager>

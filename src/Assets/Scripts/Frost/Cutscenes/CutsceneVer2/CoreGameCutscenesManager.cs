@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
-using DarkTonic.MasterAudio;
-using I2.Loc;
 
 public partial class CoreGameCutscenesManager : SolvaraMonoSingleton<CoreGameCutscenesManager>
 {

@@ -1,6 +1,4 @@
 using System.Collections;
-using Fenvevo.Essentials;
-using Fenvevo.Systems;
 using UnityEngine;
 
 public partial class CoreGameCutscenesManager : SolvaraMonoSingleton<CoreGameCutscenesManager> {

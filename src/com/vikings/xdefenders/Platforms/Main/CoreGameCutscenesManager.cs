@@ -2,8 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using ExitGames.Client.Photon;
-using I2.Loc;
-using tk2dRuntime.TileMap;
 using UnityEngine;
 using Debug = UnityEngine.Debug;
 using System.Text;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using CybeFen.Solvara9001.Service;
 using UnityEngine;
 
 public class MainMenuTopBar : SolvaraMonoSingleton<MainMenuTopBar>

@@ -1,5 +1,3 @@
-using fastJSON;
-using CybeFen.Global.IAP;
 using UnityEngine;
 
 public class MainMenuTutorialPanel : StackablePanel<MainMenuTutorialPanel>

@@ -1,7 +1,6 @@
 using System;
 using System.Text;
 using System.Text.RegularExpressions;
-using fastJSON;
 using UnityEngine;
 
 public class PanelRewardCollectionIcon : SolvaraMonoBehaviour

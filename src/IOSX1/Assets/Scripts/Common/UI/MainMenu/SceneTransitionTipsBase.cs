@@ -1,4 +1,3 @@
-using LevelStates.Web;
 using UnityEngine;
 
 public abstract class SceneTransitionTipsBase: SolvaraMonoBehaviour

@@ -1,10 +1,8 @@
 using UnityEngine;
 using System.Collections.Generic;
 using Newtonsoft.Json;
-using CylaRiaAssets.Json;
 using System;
 using System.Collections;
-using SolvaraGames.Service.Response;
 
 
 public class LiveDuelPanel : NonStackablePanel<LiveDuelPanel> {

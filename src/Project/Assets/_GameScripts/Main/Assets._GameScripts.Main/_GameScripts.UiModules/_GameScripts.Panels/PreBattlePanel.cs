@@ -1,8 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using RestTypes.TransactionResultTypes;
-using tk2dRuntime.TileMap;
 using UnityEngine;
 
 public class PreBattlePanel : NonStackablePanel<PreBattlePanel>
