@@ -688,7 +688,7 @@ public class CoreGameManager : SolvaraMonoSingleton<CoreGameManager>
 		Setup.BTCreepsHpLeft = null;
 	}
 
-	public void InstantiateCreepUnits(CreepUnitData[] creepUnitsData, bool animateInCreeps, bool gameInProgress = false, string spawnText = null, float[] proportionOfHpLeft = null) {
+	public void InstantiateCreepUnits(CreepUnitData[] creepUnitsData, bool animateInCreeps = true, bool gameInProgress = false, string spawnText = null, float[] proportionOfHpLeft = null) {
 		CreepUnitData[] creepUnits = creepUnitsData;
 		List<CreepUnit> tempUnits = new List<CreepUnit>(creepUnits.Length);
 		for (int i = 0; i < creepUnits.Length; i++) {
@@ -1821,7 +1821,7 @@ public class CoreGameManager : SolvaraMonoSingleton<CoreGameManager>
 		if (Setup.StageData != null && Setup.StageData.GemReward > 0) {
 			int stageClearTimestamp = -1;
 			SolvaraMonoSingleton<PersistentDataController>.Instance.User.Progression.StagesCleared.TryGetValue(Setup.StageData.Id, out stageClearTimestamp);
-			bool hasPrereq = Setup.StageData.HasPreReqForStage(StageDifficulty.Normal);
+			bool hasPrereq = Setup.StageData.HasPreReqForStage((int)StageDifficulty.Normal);
 			if (hasPrereq) {
 				if (stageClearTimestamp < 0 || stageClearTimestamp < Setup.ChapterCreationTimestamp) {
 					AddGems(Setup.StageData.GemReward);

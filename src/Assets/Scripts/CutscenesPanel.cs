@@ -137,7 +137,7 @@ public class CutscenesPanel : StackablePanel<CutscenesPanel>
 		_animateTween = tween;
 	}
 
-	public override void AnimateOut(bool setInactive)
+	public override void AnimateOut(bool setInactive = false)
 	{
 		_backBtn.gameObject.SetActive(false);
 

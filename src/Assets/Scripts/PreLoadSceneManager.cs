@@ -2,6 +2,7 @@ using System.Collections;
 using System.Collections.Generic;
 using GoPlaySDK;
 using MATSDK;
+using Prime31;
 using UnityEngine;
 
 public class PreLoadSceneManager : SolvaraMonoBehaviour
@@ -119,7 +120,7 @@ public class PreLoadSceneManager : SolvaraMonoBehaviour
         DynamicAssetsManager.Instance.enabled = true;
 
         //Show Language panel only if language not selected
-        if (PersistentDataController.Instance.User.PreferredLanguage == LanguageEnum.Undefined)
+        if (PersistentDataController.Instance.User.PreferredLanguage == Language.Undefined)
         {
             _loadingMessage = string.Empty;
             yield return new WaitForSeconds(0.7f);
@@ -137,7 +138,7 @@ public class PreLoadSceneManager : SolvaraMonoBehaviour
                 SolvaraMonoSingletonPanel<LanguagePanel>.Instance.AnimateIn(0);
             }
 
-            while (PersistentDataController.Instance.User.PreferredLanguage == LanguageEnum.Undefined)
+            while (PersistentDataController.Instance.User.PreferredLanguage == Language.Undefined)
             {
                 yield return null;
             }
@@ -392,7 +393,7 @@ public class PreLoadSceneManager : SolvaraMonoBehaviour
         }
         if (PersistentDataController.Instance.SaveGame != null)
         {
-            if(PersistentDataController.Instance.SaveGame.Setup.GameMode != GameMode.Demo || PersistentDataController.Instance.SaveGame.Setup.WorldType == WorldTypeEnum.BattleTower
+            if(PersistentDataController.Instance.SaveGame.Setup.GameMode != GameModeEnum.SinglePlayerPve || PersistentDataController.Instance.SaveGame.Setup.WorldType == WorldTypeEnum.BattleTower
                 || PersistentDataController.Instance.SaveGame.Team1CurHp <= 0 || PersistentDataController.Instance.SaveGame.ResumeCount > 0)
             {
                 PersistentDataController.Instance.SaveGame = null;

@@ -44,7 +44,7 @@ public class CoreGameMenuPanel : StackablePanel<CoreGameMenuPanel>
             _soundToggleBtn.OnToggle += HandleSoundOnToggle;
             _autoBattleBtn.OnClick += HandleAutoBattleOnClick;
 
-            if (CoreGameManager.Setup.GameMode != GameModeEnum.Stage || CoreGameTutorialManager.RunDemoGame || CoreGameManager.Setup.WorldType == WorldTypeEnum.BattleTower)
+            if (CoreGameManager.Setup.GameMode != GameModeEnum.SinglePlayerPve || CoreGameTutorialManager.RunDemoGame || CoreGameManager.Setup.WorldType == WorldTypeEnum.BattleTower)
             {
                 _autoBattleBtn.gameObject.SetActive(false);
             }
@@ -59,7 +59,7 @@ public class CoreGameMenuPanel : StackablePanel<CoreGameMenuPanel>
             }
         }
 
-        if (CoreGameManager.Setup.GameMode == GameModeEnum.Stage || CoreGameManager.Setup.GameMode == GameModeEnum.Coop)
+        if (CoreGameManager.Setup.GameMode == GameModeEnum.SinglePlayerPve || CoreGameManager.Setup.GameMode == GameModeEnum.Coop)
         {
             _chapterTextMesh.text = CoreGameManager.Setup.ChapterName.Replace("\\n", " ");
             _stageTextMesh.text = CoreGameManager.Setup.StageData.Name;

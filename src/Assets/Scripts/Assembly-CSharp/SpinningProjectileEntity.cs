@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using ProtoBuf;
 
 
 public class SpinningProjectileEntity : ProjectileEntity

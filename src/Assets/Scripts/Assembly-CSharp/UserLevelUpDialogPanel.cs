@@ -28,7 +28,7 @@ public class UserLevelUpDialogPanel : StackablePanel<UserLevelUpDialogPanel>
 
 	public int NewLevel { get; set; }
 
-	public override void AnimateIn(float offset)
+	public override void AnimateIn(float offset = 0.0f)
 	{
 		if (!_isInitialised)
 		{
@@ -116,7 +116,7 @@ public class UserLevelUpDialogPanel : StackablePanel<UserLevelUpDialogPanel>
 		}
 	}
 
-	public override void AnimateOut(bool setInactive)
+	public override void AnimateOut(bool setInactive = false)
 	{
 		if (_isShowing)
 		{

@@ -134,7 +134,7 @@ public class CreepUnit : UnitEntity
     Init(teamIdx, unitIdx, unitData, creepUnitData.Lvl);
 
     // add collider as it is base n
-    if (_creepUnitData.ColliderType == CreepColliderType.Radius)
+    if (_creepUnitData.ColliderType == ColliderTypeEnum.Radius)
     {
       SphereCollider col = gameObject.AddComponent<SphereCollider>();
       col.radius = creepUnitData.Radius;
@@ -187,7 +187,7 @@ public class CreepUnit : UnitEntity
     }
 
     _speechBubbleGO.SetActive(false);
-    if (_creepUnitData.ColliderType == CreepColliderType.Radius)
+    if (_creepUnitData.ColliderType == ColliderTypeEnum.Radius)
     {
       _speechBubbleTransform.localPosition = new Vector3(_creepUnitData.Radius / 2, _creepUnitData.Radius / 2, _speechBubbleTransform.localPosition.z);
     }
@@ -510,7 +510,7 @@ public class CreepUnit : UnitEntity
 
   public Vector2 GetClosestPointOnBounds(Vector3 position)
   {
-    if (_creepUnitData.ColliderType == CreepColliderType.Radius)
+    if (_creepUnitData.ColliderType == ColliderTypeEnum.Radius)
       return ((Vector2)(position - transform.position)).normalized * _creepUnitData.Radius + (Vector2)transform.position;
     else
       return collider.ClosestPointOnBounds(position);
@@ -897,7 +897,7 @@ public class CreepUnit : UnitEntity
             capturedUnitEffectPos, Quaternion.identity).GetComponent<CaptureUnitEffect>();
 
         capturedUnitEffect.Activate(capturedUnitData.Rarity,
-            _creepUnitData.ColliderType == CreepColliderType.Radius ? _creepUnitData.Radius : _creepUnitData.HalfHeight);
+            _creepUnitData.ColliderType == ColliderTypeEnum.Radius ? _creepUnitData.Radius : _creepUnitData.HalfHeight);
 
         TotalCapturesThisTurn++;
         if (TotalCapturesThisTurn > SolvaraMonoSingleton<PersistentDataController>.Instance.User.Records.ClientUpdated.OneTurnMostUnitsCaptured)

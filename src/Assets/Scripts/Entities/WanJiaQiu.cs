@@ -1105,7 +1105,7 @@ public class WanJiaQiu : UnitEntity
 	/// <param name="forceRefresh"></param>
 	public void UpdateTimeLeftAndPlayerTurnText(bool forceRefresh = false)
 	{
-		if (CoreGameManager.Setup.GameMode == GameModeEnum.PVE || CoreGameManager.Setup.GameMode == GameModeEnum.Arena)
+		if (CoreGameManager.Setup.GameMode == GameModeEnum.SinglePlayerPve || CoreGameManager.Setup.GameMode == GameModeEnum.Arena)
 		{
 			if (_playerIdxTextMesh.gameObject.activeSelf)
 			{

@@ -696,7 +696,7 @@ public class UserDataService : SolvaraMonoSingleton<UserDataService>
 				
 				//update records
 				SolvaraMonoSingleton<PersistentDataController>.Instance.User.Records.ServerUpdated.StagesAttempted++;
-				if(world.Type == WorldTypeEnum.Adventure)
+				if(world.Type == WorldTypeEnum.MainCampaign)
 					SolvaraMonoSingleton<PersistentDataController>.Instance.User.Records.ServerUpdated.AdvStagesAttempted++;
 				else if(world.Type == WorldTypeEnum.Event)
 					SolvaraMonoSingleton<PersistentDataController>.Instance.User.Records.ServerUpdated.EventStagesAttempted++;
@@ -807,7 +807,7 @@ public class UserDataService : SolvaraMonoSingleton<UserDataService>
 				}
 				//update records
 				SolvaraMonoSingleton<PersistentDataController>.Instance.User.Records.ServerUpdated.StagesAttempted++;
-				if(world.Type == WorldTypeEnum.Adventure)
+				if(world.Type == WorldTypeEnum.MainCampaign)
 					SolvaraMonoSingleton<PersistentDataController>.Instance.User.Records.ServerUpdated.AdvStagesAttempted++;
 				else if(world.Type == WorldTypeEnum.Event)
 					SolvaraMonoSingleton<PersistentDataController>.Instance.User.Records.ServerUpdated.EventStagesAttempted++;
@@ -976,12 +976,12 @@ public class UserDataService : SolvaraMonoSingleton<UserDataService>
 				
 				//servers records update same as client, except this, and gameEarnings update
 				SolvaraMonoSingleton<PersistentDataController>.Instance.User.Records.ServerUpdated.StagesCleared++;
-				if(setup.WorldType == WorldTypeEnum.Adventure)
+				if(setup.WorldType == WorldTypeEnum.MainCampaign)
 					SolvaraMonoSingleton<PersistentDataController>.Instance.User.Records.ServerUpdated.AdvStagesCleared++;
 				else if(setup.WorldType == WorldTypeEnum.Event)
 					SolvaraMonoSingleton<PersistentDataController>.Instance.User.Records.ServerUpdated.EventStagesCleared++;
 				
-				if(setup.GameMode == GameModeEnum.Single)
+				if(setup.GameMode == GameModeEnum.SinglePlayerPve)
 				{
 					SolvaraMonoSingleton<PersistentDataController>.Instance.User.Records.ServerUpdated.SPModeCleared++;
 				}
@@ -1002,7 +1002,7 @@ public class UserDataService : SolvaraMonoSingleton<UserDataService>
 				if(GameGlobals.ActivateAnalytics)
 				{
 					//for server computing avg power and total num of units
-					if(setup.GameMode == GameModeEnum.Single)
+					if(setup.GameMode == GameModeEnum.SinglePlayerPve)
 					{
 						GA.API.Design.NewEvent("Complete SP:" + setup.StageId + ":" + (wasClearedBefore? "Farm" : "New"));
 						Mixpanel.SendEvent ("Complete SP", new string[]{"Id", "IsFarming"}, new object[]{setup.StageId, wasClearedBefore});
@@ -1062,7 +1062,7 @@ public class UserDataService : SolvaraMonoSingleton<UserDataService>
 				}
 				
 				bool wasClearedBefore = SolvaraMonoSingleton<PersistentDataController>.Instance.User.Progression.StagesCleared.ContainsKey(setup.StageId);
-				if(setup.GameMode == GameModeEnum.Single)
+				if(setup.GameMode == GameModeEnum.SinglePlayerPve)
 				{
 					GA.API.Design.NewEvent("Incomplete SP:" + setup.StageId + ":" + (wasClearedBefore? "Farm" : "New"));
 					Mixpanel.SendEvent ("Incomplete SP", new string[]{"Id", "IsFarming"}, new object[]{setup.StageId, wasClearedBefore});

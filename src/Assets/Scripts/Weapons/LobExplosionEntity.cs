@@ -35,7 +35,7 @@ public class LobExplosionEntity : FriendshipSkillEntity
 
     private List<Collider> _intersectedColliders = new List<Collider>( 10 );
     
-	public virtual void Init(UnitEntity originator, Vector3 targetPos, int damage, int numberOfHits, float explosionRadius, float bulletScaleFactor)
+	public virtual void Init(UnitEntity originator, Vector3 targetPos, int damage, int numberOfHits, float explosionRadius, float bulletScaleFactor = 1f)
     {
         _originator = originator;
 

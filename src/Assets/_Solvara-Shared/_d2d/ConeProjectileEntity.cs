@@ -82,7 +82,7 @@ public class ConeProjectileEntity : FriendshipSkillEntity
                 else if (unit.TeamIndex != _originator.TeamIndex)
                 {
                     var boundsPos = (Vector2)other.ClosestPointOnBounds(transform.position);
-                    var dmgObj = _originator.CreateDamageObj(unit, boundsPos, PercentOfUnitAtk, EntityDefinitions.DamageType.FS);
+                    var dmgObj = _originator.CreateDamageObj(unit, boundsPos, PercentOfUnitAtk, DamageType.FS);
                     if (BeforeFSDamageTarget != null)
                     {
                         BeforeFSDamageTarget(this, dmgObj, i == NumberOfHits - 1 ? true : false); // LAST

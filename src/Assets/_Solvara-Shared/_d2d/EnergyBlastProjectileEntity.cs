@@ -10,7 +10,7 @@ public class EnergyBlastProjectileEntity : BeamProjectileEntity {
     float _length;
     List<Collider> _colliders = new List<Collider>(10);
 
-    public override void Init(UnitEntity originator, float radius, EntityDefinitions.DamageType dmgType, float length)
+    public override void Init(UnitEntity originator, float radius, DamageType dmgType, float length)
     {
         _originator = originator;
         _damageType = dmgType;

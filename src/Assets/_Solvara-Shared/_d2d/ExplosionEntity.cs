@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
-using EntityDefinitions;
 
 
 public class ExplosionEntity : FriendshipSkillEntity
@@ -122,7 +121,7 @@ public class ExplosionEntity : FriendshipSkillEntity
                 else if (unit.TeamIndex != _originator.TeamIndex)
                 {
                     var boundsPos = (Vector2)other.ClosestPointOnBounds(transform.position);
-                    var dmgObj = _originator.CreateDamageObj(unit, boundsPos, Damage, EntityDefinitions.DamageType.FS);
+                    var dmgObj = _originator.CreateDamageObj(unit, boundsPos, Damage, DamageType.FS);
                     if (BeforeFSDamageTarget != null)
                     {
                         BeforeFSDamageTarget(this, dmgObj, i == NumberOfHits - 1 ? true : false); // LAST

@@ -33,7 +33,7 @@ public class NullifyingTouchPS : PassiveSkillBase
                 for (var l = 0; l < dmgObj.Target.StatusControl.Statuses.Count; l++)
                 {
                     var idx = (l + statusIdx) % dmgObj.Target.StatusControl.Statuses.Count;
-                    if (dmgObj.Target.StatusControl.Statuses[idx].BuffType == StatusBuffType.Buff &&
+                    if (dmgObj.Target.StatusControl.Statuses[idx].BuffType == StatusData.BuffTypeEnum.Positive &&
                         dmgObj.Target.StatusControl.Statuses[idx].Duration != -1)
                     {
                         Vector3 p = dmgObj.Target.transform.position;

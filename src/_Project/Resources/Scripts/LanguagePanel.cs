@@ -16,7 +16,7 @@ public class LanguagePanel : NonStackablePanel<LanguagePanel> {
 				_backBtn.OnClick += ()=>{SolvaraMonoSingleton<MainMenuBtmBar>.Instance.TriggerHomeBtn();};
 			}
 			ConfirmBtn.OnClick += HandleChooseLanguageOnClick;
-			if(SolvaraMonoSingleton<PersistentDataController>.Instance.User.PreferredLanguage != Language.Unknow){
+			if(SolvaraMonoSingleton<PersistentDataController>.Instance.User.PreferredLanguage != Language.Undefined){
 				if(SolvaraMonoSingleton<PersistentDataController>.Instance.User.PreferredLanguage == Language.English){
 					LanguageBtnGrp.SelectedIndex = 0;
 				}else if(SolvaraMonoSingleton<PersistentDataController>.Instance.User.PreferredLanguage == Language.ChineseSimplified){
@@ -44,7 +44,7 @@ public class LanguagePanel : NonStackablePanel<LanguagePanel> {
 		if(LanguageBtnGrp.SelectedIndex == 0){
 			if(SolvaraMonoSingleton<PersistentDataController>.Instance.User.PreferredLanguage != Language.English){
 				SolvaraMonoSingleton<PersistentDataController>.Instance.User.PreferredLanguage = Language.English;
-				if(SolvaraMonoSingleton<PersistentDataController>.Instance.LanguagePack.CurrentLanguage != Language.Unknow){
+				if(SolvaraMonoSingleton<PersistentDataController>.Instance.LanguagePack.CurrentLanguage != Language.Undefined){
 					SolvaraMonoSingleton<DynamicAssetsManager>.Instance.PullLanguagePack(true);
 				}
 				if (Application.loadedLevel != 0) {

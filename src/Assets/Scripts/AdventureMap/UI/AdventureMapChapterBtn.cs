@@ -27,7 +27,7 @@ public class AdventureMapChapterBtn : SolvaraMonoBehaviour
 
         if(_chapter != null &&
             _chapter.Stages.Length > 0 &&
-            StageDataUtility.IsRequirementCleared(_chapter.Stages[0].Requirements))
+            StageDataUtility.IsRequirementCleared(_chapter.Stages[0].Requirements, 0))
 		{
 			gameObject.SetActive(true);
 
@@ -47,7 +47,7 @@ public class AdventureMapChapterBtn : SolvaraMonoBehaviour
 				i++;
 			}
 
-			if(i < _chapter.Stages.Length && StageDataUtility.IsRequirementCleared(_chapter.Stages[i].Requirements))
+			if(i < _chapter.Stages.Length && StageDataUtility.IsRequirementCleared(_chapter.Stages[i].Requirements, 0))
 			{
 				AnimateHasOutstandingStage();
 			}

@@ -83,7 +83,7 @@ public class AdventureMapEventBtn : SolvaraMonoBehaviour
 		{
 			ChapterData chapter = _world.Chapters[i];
 			if(chapter.Stages.Length > 0 &&
-				StageDataUtility.IsRequirementCleared(chapter.Stages[0].Requirements))
+				StageDataUtility.IsRequirementCleared(chapter.Stages[0].Requirements, 0))
 			{
 				return true;
 			}

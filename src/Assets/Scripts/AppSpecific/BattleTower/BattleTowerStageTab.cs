@@ -386,7 +386,7 @@ public class BattleTowerStageTab : SolvaraMonoBehaviour {
             else
             {
                 CoreGameManager.Setup = new CoreGameSetup();
-                CoreGameManager.Setup.GameMode = GameModeEnum.Single;
+                CoreGameManager.Setup.GameMode = GameModeEnum.SinglePlayerPve;
                 CoreGameManager.Setup.RandomSeed = returnData.RandomSeed;
                 CoreGameManager.Setup.WorldId = GameGlobals.BATTLE_TOWER_WORLD_ID;
                 CoreGameManager.Setup.ChapterId = 1;

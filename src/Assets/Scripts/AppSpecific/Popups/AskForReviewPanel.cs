@@ -5,7 +5,7 @@ public class AskForReviewPanel : StackablePanel<AskForReviewPanel>
 	[SerializeField]private tk2dUIItem _okBtn, _remindBtn, _noBtn;
 	private bool _isInitialised = false;
 
-	public override void AnimateIn(float offset)
+	public override void AnimateIn(float offset = 0.0f)
 	{
 		base.AnimateIn(offset);
 

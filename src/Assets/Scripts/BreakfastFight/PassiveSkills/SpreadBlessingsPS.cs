@@ -30,7 +30,7 @@ public class SpreadBlessingsPS : PassiveSkillBase {
 		// get a list of positive statuses
 		List<StatusData> positiveStatuses = new List<StatusData>();
 		for (int i = _unitEntity.StatusControl.Statuses.Count - 1; i >= 0; i--) {
-			if (_unitEntity.StatusControl.Statuses[i] != null && _unitEntity.StatusControl.Statuses[i].Name != null && _unitEntity.StatusControl.Statuses[i].BuffType == BuffType.Buff && _unitEntity.StatusControl.Statuses[i].Duration != -1) {
+			if (_unitEntity.StatusControl.Statuses[i] != null && _unitEntity.StatusControl.Statuses[i].Name != null && _unitEntity.StatusControl.Statuses[i].BuffType == StatusData.BuffTypeEnum.Positive && _unitEntity.StatusControl.Statuses[i].Duration != -1) {
 				positiveStatuses.Add(_unitEntity.StatusControl.Statuses[i]);
 			}
 		}

@@ -284,7 +284,7 @@ public class CoreGameBtmPanel : SolvaraMonoSingleton<CoreGameBtmPanel>
         StringBuilder descStrBuilder = new StringBuilder(256);
         descStrBuilder.Append(unit.SSSkillBase.GetDescription(unit.AssignedUserUnitData.SSLvl, false));
 
-        if ( CoreGameManager.Setup.GameMode == GameModeEnum.MainStage &&
+        if ( CoreGameManager.Setup.GameMode == GameModeEnum.SinglePlayerPve &&
             unit.UnitIdx == 4 && CoreGameManager.Setup.IsFriendBroughtStranger )
         {
             descStrBuilder.Append("\n(Add as friend to use skill)");

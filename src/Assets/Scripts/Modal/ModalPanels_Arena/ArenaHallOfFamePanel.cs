@@ -11,11 +11,11 @@ public class ArenaHallOfFamePanel : NonStackablePanel<ArenaHallOfFamePanel>
 
     bool _isInitialised = false;
 
-    public override void AnimateIn(float offset)
+    public override void AnimateIn(float offset = 0.0f)
     {
         if (!_isInitialised) {
             _isInitialised = true;
-            _backBtn.OnClick += () => { AnimateOut(shouldClicked: true); };
+            _backBtn.OnClick += () => { AnimateOut(true); };
 
             _quickScroll.Initialise();
             _quickScroll.OnUpdateScrollItem += HandleOnUpdateScrollItem;

@@ -72,11 +72,11 @@ public class ArenaPanel : NonStackablePanel<ArenaPanel>
     }
 
 
-    public override void AnimateIn(float offset)
+    public override void AnimateIn(float offset = 0.0f)
     {
         if (!_isInitialised) {
             _isInitialised = true;
-            _backBtn.OnClick += () => { AnimateOut(shouldClicked: true); };
+            _backBtn.OnClick += () => { AnimateOut(true); };
 
             _leagueSpriteUIItem.OnClick += () => {
                 _hintTextMesh.text = SolvaraMonoSingleton<ArenaService>.Instance.ArenaWeeklyRewardsList[SolvaraMonoSingleton<ArenaService>.Instance.MyLeague].Name; 

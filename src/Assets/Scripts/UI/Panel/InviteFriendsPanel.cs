@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
+using Prime31;
 using TMPro;
 using UnityEngine;
 

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Prime31;
 using TMPro;
 using UnityEngine;
 

@@ -245,7 +245,7 @@ public class SolvaraFacebook : SolvaraMonoSingleton<SolvaraFacebook>
 
         string textFb = string.Empty;
 
-        if (GameGlobals.Region == DeviceRegionType.KOR)
+        if (GameGlobals.Region == ReleaseRegion.KOR)
         {
             textFb = "#BattleSpheres\nhttp://game-site.example";
         }

@@ -1,5 +1,6 @@
 using System;
 using CodeStage.AntiCheat.Detectors;
+using Prime31;
 using UnityEngine;
 
 public class MaintenanceService : SolvaraMonoSingleton<MaintenanceService>

@@ -23,7 +23,7 @@ public class EnergyManipulationSS : SpecialSkillBase
             {
                 for (int j = 0; j < teammates[i].StatusControl.Statuses.Count; j++)
                 {
-                    if (teammates[i].StatusControl.Statuses[j] != null && teammates[i].StatusControl.Statuses[j].Name != null && teammates[i].StatusControl.Statuses[j].BuffType == BuffType.BUFF && teammates[i].StatusControl.Statuses[j].Duration != -1)
+                    if (teammates[i].StatusControl.Statuses[j] != null && teammates[i].StatusControl.Statuses[j].Name != null && teammates[i].StatusControl.Statuses[j].BuffType == StatusData.BuffTypeEnum.Positive && teammates[i].StatusControl.Statuses[j].Duration != -1)
                     {
                         teammates[i].StatusControl.Statuses[j].Duration += IncreasedDuration;
                     }

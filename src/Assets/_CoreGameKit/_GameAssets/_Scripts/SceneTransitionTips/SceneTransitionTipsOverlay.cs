@@ -46,7 +46,7 @@ public class SceneTransitionTipsOverlay : StackablePanel<SceneTransitionTipsOver
 	[NonSerialized]
 	public float FadeInTime = 1.5f;
 
-	public override void AnimateIn(float offset)
+	public override void AnimateIn(float offset = 0.0f)
 	{
 		if (_isShowing) 
 			return;
@@ -108,7 +108,7 @@ public class SceneTransitionTipsOverlay : StackablePanel<SceneTransitionTipsOver
 		_unitSprite.sprite = unitSprite;
 	}
 
-	public override void AnimateOut(bool setInactive)
+	public override void AnimateOut(bool setInactive = false)
 	{
 		if (!_isShowing) 
 			return;

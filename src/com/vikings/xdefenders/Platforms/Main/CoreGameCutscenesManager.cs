@@ -199,7 +199,7 @@ public partial class CoreGameCutscenesManager : SolvaraMonoSingleton<CoreGameCut
 		}
 	}
 
-	private IEnumerator TextAppearSlowlyCoroutine(string contentText, bool waitForMouseClick = true) {
+	private IEnumerator TextAppearSlowlyCoroutine(string contentText, bool allowCloseA = true) {
 		SolvaraMonoSingletonPanel<CutscenesPanel>.Instance.ContentTextMesh.text = string.Empty;
 		StringBuilder sb = new StringBuilder();
 
@@ -281,7 +281,7 @@ public partial class CoreGameCutscenesManager : SolvaraMonoSingleton<CoreGameCut
 		}
 
 		// Wait mouse button down
-		if (waitForMouseClick) {
+		if (allowCloseA) {
 			// Print text if not printed already
 			SolvaraMonoSingletonPanel<CutscenesPanel>.Instance.ContentTextMesh.text = contentText;
 

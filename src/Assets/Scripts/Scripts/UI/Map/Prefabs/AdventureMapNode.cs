@@ -20,19 +20,19 @@ public class AdventureMapNode : SolvaraMonoBehaviour
 
     public virtual void Initialise()
     {
-        if (NodeType == AdvMapNodeType.Chapter)
+        if (NodeType == AdvMapNodeType.AdventureChapter)
         {
             var chapterData = FindChapterData(WorldId, NodeId);
 
             if (chapterData == null || chapterData.Stages == null || chapterData.Stages.Length <= 0 ||
-                !StageDataUtility.IsRequirementCleared(chapterData.Stages[0].Requirements))
+                !StageDataUtility.IsRequirementCleared(chapterData.Stages[0].Requirements, 0))
             {
                 gameObject.SetActive(false);
                 return;
             }
             else
             {
-                if(SolvaraMonoSingleton<PersistentDataController>.Instance.User.PreferredLanguage == Language.Default || 
+                if(SolvaraMonoSingleton<PersistentDataController>.Instance.User.PreferredLanguage == Language.Undefined || 
                    SolvaraMonoSingleton<PersistentDataController>.Instance.User.PreferredLanguage == Language.English)
                 {
                     TextMesh.text = chapterData.Name;
@@ -48,7 +48,7 @@ public class AdventureMapNode : SolvaraMonoBehaviour
                     ++nextStageIndex;
                 }
 
-                if(nextStageIndex < chapterData.Stages.Length && StageDataUtility.IsRequirementCleared(chapterData.Stages[nextStageIndex].Requirements))
+                if(nextStageIndex < chapterData.Stages.Length && StageDataUtility.IsRequirementCleared(chapterData.Stages[nextStageIndex].Requirements, 0))
                 {
                     AnimateHasOutstandingStage();
                 }
@@ -86,7 +86,7 @@ public class AdventureMapNode : SolvaraMonoBehaviour
                 var chapterData = FindChapterData(WorldId, 1);
 
                 if (chapterData == null || chapterData.Stages == null || chapterData.Stages.Length <= 0 ||
-                    !StageDataUtility.IsRequirementCleared(chapterData.Stages[0].Requirements))
+                    !StageDataUtility.IsRequirementCleared(chapterData.Stages[0].Requirements, 0))
                 {
                     gameObject.SetActive(false);
                     return;
@@ -198,7 +198,7 @@ public class AdventureMapNode : SolvaraMonoBehaviour
         {
             SolvaraMonoSingleton<AdventureMap>.Instance.ChangeWorld(0, AdvMapNodeType.BattleTowerEnterPortal, 0);
         }
-        else if(type == AdvMapNodeType.Chapter)
+        else if(type == AdvMapNodeType.AdventureChapter)
         {
             WorldData selectedWorld = null;
             for (int i = 0; i < SolvaraMonoSingleton<PersistentDataController>.Instance.Worlds.Length; i++)
@@ -312,7 +312,7 @@ public class AdventureMapNode : SolvaraMonoBehaviour
     void OnDrawGizmosSelected()
     {
         if (!Application.isPlaying) {
-            if(NodeType == AdvMapNodeType.Chapter)
+            if(NodeType == AdvMapNodeType.AdventureChapter)
             {
                 TextMesh.text = NodeId.ToString();
             }

@@ -123,7 +123,7 @@ public class RewardCollectionPanel : StackablePanel<RewardCollectionPanel>
 	#region Core methods
 
 
-	public override void AnimateIn(float offset)
+	public override void AnimateIn(float offset = 0.0f)
 	{
 		base.AnimateIn(offset);
 
@@ -141,7 +141,7 @@ public class RewardCollectionPanel : StackablePanel<RewardCollectionPanel>
 		}
 	}
 
-	public override void AnimateOut(bool setInactive)
+	public override void AnimateOut(bool setInactive = false)
 	{
 		if (_flareTween != null && _flareTween.state == NotKit.TweenState.Running)
 		{

@@ -33,7 +33,7 @@ public class WaveProjectileEntity : FriendshipSkillEntity
     this.AfterFSDamageTarget(this, (DamageObject) null, true);
   }
 
-  public virtual void Init(UnitEntity originator, float radius, float fadeOutTime, bool castOnAllies, Color? waveColor = null, float percentOfAtk = 0.0f, bool invisible = false)
+  public virtual void Init(UnitEntity originator, float radius, float fadeOutTime, bool castOnAllies = false, Color? waveColor = null, float percentOfAtk = 0.0f, bool invisible = false)
   {
     this._originator = originator;
     this._radius = radius;

@@ -288,7 +288,7 @@ public class PreBattlePanel : NonStackablePanel<PreBattlePanel>
         else
         {
             CoreGameManager.Setup = new CoreGameSetup();
-            CoreGameManager.Setup.GameMode = GameModeEnum.Single;
+            CoreGameManager.Setup.GameMode = GameModeEnum.SinglePlayerPve;
             CoreGameManager.Setup.RandomSeed = returnData.RandomSeed;
             CoreGameManager.Setup.WorldId = WorldData.Id;
             CoreGameManager.Setup.ChapterId = ChapterData.Id;

@@ -173,7 +173,7 @@ public class AdventurePanel : NonStackablePanel<AdventurePanel> {
 		for (int i = 0; i < SelectedWorld.Chapters.Length; i++) {
 			ChapterData chapterData = SelectedWorld.Chapters[i];
 			
-			if (chapterData.Stages.Length <= 0 || !StageDataUtility.IsRequirementCleared(chapterData.Stages[0].Requirements)) {
+			if (chapterData.Stages.Length <= 0 || !StageDataUtility.IsRequirementCleared(chapterData.Stages[0].Requirements, 0)) {
 				continue;
 			} 
 			if (chapterData.HideIfClosed) {

@@ -1,0 +1,7 @@
+/// <summary>
+/// Kind of backend a build talks to.
+/// </summary>
+public enum ConnectionTypeEnum
+{
+	Development
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class AddFriendsPanelFbScrollItem : SolvaraMonoBehaviour {
+
+	public AddFriendsPanelFbScrollItemSet[] Sets;
+
+}

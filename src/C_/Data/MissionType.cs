@@ -1,0 +1,62 @@
+/// <summary>
+/// What a mission counts. Below 2000 the count comes from the user's records; from 2000 to 9999 the mission
+/// records its own count (IsSelfRecordingMission), battle missions between the Core...Begin and Core...End marks.
+/// </summary>
+public enum MissionType
+{
+	EventTokenCollected = 0,
+	CaptureUnit,
+	ClearAnyAdventureStage,
+	ClearAnyEventStage,
+	CompleteDailyMission,
+	AttemptDuel,
+	WinDuel,
+	EarnCoinsFromStage,
+	EarnGemFromStage,
+	EvolveUnit,
+	EvolveUnitRarity4,
+	EvolveUnitRarity5,
+	NumFusion,
+	KillEnemies,
+	UseFriend,
+	UseCoins,
+	UseStamina,
+	TotalSummons,
+	FriendsInvited,
+	TimeSentFriendOrbs,
+	AttemptArena,
+	WinArena,
+	ClearAnyBattleTowerStage,
+	AttemptAnyBattleTowerStage,
+	PlayerLevelReached,
+	GemsPurchasedCurMission,
+	GemsPurchasedLifetime,
+	UseStranger,
+	CoOpAttempted,
+	CoOpCleared,
+	ViewAd,
+	Subscription,
+
+	UseOrbs = 2000,
+	UseGems,
+
+	CoreStageBegin = 3000,
+	KillCreepsStage,
+	WinStage,
+	KillBossStage,
+	KillEnemiesStage,
+	CaptureCreepsStage,
+	CaptureBossStage,
+	CaptureUnitsStage,
+	CoreStageEnd,
+
+	CoreWorldChapterBegin = 4000,
+	KillCreepsChapter,
+	WinChapter,
+	KillBossChapter,
+	KillEnemiesChapter,
+	CaptureCreepsChapter,
+	CaptureBossChapter,
+	CaptureUnitsChapter,
+	CoreWorldChapterEnd
+}

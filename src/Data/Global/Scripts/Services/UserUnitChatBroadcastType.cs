@@ -1,0 +1,6 @@
+public enum UserUnitChatBroadcastType
+{
+	Summon,
+	Evolve,
+	Capture
+}

@@ -1,0 +1,9 @@
+/// <summary>
+/// Which play modes a chapter allows.
+/// </summary>
+public enum MutiplayerModeType
+{
+	Both,
+	SingleOnly,
+	MultiOnly
+}

@@ -1,0 +1,6 @@
+public enum WorldTypeEnum
+{
+	MainCampaign,
+	Event,
+	BattleTower
+}

@@ -1,0 +1,14 @@
+using System;
+
+/// <summary>
+/// Marks an enum field whose value is a set of flags of the given enum type (edited as a mask).
+/// </summary>
+public class BitMaskAttribute : Attribute
+{
+	public Type propType;
+
+	public BitMaskAttribute(Type aType)
+	{
+		propType = aType;
+	}
+}

@@ -1,0 +1,37 @@
+// Stand-in for Anti-Cheat Toolkit's detectors (CodeStage.AntiCheat.Detectors, plug-in not rebuilt): StartDetection
+// puts the detector on an object of its own and StopDetection stops it; nothing is ever detected on this machine,
+// so the callback given is never called. A detector with keepAlive set survives scene loads.
+using System;
+using UnityEngine;
+
+namespace CodeStage.AntiCheat.Detectors
+{
+	public abstract class ActDetectorBase<T> : MonoBehaviour where T : ActDetectorBase<T>
+	{
+		public static T Instance { get; private set; }
+		public bool keepAlive;
+		Action _onDetection;   // never called: nothing is detected
+		bool _running;
+
+		public static void StartDetection(Action callback)
+		{
+			if (Instance == null) Instance = new GameObject(typeof(T).Name).AddComponent<T>();
+			Instance._onDetection = callback;
+			Instance._running = true;
+		}
+
+		public static void StopDetection()
+		{
+			if (Instance != null) Instance._running = false;
+		}
+
+		void Start()
+		{
+			if (keepAlive) DontDestroyOnLoad(gameObject);
+		}
+	}
+
+	public class InjectionDetector : ActDetectorBase<InjectionDetector> { }
+
+	public class SpeedHackDetector : ActDetectorBase<SpeedHackDetector> { }
+}
