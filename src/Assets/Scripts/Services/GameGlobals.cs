@@ -14,7 +14,7 @@ public static class GameGlobals
 	public const int Build = 1;
 	public const string Platform = "Android";
 	public static readonly string PhotonBuildString = Build.ToString();
-	public const ReleaseRegion Region = ReleaseRegion.International;
+	public const ReleaseRegion Region = ReleaseRegion.SouthEastAsia;
 	public const ConnectionTypeEnum ConnectionType = ConnectionTypeEnum.Development;
 	public const bool ActivateAnalytics = true;
 	public const string APP_STORE_URL = "https://play.google.com/store/apps/details?id=com.brarolin.battlespheres";
