@@ -1,0 +1,66 @@
+using System;
+using System.IO;
+using System.Linq;
+using Newtonsoft.Json.Linq;
+using UnityEngine;
+using Xunit;
+
+// The Unity stand-in, the game's singletons and Photon are process-wide: tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+// Each test starts as the start does: a fresh device (persistent data folder), the server stand-in on 127.0.0.1
+// and the scenes registered; it then runs the player loop until the job's result.
+public abstract class GameTest : IDisposable
+{
+	public const string MongoId = "5f0a00000000000000000001";
+
+	protected readonly GameServer Server = new GameServer(0);
+	readonly string _dataPath = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
+
+	protected GameTest()
+	{
+		UnityHost.Reset();
+		PhotonNetwork.Disconnect();
+		Server.Start();
+		Program.Start(Server.Url, _dataPath);
+	}
+
+	public void Dispose()
+	{
+		UnityHost.Reset();
+		PhotonNetwork.Disconnect();
+		Server.Dispose();
+		try { Directory.Delete(_dataPath, true); } catch (IOException) { }
+	}
+
+	// Runs frames until done() holds; fails after the given game seconds.
+	protected void RunUntil(Func<bool> done, float seconds = 30f)
+	{
+		Assert.True(UnityHost.RunUntil(done, (int)(seconds / UnityHost.FrameDeltaTime)), "timed out");
+	}
+
+	protected void Run(float seconds) => UnityHost.Run((int)(seconds / UnityHost.FrameDeltaTime));
+
+	protected void Press(string button) => RunUntil(() => Program.Press(button), 10f);
+
+	// A returning player on this device: boots from PreLoadScene into MainMenuScene with the server's user.
+	protected void BootToMainMenu()
+	{
+		PlayerPrefs.SetString("MongoId", SolvaraAES.Instance.Encrypt(MongoId));
+		Application.LoadLevel("PreLoadScene");
+		Press("ConfirmBtn");
+		RunUntil(() => Application.loadedLevelName == "MainMenuScene");
+		Run(2f);
+	}
+
+	// The decrypted data of the last request that reached this endpoint.
+	protected JObject LastRequest(string endpoint)
+	{
+		lock (Server.Requests)
+		{
+			var request = Server.Requests.LastOrDefault(r => r.path == endpoint);
+			Assert.True(request.path != null, endpoint + " was not called");
+			return JObject.Parse(request.data);
+		}
+	}
+}
