@@ -11,7 +11,7 @@ namespace UnityEngine
 	{
 		public static bool isPlaying => true;
 		public static bool isEditor => false;
-		public static RuntimePlatform platform => RuntimePlatform.LinuxPlayer;
+		public static RuntimePlatform platform => RuntimePlatform.Android;
 		public static int targetFrameRate { get; set; } = -1;
 		public static NetworkReachability internetReachability => NetworkReachability.ReachableViaLocalAreaNetwork;
 		public static int loadedLevel { get; internal set; }

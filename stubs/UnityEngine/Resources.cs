@@ -1,6 +1,7 @@
 // Stand-in for Unity's UnityEngine.Resources and AssetBundle (engine not rebuilt). There are no built assets:
 // a text asset is read from a Resources/ folder under src/, anything else loads as a blank placeholder
-// (UnityHost.LoadPlaceholder), the same object each time it is asked for.
+// (UnityHost.LoadPlaceholder), the same object each time it is asked for. A ScriptableObject asset made in the
+// editor ships as Resources/<path>.asset: JSON naming its script ("m_Script") beside its serialized fields.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -55,15 +56,15 @@ namespace UnityEngine
 			if (placeholders.TryGetValue((path, type), out Object cached) && !cached.destroyed) return cached;
 			string name = path.Substring(path.LastIndexOf('/') + 1);
 			Type named = AssetType(name);
-			Object result = null;
-			if (type == typeof(TextAsset) || (type == typeof(Object) && named == null))
+			Object result = type == typeof(TextAsset) ? null : ReadScriptableAsset(path, type);
+			if (result == null && (type == typeof(TextAsset) || (type == typeof(Object) && named == null)))
 				result = ReadTextAsset(path, name);
 			if (result == null && type != typeof(TextAsset))
 			{
 				if (named != null && typeof(ScriptableObject).IsAssignableFrom(named) && type.IsAssignableFrom(named))
-					result = ScriptableObject.CreateInstance(named);
+					result = Prefabs(ScriptableObject.CreateInstance(named));
 				else if (typeof(ScriptableObject).IsAssignableFrom(type) && !type.IsAbstract)
-					result = ScriptableObject.CreateInstance(type);
+					result = Prefabs(ScriptableObject.CreateInstance(type));
 				else if (type == typeof(Object) || type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type))
 				{
 					var go = new GameObject(name) { asset = true };
@@ -98,7 +99,41 @@ namespace UnityEngine
 			return assetTypes[name] = found;
 		}
 
+		// Resources/<path>.asset: a new instance of the "m_Script" type, its fields read from the JSON as Unity's do.
+		static Object ReadScriptableAsset(string path, Type type)
+		{
+			string file = ResourceFile(path, ".asset");
+			if (file == null) return null;
+			using var doc = System.Text.Json.JsonDocument.Parse(File.ReadAllText(file));
+			Type t = AssetType(doc.RootElement.GetProperty("m_Script").GetString());
+			if (t == null || !type.IsAssignableFrom(t)) return null;
+			var asset = ScriptableObject.CreateInstance(t);
+			var options = new System.Text.Json.JsonSerializerOptions { IncludeFields = true };
+			options.Converters.Add(new System.Text.Json.Serialization.JsonStringEnumConverter());
+			foreach (var p in doc.RootElement.EnumerateObject())
+			{
+				FieldInfo f = t.GetField(p.Name, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance);
+				if (f != null) f.SetValue(asset, System.Text.Json.JsonSerializer.Deserialize(p.Value, f.FieldType, options));
+			}
+			return asset;
+		}
+
+		// A placeholder asset's prefab references (a skill's projectile...): the placeholder prefab of the field's type.
+		static Object Prefabs(Object asset)
+		{
+			foreach (FieldInfo f in DataFields(asset.GetType()))
+				if (f.GetValue(asset) == null && Blankable(f.FieldType))
+					f.SetValue(asset, LoadPlaceholder(f.FieldType == typeof(GameObject) ? f.Name : f.FieldType.Name, f.FieldType));
+			return asset;
+		}
+
 		static TextAsset ReadTextAsset(string path, string name)
+		{
+			string file = ResourceFile(path, ".txt", ".json", ".bytes", ".csv");
+			return file == null ? null : new TextAsset { bytes = File.ReadAllBytes(file), name = name };
+		}
+
+		static string ResourceFile(string path, params string[] extensions)
 		{
 			if (resourceFolders == null)
 			{
@@ -108,10 +143,10 @@ namespace UnityEngine
 					resourceFolders.AddRange(Directory.GetDirectories(src, "Resources", SearchOption.AllDirectories));
 			}
 			foreach (string folder in resourceFolders)
-				foreach (string ext in new[] { ".txt", ".json", ".bytes", ".csv" })
+				foreach (string ext in extensions)
 				{
 					string file = Path.Combine(folder, path + ext);
-					if (File.Exists(file)) return new TextAsset { bytes = File.ReadAllBytes(file), name = name };
+					if (File.Exists(file)) return file;
 				}
 			return null;
 		}

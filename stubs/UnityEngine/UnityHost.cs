@@ -22,6 +22,7 @@ namespace UnityEngine
 
 		static readonly Dictionary<string, (int index, Action build)> scenes = new Dictionary<string, (int, Action)>();
 		static string pendingLevel;
+		static bool buildingScene;
 		static readonly List<(string level, AsyncOperation op)> pendingAsync = new List<(string, AsyncOperation)>();
 
 		public static float FrameDeltaTime = 0.02f;
@@ -198,7 +199,7 @@ namespace UnityEngine
 		// a deactivated object's coroutines stop.
 		internal static void Refresh(MonoBehaviour mb)
 		{
-			if (mb.destroyed || mb.go == null) return;
+			if (buildingScene || mb.destroyed || mb.go == null) return;
 			bool active = mb.go.Live && mb.go.activeInHierarchy;
 			if (active && !mb.awoken)
 			{
@@ -289,6 +290,8 @@ namespace UnityEngine
 
 		static void LoadLevelNow(string name)
 		{
+			foreach (string registered in scenes.Keys) // Unity matches a scene name without regard to case
+				if (string.Equals(registered, name, StringComparison.OrdinalIgnoreCase)) name = registered;
 			foreach (GameObject go in objects.ToArray())
 				if (go.transform.parentValue == null && !go.keep && !go.asset) DestroyNow(go);
 			Application.loadedLevelName = name;
@@ -296,7 +299,10 @@ namespace UnityEngine
 			if (scenes.TryGetValue(name, out var scene))
 			{
 				Application.loadedLevel = scene.index;
-				scene.build?.Invoke();
+				buildingScene = true; // a scene's objects all exist before the first of them wakes, as in Unity
+				try { scene.build?.Invoke(); } finally { buildingScene = false; }
+				foreach (GameObject go in objects.ToArray())
+					if (go.transform.parentValue == null && !go.asset) RefreshTree(go);
 			}
 			else Debug.LogError("Level '" + name + "' couldn't be loaded: no scene of that name is registered with UnityHost.");
 		}

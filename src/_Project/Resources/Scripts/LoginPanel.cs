@@ -243,7 +243,7 @@ public class LoginPanel : NonStackablePanel<LoginPanel> {
 	private bool BSNameCheckValid(){
 		bool isValid = true;
 
-		string patern = @"^[a-zA-Z0-9.\-\_]+$";
+		string patern = @"^[a-zA-Z0-9.\-_]+$";
 		if(!System.Text.RegularExpressions.Regex.IsMatch(NameInput.Text, patern) && GameGlobals.Region == ReleaseRegion.Thailand){
 			SolvaraMonoSingletonPanel<DialogPanel>.Instance.AnimateIn();
 			switch(SolvaraMonoSingleton<PersistentDataController>.Instance.User.PreferredLanguage){

@@ -137,7 +137,7 @@ public class ChangeNamePanel : NonStackablePanel<ChangeNamePanel>
 	{
 		bool result = true;
 
-		string match = "^[a-zA-Z0-9.\\-\\_]+$";
+		string match = "^[a-zA-Z0-9.\\-_]+$";
 
 		if (!Regex.IsMatch(NameInput.Text, match) && GameGlobals.Region == ReleaseRegion.Calsaria)
 		{

@@ -1,0 +1,99 @@
+using System.Linq;
+using Newtonsoft.Json.Linq;
+using UnityEngine;
+using Xunit;
+
+public class AdventurePanelTests : MenuTest
+{
+	static AdventurePanelStageScrollItem[] StageItems() =>
+		AdventurePanel.Instance.StageQuickScroll.ScrollListItemInstances.Cast<AdventurePanelStageScrollItem>().ToArray();
+
+	// The chapter node's reaction: the panel opens on the chapter's stages.
+	static void OpenChapter(int worldId, int chapterId)
+	{
+		var world = PersistentDataController.Instance.Worlds.First(w => w.Id == worldId);
+		var panel = PreparedAdventurePanel();
+		panel.SelectedWorld = world;
+		panel.SelectedChapter = world.Chapters.FirstOrDefault(c => c.Id == chapterId);
+		panel.AnimateIn();
+	}
+
+	[Fact]
+	public void StageListShowsTheChaptersStagesAndStartOpensTheHelperChoice()
+	{
+		BootToMainMenu();
+		CloseBootPopups();
+		OpenChapter(1, 1);
+
+		var items = StageItems();
+		Assert.Equal(AdventurePanel.SelectionStateEnum.Stage, AdventurePanel.Instance.SelectionState);
+		Assert.Equal(new[] { "Stage 1-1", "Stage 1-2", "Stage 1-3" }, items.Take(3).Select(i => Field<TMPro.TextMeshPro>(i, "_levelText").text));
+		Assert.Equal("Deep Woods", Field<TMPro.TextMeshPro>(items[1], "_title").text);
+		Assert.Equal("3", Field<TMPro.TextMeshPro>(items[1], "_staminaTextMesh").text);
+		Assert.True(Field<GameObject>(items[1], "_stageClearedGO").activeSelf);
+		Assert.False(items[3].gameObject.activeSelf);
+
+		ScrollTemplate<FriendListPanelScrollItem>(Field<tk2dUIQuickScrollableArea>(FriendListPanel.Instance, "_quickScrollArea"));
+		items[1].StartSPBtn.SimulateClick();
+		Run(1f);
+		Assert.Equal("1-1-2", AdventurePanel.Instance.SelectedStage.Id);
+		Assert.Equal(PreBattlePanel.State.SelectingSPTeam, PreBattlePanel.Instance.PanelState);
+		Assert.Equal("1-1-2", PreBattlePanel.Instance.StageData.Id);
+		Assert.True(FriendListPanel.Instance.IsShowing);
+		Assert.Equal(FriendListPanel.DisplayTypeEnum.SelectFriendForBattle, FriendListPanel.Instance.Mode);
+	}
+
+	[Fact]
+	public void AFullUnitBoxStopsTheStart()
+	{
+		var user = ServerUser();
+		user["Currencies"]["BoxSpace"] = 2; // 3 units
+		Server.SetAnswer("dataUser", user.ToString());
+		BootToMainMenu();
+		CloseBootPopups();
+		OpenChapter(1, 1);
+
+		StageItems()[0].StartSPBtn.SimulateClick();
+		Run(1f);
+		Assert.Equal("Inventory full", DialogPanel.Instance.Title.text);
+		Assert.Null(AdventurePanel.Instance.SelectedStage);
+		Assert.False(FriendListPanel.Instance.IsShowing);
+	}
+
+	[Fact]
+	public void ATimedEventThatRanOutIsReopenedForGems()
+	{
+		var worlds = JObject.Parse(System.IO.File.ReadAllText(System.IO.Path.Combine(System.AppContext.BaseDirectory, "data", "dataWorlds.json")));
+		var chapter = (JObject)worlds["Worlds"][0]["Chapters"][0].DeepClone();
+		chapter["_id"] = 5;
+		chapter["Name"] = "Daily Trial";
+		chapter["CycleType"] = "Daily";
+		chapter["DeactivateTimeOffset"] = 86400;
+		chapter["LimitedDuration"] = 1800;
+		chapter["LimitedDurationResetCost"] = 10;
+		((JArray)worlds["Worlds"]).Add(new JObject { ["Name"] = "Events", ["_id"] = 0, ["Type"] = "Event", ["Chapters"] = new JArray(chapter) });
+		Server.SetAnswer("dataWorlds", worlds.ToString());
+		var user = ServerUser();
+		user["LimitedDurationChapterStartTime"] = new JObject { ["0-5"] = 1699990000 }; // started today, 30 min are over
+		Server.SetAnswer("dataUser", user.ToString());
+		Server.SetAnswer("resetChapterLimitedDuration", "{\"GemsLeft\": 90, \"LimitedDurationChapterStartTime\": {}}");
+		BootToMainMenu();
+		CloseBootPopups();
+		OpenChapter(0, -1);
+
+		var item = (AdventurePanelChapterScrollItem)AdventurePanel.Instance.ChapterQuickScroll.ScrollListItemInstances[0];
+		Assert.Equal("EVENTS", Field<TMPro.TextMeshPro>(AdventurePanel.Instance, "_titleTextMesh").text);
+		Assert.Equal("Time Over!", Field<TMPro.TextMeshPro>(item, "_endingTimeTextMesh").text);
+		item.Btn.SimulateClick();
+		Run(1f);
+		Assert.StartsWith("This stage is closed. Would you like to unlock it for 30 mins", DialogPanel.Instance.DialogBoxText.text);
+
+		DialogPanel.Instance.OkBtn.SimulateClick();
+		RunUntil(() => DialogPanel.Instance.IsShowing && DialogPanel.Instance.Title.text == "Duration reset!");
+		var request = LastRequest("/resetChapterLimitedDuration.php");
+		Assert.Equal(0, (int)request["worldId"]);
+		Assert.Equal(5, (int)request["chapterId"]);
+		Assert.Equal(90, PersistentDataController.Instance.User.Currencies.Gems);
+		Assert.Empty(PersistentDataController.Instance.User.LimitedDurationChapterStartTime);
+	}
+}

@@ -1,0 +1,63 @@
+using UnityEngine;
+using Xunit;
+
+public class LoadingScreenTests : MenuTest
+{
+	[Fact]
+	public void TipsOverlayShowsAWebTipAndLoadsTheSceneOnlyWhenAllowedAndTapped()
+	{
+		BootToMainMenu();
+		CloseBootPopups();
+		var overlay = SceneTransitionTipsOverlay.Instance;
+		var tips = Field<GameObject[]>(overlay, "_tipPrefabs");
+		for (int i = 0; i < tips.Length; i++)
+			tips[i] = (GameObject)Resources.Load("SceneTransitionCustomFromWeb");
+		var continueBtn = Field<tk2dUIItem>(overlay, "_continueBtn");
+		continueBtn.gameObject.AddComponent<BoxCollider>().size = new Vector3(1e6f, 1e6f, 1f);
+		var oldMap = AdventureMap.Instance;
+
+		overlay.AllowSceneChange = false; // as LeaveGame does, until the result is sent
+		overlay.SceneToLoad = "MainMenuScene";
+		overlay.AnimateIn();
+		Run(3f);
+		Assert.StartsWith("Loading", Field<TMPro.TextMeshPro>(overlay, "_indicatorText").text);
+		Assert.Contains(Server.Requests, r => r.path == "/screenTransitionTip.php");
+		Assert.True(overlay.GetComponentInChildren<SceneTransitionCustomFromWeb>().WebTextureRenderer.enabled);
+
+		overlay.AllowSceneChange = true;
+		Run(4f);
+		Assert.True(Field<TMPro.TextMeshPro>(overlay, "_readyText").gameObject.activeSelf);
+		Assert.Equal("Tap to Continue", Field<TMPro.TextMeshPro>(overlay, "_indicatorText").text);
+		Assert.True(oldMap != null); // the scene waits for the tap
+
+		UnityHost.SetMouse(Vector3.zero, true);
+		Run(0.1f);
+		UnityHost.SetMouse(Vector3.zero, false);
+		RunUntil(() => oldMap == null, 5f);
+		Assert.Equal("MainMenuScene", Application.loadedLevelName);
+	}
+
+	[Fact]
+	public void AFailedCallShowsTheSpinnerThenARetryDialogThatSendsAgain()
+	{
+		var user = ServerUser();
+		user["BattleTower"]["Season"] = 19000;
+		Server.SetAnswer("dataUser", user.ToString());
+		BootWithMap();
+		CloseBootPopups();
+		Server.SetAnswer("battleTowerCurStageGet", "not json"); // the server fails (HTTP 500)
+
+		Node(AdvMapNodeType.BattleTowerEnterPortal).UIItem.SimulateClick();
+		RunUntil(() => LoadSpinnerDialogPanel.Reference != null && LoadSpinnerDialogPanel.Instance.IsShowing);
+		RunUntil(() => DialogPanel.Reference != null && DialogPanel.Instance.IsShowing);
+		Assert.Equal("Connection Error", DialogPanel.Instance.Title.text);
+		Assert.False(LoadSpinnerDialogPanel.Instance.IsShowing);
+		Assert.Equal(19000, PersistentDataController.Instance.User.BattleTower.Season);
+
+		Server.SetAnswer("battleTowerCurStageGet", System.IO.File.ReadAllText(System.IO.Path.Combine(System.AppContext.BaseDirectory, "data", "battleTowerCurStageGet.json")));
+		DialogPanel.Instance.OkBtn.SimulateClick();
+		RunUntil(() => PersistentDataController.Instance.User.BattleTower.Season == 19675);
+		Assert.Equal(2, Server.Requests.FindAll(r => r.path == "/battleTowerCurStageGet.php").Count);
+		Assert.False(DialogPanel.Instance.IsShowing);
+	}
+}

@@ -1,0 +1,79 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using Object = UnityEngine.Object;
+
+// What the multiplayer tests share: the main menu reached as a returning player (optionally one of a higher level,
+// answered by the server), the list items of the panels' scenes, and what the dialog and the server saw.
+public abstract class PvpTest : GameTest
+{
+	protected static PanelBase Shown => NonStackablePanelCurrentDisplay.CurrentDisplayedPanel;
+
+	protected static string DialogText => DialogPanel.Instance.DialogBoxText.text;
+
+	protected static UserData User => PersistentDataController.Instance.User;
+
+	// Boots into the main menu (the server's user with this much exp, if given) and closes the login calendar.
+	protected void Boot(int exp = 0)
+	{
+		if (exp > 0)
+			Server.SetAnswer("dataUser", File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "data", "dataUser.json"))
+				.Replace("\"Exp\": 300,", "\"Exp\": " + exp + ","));
+		BootToMainMenu();
+		RunUntil(() => Shown is CalendarPanel);
+		Shown.BackBtn.SimulateClick();
+		RunUntil(() => Shown == null);
+	}
+
+	protected static T Field<T>(object target, string name) =>
+		(T)target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(target);
+
+	// A list gets the scroll item prefab its scene holds, before its panel is shown.
+	protected static void Template<T>(tk2dUIQuickScrollableArea quick) where T : SolvaraMonoBehaviour
+	{
+		var item = ((GameObject)Object.Instantiate(Resources.Load(typeof(T).Name))).GetComponent<T>();
+		item.transform.parent = quick.transform;
+		quick.ScrollItemTemplate = item;
+		if (quick.ScrollableArea == null) // deeper than the panel placeholder's blanks reach
+			quick.ScrollableArea = new GameObject("ScrollableArea").AddComponent<tk2dUIScrollableArea>();
+	}
+
+	// Waits for the loading screen's "Tap to Continue" and taps it, then for the scene it loads.
+	protected void TapToContinue(string scene)
+	{
+		var btn = Field<tk2dUIItem>(SceneTransitionTipsOverlay.Instance, "_continueBtn");
+		if (btn.GetComponent<Collider>() == null) btn.gameObject.AddComponent<BoxCollider>().size = new Vector3(10000, 10000, 1);
+		RunUntil(() => Field<TMPro.TextMeshPro>(SceneTransitionTipsOverlay.Instance, "_readyText").gameObject.activeSelf);
+		UnityHost.SetMouse(btn.transform.position, true);
+		Run(0.1f);
+		UnityHost.SetMouse(btn.transform.position, false);
+		RunUntil(() => Application.loadedLevelName == scene);
+	}
+
+	// What the map's tower stage node does: the stage summary from the server, then the panel on that stage.
+	protected void OpenBattleTower(int stage = 1)
+	{
+		Template<UnitsSelectionGridScrollItemRow>(Field<UnitsSelectionGrid>(BattleTowerPanel.Instance.InventoryTab, "_unitsSelectionGrid").QuickScrollArea);
+		BattleTowerService.Instance.GetCurStageSummary(true, ok => {
+			BattleTowerPanel.Instance.StageNumToDisplay = stage;
+			BattleTowerPanel.Instance.AnimateIn(0f);
+			BattleTowerPanel.Instance.HandleSetTab(BattleTowerPanel.Tabs.Stage);
+		});
+		RunUntil(() => BattleTowerPanel.Instance.IsShowing);
+	}
+
+	// The stage tab's team slot, then the unit at this place of the inventory tab's grid (0 = remove).
+	protected static void PickTowerUnit(int slot, int gridIdx)
+	{
+		BattleTowerPanel.Instance.StageTab.UnitIcons[slot].Btn.SimulateClick();
+		var grid = Field<UnitsSelectionGrid>(BattleTowerPanel.Instance.InventoryTab, "_unitsSelectionGrid");
+		((UnitsSelectionGridScrollItemRow)grid.QuickScrollArea.ScrollListItemInstances[gridIdx / 5]).UnitIcons[gridIdx % 5].UIItem.SimulateClick();
+	}
+
+	protected int Count(string endpoint)
+	{
+		lock (Server.Requests) return Server.Requests.Count(r => r.path == endpoint);
+	}
+}
