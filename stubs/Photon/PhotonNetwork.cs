@@ -1,7 +1,7 @@
 // Stand-in for Photon PUN 1.x's PhotonNetwork, Room, RoomOptions, TypedLobby and their enums (the Photon cloud is
 // not rebuilt): a room on this machine alone, as PUN's offline mode. Connecting reaches the lobby at once; creating a
 // room puts the local player in it as master client; rooms made by this process can be joined by name. Leaving a room
-// closes it (it is empty then); a room lost through Disconnect stays, so that a rejoin by name finds it.
+// or disconnecting closes it (it is empty then), as the server closes an empty room.
 using System;
 using System.Collections.Generic;
 using ExitGames.Client.Photon;
@@ -131,7 +131,7 @@ public static class PhotonNetwork
 		networkingPeer.insideLobby = false;
 		if (room != null)
 		{
-			room.playerCount--;
+			rooms.Remove(room.name);
 			room = null;
 			SendMonoMessage("OnLeftRoom");
 		}

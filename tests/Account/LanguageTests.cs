@@ -1,0 +1,25 @@
+using UnityEngine;
+using Xunit;
+
+public class LanguageTests : AccountTest
+{
+	[Fact]
+	public void ChoosingThaiPullsItsLanguagePackAndReloadsTheGame()
+	{
+		BootToMainMenu();
+		Server.SetAnswer("dataLanguage", "{\"CurrentLanguage\": \"Thai\", \"Version\": 3, \"Dictionary\": {\"Ok\": \"ตกลง\"}}");
+		Press("SettingsBtn");
+		Press("_languageBtn");
+		RunUntil(() => SolvaraMonoSingletonPanel<LanguagePanel>.Instance.IsShowing);
+		SolvaraMonoSingletonPanel<LanguagePanel>.Instance.LanguageBtnGrp.SelectedIndex = 3; // the Thai toggle
+		Press("ConfirmBtn");
+		RunUntil(() => Application.loadedLevelName == "PreLoadScene");
+
+		var pull = LastRequest("/dataLanguage.php");
+		Assert.Equal("includeThaiTranslation.php", pull["dataPHP"].ToString());
+		Assert.Equal(0, (int)pull["dataVersion"]);
+		Assert.Equal(Language.Thai, User.PreferredLanguage);
+		Assert.Equal(Language.Thai, PersistentDataController.Instance.LanguagePack.CurrentLanguage);
+		Assert.Equal("ตกลง", PersistentDataController.Instance.LanguagePack.Translate("Ok"));
+	}
+}

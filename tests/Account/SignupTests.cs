@@ -1,0 +1,28 @@
+using UnityEngine;
+using Xunit;
+
+public class SignupTests : AccountTest
+{
+	[Fact]
+	public void PickingAStarterAndPlayingAsGuestCreatesTheAccount()
+	{
+		Application.LoadLevel("PreLoadScene");
+		RunUntil(() => PersistentDataController.Instance.IsInitialised);
+		PersistentDataController.Instance.UserPref.WentThroughDemoGame = true; // this device has played the demo battle
+		Press("ConfirmBtn");
+		Press("_unitSelectionBtns1");
+		Press("_okBtn");
+		RunUntil(() => SolvaraMonoSingletonPanel<LoginPanel>.Instance.IsShowing);
+		SolvaraMonoSingletonPanel<LoginPanel>.Instance.NameInput.Text = "Bobby";
+		Press("GuestLoginBtn");
+		RunUntil(() => Application.loadedLevelName == "MainMenuScene");
+
+		var signup = LastRequest("/accountNew.php");
+		Assert.Equal("Bobby", signup["name"].ToString());
+		Assert.Equal(5, (int)signup["unit"]);
+		Assert.Equal("0", signup["fbId"].ToString());
+		Assert.Equal(MongoId, User.MongoId);
+		Assert.Equal(MongoId, SolvaraAES.Instance.Decrypt(PlayerPrefs.GetString("MongoId")));
+		Assert.Equal(MongoId, LastRequest("/dataUser.php")["user"].ToString());
+	}
+}
