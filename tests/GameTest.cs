@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
 using Xunit;
@@ -21,6 +22,10 @@ public abstract class GameTest : IDisposable
 	{
 		UnityHost.Reset();
 		PhotonNetwork.Disconnect();
+		// Each test is a new app launch: the game's statics start as a new process has them.
+		typeof(MaintenanceService).GetField("_runOnce", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+		CoreGameManager.Setup = new CoreGameSetup();
+		MainMenuManager.ACTION_ON_LOADSCENE = null;
 		Server.Start();
 		Program.Start(Server.Url, _dataPath);
 	}

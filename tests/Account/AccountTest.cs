@@ -8,14 +8,6 @@ using UnityEngine;
 // What the account tests share: a new player's first launch, and what the dialog and the server saw.
 public abstract class AccountTest : GameTest
 {
-	// Each test is a new app launch: the game statics the account jobs read start as a new process has them
-	// (MaintenanceService subscribes to WWWUtility.OnMaintainence once a process; the demo fills only part of Setup).
-	protected AccountTest()
-	{
-		typeof(MaintenanceService).GetField("_runOnce", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
-		CoreGameManager.Setup = new CoreGameSetup();
-	}
-
 	protected static UserData User => PersistentDataController.Instance.User;
 
 	protected static DialogPanel Dialog => SolvaraMonoSingletonPanel<DialogPanel>.Instance;

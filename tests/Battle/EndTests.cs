@@ -1,0 +1,83 @@
+using System.Linq;
+using Newtonsoft.Json.Linq;
+using UnityEngine;
+using Xunit;
+
+public class EndTests : BattleTest
+{
+	// One wave of one creep that a strike kills.
+	static JObject OneCreepStage()
+	{
+		var stage = NearStage();
+		var waves = (JArray)stage["StageData"]["CreepWaves"];
+		waves.RemoveAt(1);
+		((JArray)waves[0]["Creeps"]).RemoveAt(1);
+		waves[0]["Creeps"][0]["HP"] = -250;
+		return stage;
+	}
+
+	// A creep beside the third unit that jabs the team dead on the creeps' first turn (7 jabs of 160, each
+	// small enough to pass the unit's ToughPS).
+	static JObject DeadlyStage()
+	{
+		var stage = StageAnswer();
+		var creep = stage["StageData"]["CreepWaves"][0]["Creeps"][0];
+		creep["X"] = 810;
+		creep["Y"] = 700;
+		creep["Atk"] = 60;
+		creep["FS"][0]["Cd"] = 1;
+		return stage;
+	}
+
+	[Fact]
+	public void VictoryUploadsTheResultAndShowsTheStageEnd()
+	{
+		StartStage(OneCreepStage());
+		Shoot(Game.CreepUnits[0].transform.position);
+		RunUntil(() => StageEndPanel.Instance.IsShowing);
+
+		var request = LastRequest("/stageComplete.php");
+		Assert.Equal("1-1-1", request["stage"].ToString());
+		Assert.Equal("5f0a0000000000000000c001", request["gameId"].ToString());
+		Assert.True(Field<GameObject>(StageEndPanel.Instance, "_victoryTitleGO").activeSelf);
+		Assert.False(Field<tk2dUIItem>(StageEndPanel.Instance, "_reviveBtn").gameObject.activeSelf);
+	}
+
+	[Fact]
+	public void DefeatOffersARevivePaidWithGems()
+	{
+		StartStage(DeadlyStage());
+		Shoot(new Vector2(270, 0), 150f);
+		RunUntil(() => StageEndPanel.Instance.IsShowing);
+		Assert.Equal(0, Game.Team1CurHP);
+		Assert.True(Field<GameObject>(StageEndPanel.Instance, "_defeatTitleGO").activeSelf);
+
+		Press("_reviveBtn");
+		RunUntil(() => Game.Team1CurHP > 0);
+
+		Assert.Equal(Game.Team1MaxHP, Game.Team1CurHP);
+		Assert.Equal(90, User.Currencies.Gems);
+		Assert.Equal(1, CoreGameManager.Setup.ReviveCount.Value);
+		Assert.Equal("5f0a0000000000000000c001", LastRequest("/stageRevive.php")["gameId"].ToString());
+		Assert.False(StageEndPanel.Instance.IsShowing);
+	}
+
+	[Fact]
+	public void QuittingFromTheMenuReportsAnIncompleteGame()
+	{
+		StartStage();
+		Press("MenuBtn");
+		Run(0.5f);
+		Assert.Equal("Wave 1/2", Field<TMPro.TextMeshPro>(CoreGameMenuPanel.Instance, "_waveTextMesh").text);
+
+		Press("_quitBtn");
+		Run(0.5f);
+		Assert.Equal("You will lose all of the coins and units captured. Are you sure?", DialogText);
+		Press("OkBtn");
+		TapContinue();
+		RunUntil(() => Application.loadedLevelName == "MainMenuScene");
+
+		Assert.Equal("1-1-1", LastRequest("/stageQuit.php")["stageId"].ToString());
+		Assert.Null(PersistentDataController.Instance.SaveGame);
+	}
+}

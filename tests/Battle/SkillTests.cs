@@ -1,0 +1,76 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+public class SkillTests : BattleTest
+{
+	// A unit's icon shows its special skill; it can be activated once its cooldown has run down, and then
+	// cools down again.
+	[Fact]
+	public void ASpecialSkillIsActivatedFromItsIconOnceCooledDown()
+	{
+		StartStage(NearStage());
+		var icons = CoreGameBtmPanel.Instance.UnitIcons;
+		icons[0].UIItem.SimulateClick();
+		Run(0.5f);
+		Assert.EndsWith("(Ready in 1 Turns)", DialogText);
+		Assert.False(DialogPanel.Instance.OkBtn.gameObject.activeSelf);
+		Press("CancelBtn");
+
+		Shoot(Game.CreepUnits[0].transform.position);
+		WaitForPlayerTurn(1);
+		var unit = Game.CurActivePlayerUnit;
+		Assert.Equal(0, unit.SpecialSkillTurnsBeforeUsable);
+		icons[1].UIItem.SimulateClick();
+		Run(0.5f);
+		Press("OkBtn");
+		RunUntil(() => unit.SSSkillBase.IsActive);
+
+		Assert.Equal(unit.SSSkillBase.Cooldown, unit.SpecialSkillTurnsBeforeUsable);
+		Assert.Equal(1, User.Records.ClientUpdated.ActiveSkillActivations);
+	}
+
+	// The striking unit bumps a teammate, whose friendship skill fires.
+	[Fact]
+	public void HittingATeammateFiresItsFriendshipSkill()
+	{
+		StartStage(NearStage());
+		Shoot(Game.Team1PlayerUnits[1].transform.position);
+		WaitForPlayerTurn(1);
+
+		Assert.Equal(1, User.Records.ClientUpdated.OneStageMostFriendsActivated);
+	}
+
+	// ToughPS (each stock unit's passive) hooks BeforeTakingDamage: a friendship-skill hit above half the unit's HP is
+	// cut away, a strike is not.
+	[Fact]
+	public void ToughPassiveCutsBigSkillHitsOnly()
+	{
+		StartStage();
+		var unit = Game.Team1PlayerUnits[1];
+		var creep = Game.CreepUnits[0];
+
+		creep.DealDamageToTargetInDmgObj(creep.CreateDamageObj(unit, unit.transform.position, 200, DamageType.FS));
+		Assert.Equal(990, Game.Team1CurHP);
+		creep.DealDamageToTargetInDmgObj(creep.CreateDamageObj(unit, unit.transform.position, 100, DamageType.FS));
+		Assert.Equal(840, Game.Team1CurHP);
+		creep.DealDamageToTargetInDmgObj(creep.CreateDamageObj(unit, unit.transform.position, 200, DamageType.Strike));
+		Assert.Equal(540, Game.Team1CurHP);
+	}
+
+	// A turn-limited ATK boost (as BoostSS casts it) raises the unit's ATK and runs out at the end of its turn.
+	[Fact]
+	public void AStatusRunsOutWithItsTurns()
+	{
+		StartStage(NearStage());
+		var unit = Game.CurActivePlayerUnit;
+		ModifierTypeHelper.SetStatusOnTarget(unit, ModifierTypeEnum.ATK, unit, "BoostSS", 0.5f, 1);
+		Assert.Equal(165, unit.TotGongJi);
+
+		Shoot(Game.CreepUnits[0].transform.position);
+		WaitForPlayerTurn(1);
+
+		Assert.Equal(110, unit.TotGongJi);
+		Assert.Empty(unit.StatusControl.Statuses);
+	}
+}
