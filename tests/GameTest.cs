@@ -58,6 +58,51 @@ public abstract class GameTest : IDisposable
 		Run(2f);
 	}
 
+	// Boots into the main menu and closes the login calendar that the boot shows, with its back button.
+	protected void BootAndCloseCalendar()
+	{
+		BootToMainMenu();
+		RunUntil(() => Shown is CalendarPanel);
+		Shown.BackBtn.SimulateClick();
+		RunUntil(() => Shown == null);
+	}
+
+	protected static UserData User => PersistentDataController.Instance.User;
+
+	protected static PanelBase Shown => NonStackablePanelCurrentDisplay.CurrentDisplayedPanel;
+
+	protected static string DialogText => SolvaraMonoSingletonPanel<DialogPanel>.Instance.DialogBoxText.text;
+
+	protected static T Field<T>(object target, string name) =>
+		(T)target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(target);
+
+	// A list gets the scroll item prefab its panel's scene holds, under the list, before the panel is shown.
+	protected static T Template<T>(tk2dUIQuickScrollableArea quick) where T : SolvaraMonoBehaviour
+	{
+		var item = ((GameObject)UnityEngine.Object.Instantiate(Resources.Load(typeof(T).Name))).GetComponent<T>();
+		item.transform.parent = quick.transform;
+		quick.ScrollItemTemplate = item;
+		if (quick.ScrollableArea == null) // deeper than the panel placeholder's blanks reach
+			quick.ScrollableArea = new GameObject("ScrollableArea").AddComponent<tk2dUIScrollableArea>();
+		return item;
+	}
+
+	// The server stand-in's own answer for an endpoint (its data file), and that answer changed for this test.
+	protected static JObject Data(string endpoint) =>
+		JObject.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "data", endpoint + ".json")));
+
+	protected void ChangeAnswer(string endpoint, Action<JObject> change)
+	{
+		var json = Data(endpoint);
+		change(json);
+		Server.SetAnswer(endpoint, json.ToString());
+	}
+
+	protected int Count(string endpoint)
+	{
+		lock (Server.Requests) return Server.Requests.Count(r => r.path == endpoint);
+	}
+
 	// The decrypted data of the last request that reached this endpoint.
 	protected JObject LastRequest(string endpoint)
 	{

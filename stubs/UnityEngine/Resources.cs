@@ -157,7 +157,13 @@ namespace UnityEngine
 			foreach (FieldInfo f in DataFields(c.GetType()))
 			{
 				Type t = f.FieldType;
-				if (t.IsArray && Blankable(t.GetElementType()))
+				if (t.IsArray && BlankAsset(t.GetElementType()) && !(f.GetValue(c) is Array { Length: > 0 }))
+				{
+					Array arr = Array.CreateInstance(t.GetElementType(), 5);
+					for (int i = 0; i < 5; i++) arr.SetValue(LoadPlaceholder(f.Name + i, t.GetElementType()), i);
+					f.SetValue(c, arr);
+				}
+				else if (t.IsArray && Blankable(t.GetElementType()))
 				{
 					if (f.GetValue(c) is Array a && a.Length > 0) continue;
 					Array arr = Array.CreateInstance(t.GetElementType(), 5);
@@ -174,6 +180,10 @@ namespace UnityEngine
 				else if (Blankable(t) && f.GetValue(c) == null) f.SetValue(c, Blank(c, f.Name, t, depth));
 			}
 		}
+
+		// Art a prefab holds in arrays (sounds, sprites...): blank assets.
+		static bool BlankAsset(Type t) => typeof(Object).IsAssignableFrom(t) && !typeof(Component).IsAssignableFrom(t)
+			&& t != typeof(GameObject) && t != typeof(Object) && !t.IsAbstract && !typeof(ScriptableObject).IsAssignableFrom(t);
 
 		static bool Blankable(Type t) => t == typeof(GameObject) || t == typeof(Transform)
 			|| (typeof(Component).IsAssignableFrom(t) && !t.IsAbstract && t != typeof(Component) && t != typeof(MonoBehaviour) && t != typeof(Behaviour));

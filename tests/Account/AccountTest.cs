@@ -8,8 +8,6 @@ using UnityEngine;
 // What the account tests share: a new player's first launch, and what the dialog and the server saw.
 public abstract class AccountTest : GameTest
 {
-	protected static UserData User => PersistentDataController.Instance.User;
-
 	protected static DialogPanel Dialog => SolvaraMonoSingletonPanel<DialogPanel>.Instance;
 
 	// A fresh device: PreLoadScene shows the language panel; the player confirms English.
@@ -19,18 +17,5 @@ public abstract class AccountTest : GameTest
 		Press("ConfirmBtn");
 	}
 
-	// The server stand-in's own data file for an endpoint, changed for this test.
-	protected void ChangeAnswer(string endpoint, Action<JObject> change)
-	{
-		var json = JObject.Parse(DataFile(endpoint));
-		change(json);
-		Server.SetAnswer(endpoint, json.ToString());
-	}
-
 	protected static string DataFile(string endpoint) => File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "data", endpoint + ".json"));
-
-	protected int Count(string endpoint)
-	{
-		lock (Server.Requests) return Server.Requests.Count(r => r.path == endpoint);
-	}
 }

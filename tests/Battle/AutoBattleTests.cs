@@ -7,7 +7,7 @@ public class AutoBattleTests : BattleTest
 	[Fact]
 	public void AutoBattlePlaysThePlayersTurns()
 	{
-		StartStage(NearStage());
+		StartStage();
 		Vector3 start = Game.Team1PlayerUnits[0].transform.position;
 		Press("MenuBtn");
 		Press("_autoBattleBtn");

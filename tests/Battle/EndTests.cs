@@ -5,17 +5,6 @@ using Xunit;
 
 public class EndTests : BattleTest
 {
-	// One wave of one creep that a strike kills.
-	static JObject OneCreepStage()
-	{
-		var stage = NearStage();
-		var waves = (JArray)stage["StageData"]["CreepWaves"];
-		waves.RemoveAt(1);
-		((JArray)waves[0]["Creeps"]).RemoveAt(1);
-		waves[0]["Creeps"][0]["HP"] = -250;
-		return stage;
-	}
-
 	// A creep beside the third unit that jabs the team dead on the creeps' first turn (7 jabs of 160, each
 	// small enough to pass the unit's ToughPS).
 	static JObject DeadlyStage()
@@ -32,9 +21,8 @@ public class EndTests : BattleTest
 	[Fact]
 	public void VictoryUploadsTheResultAndShowsTheStageEnd()
 	{
-		StartStage(OneCreepStage());
-		Shoot(Game.CreepUnits[0].transform.position);
-		RunUntil(() => StageEndPanel.Instance.IsShowing);
+		StartStage();
+		while (!StageEndPanel.Instance.IsShowing && Game.TurnNumber < 20) StrikeFirstCreep();
 
 		var request = LastRequest("/stageComplete.php");
 		Assert.Equal("1-1-1", request["stage"].ToString());

@@ -8,7 +8,7 @@ public class SaveTests : BattleTest
 	[Fact]
 	public void EveryTurnIsSavedAndTheSaveIsCheckedAgainstTheBattle()
 	{
-		StartStage(NearStage());
+		StartStage();
 		Shoot(Game.CreepUnits[0].transform.position);
 		WaitForPlayerTurn(1);
 
@@ -30,7 +30,7 @@ public class SaveTests : BattleTest
 	[Fact]
 	public void ABattleLeftMidwayIsResumedOnTheNextLaunch()
 	{
-		StartStage(NearStage());
+		StartStage();
 		Shoot(Game.CreepUnits[0].transform.position);
 		WaitForPlayerTurn(1);
 		int creepHp = Game.CreepUnits[0].CurHp;

@@ -9,7 +9,7 @@ public class SkillTests : BattleTest
 	[Fact]
 	public void ASpecialSkillIsActivatedFromItsIconOnceCooledDown()
 	{
-		StartStage(NearStage());
+		StartStage();
 		var icons = CoreGameBtmPanel.Instance.UnitIcons;
 		icons[0].UIItem.SimulateClick();
 		Run(0.5f);
@@ -34,7 +34,7 @@ public class SkillTests : BattleTest
 	[Fact]
 	public void HittingATeammateFiresItsFriendshipSkill()
 	{
-		StartStage(NearStage());
+		StartStage();
 		Shoot(Game.Team1PlayerUnits[1].transform.position);
 		WaitForPlayerTurn(1);
 
@@ -62,7 +62,7 @@ public class SkillTests : BattleTest
 	[Fact]
 	public void AStatusRunsOutWithItsTurns()
 	{
-		StartStage(NearStage());
+		StartStage();
 		var unit = Game.CurActivePlayerUnit;
 		ModifierTypeHelper.SetStatusOnTarget(unit, ModifierTypeEnum.ATK, unit, "BoostSS", 0.5f, 1);
 		Assert.Equal(165, unit.TotGongJi);

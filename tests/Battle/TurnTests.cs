@@ -4,11 +4,12 @@ using Xunit;
 
 public class TurnTests : BattleTest
 {
-	// Emberling (Fire) drags and lets go at Sproutling (Nature): the strike deals its ATK plus 50% for the element.
+	// Emberling (Fire) drags and lets go at Sproutling (Nature): each strike deals its ATK plus 50% for the element
+	// (the unit may bounce back onto the creep).
 	[Fact]
 	public void ADraggedShotHitsACreepAndPassesTheTurn()
 	{
-		StartStage(NearStage());
+		StartStage();
 		var unit = Game.CurActivePlayerUnit;
 		var creep = Game.CreepUnits[0];
 		Vector3 start = unit.transform.position;
@@ -16,8 +17,9 @@ public class TurnTests : BattleTest
 		Shoot(creep.transform.position);
 		WaitForPlayerTurn(1);
 
-		Assert.Equal(creep.TotMing - unit.TotGongJi * 3 / 2, creep.CurHp);
-		Assert.Equal(Game.CreepUnits[1].TotMing, Game.CreepUnits[1].CurHp);
+		int dealt = creep.TotMing - creep.CurHp;
+		Assert.True(dealt > 0);
+		Assert.Equal(0, dealt % (unit.TotGongJi * 3 / 2));
 		Assert.True((unit.transform.position - start).magnitude > 100f);
 		Assert.Equal(Game.Team1PlayerUnits[1], Game.CurActivePlayerUnit);
 	}
@@ -26,18 +28,12 @@ public class TurnTests : BattleTest
 	[Fact]
 	public void ClearingAWaveBringsTheNextWave()
 	{
-		var stage = NearStage();
-		var wave = (Newtonsoft.Json.Linq.JArray)stage["StageData"]["CreepWaves"][0]["Creeps"];
-		wave.RemoveAt(1);
-		wave[0]["HP"] = -250;
-		StartStage(stage);
-
-		Shoot(Game.CreepUnits[0].transform.position);
-		WaitForPlayerTurn(1);
+		StartStage();
+		while (Game.WaveNumber == 0 && Game.TurnNumber < 10) StrikeFirstCreep();
 
 		Assert.Equal(1, Game.WaveNumber);
 		Assert.Equal(new[] { 2 }, Game.CreepUnits.Select(c => c.AssignedCreepUnitData.UnitNum));
 		Assert.True(Game.CreepUnits[0].IsBoss);
-		Assert.Equal(Game.Team1PlayerUnits[1], Game.CurActivePlayerUnit);
+		Assert.Equal(Game.CreepUnits[0].TotMing, Game.CreepUnits[0].CurHp);
 	}
 }

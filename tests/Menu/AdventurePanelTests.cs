@@ -33,7 +33,7 @@ public class AdventurePanelTests : MenuTest
 		Assert.True(Field<GameObject>(items[1], "_stageClearedGO").activeSelf);
 		Assert.False(items[3].gameObject.activeSelf);
 
-		ScrollTemplate<FriendListPanelScrollItem>(Field<tk2dUIQuickScrollableArea>(FriendListPanel.Instance, "_quickScrollArea"));
+		Template<FriendListPanelScrollItem>(Field<tk2dUIQuickScrollableArea>(FriendListPanel.Instance, "_quickScrollArea"));
 		items[1].StartSPBtn.SimulateClick();
 		Run(1f);
 		Assert.Equal("1-1-2", AdventurePanel.Instance.SelectedStage.Id);
@@ -46,7 +46,7 @@ public class AdventurePanelTests : MenuTest
 	[Fact]
 	public void AFullUnitBoxStopsTheStart()
 	{
-		var user = ServerUser();
+		var user = Data("dataUser");
 		user["Currencies"]["BoxSpace"] = 2; // 3 units
 		Server.SetAnswer("dataUser", user.ToString());
 		BootToMainMenu();
@@ -73,7 +73,7 @@ public class AdventurePanelTests : MenuTest
 		chapter["LimitedDurationResetCost"] = 10;
 		((JArray)worlds["Worlds"]).Add(new JObject { ["Name"] = "Events", ["_id"] = 0, ["Type"] = "Event", ["Chapters"] = new JArray(chapter) });
 		Server.SetAnswer("dataWorlds", worlds.ToString());
-		var user = ServerUser();
+		var user = Data("dataUser");
 		user["LimitedDurationChapterStartTime"] = new JObject { ["0-5"] = 1699990000 }; // started today, 30 min are over
 		Server.SetAnswer("dataUser", user.ToString());
 		Server.SetAnswer("resetChapterLimitedDuration", "{\"GemsLeft\": 90, \"LimitedDurationChapterStartTime\": {}}");

@@ -40,7 +40,7 @@ public class LoadingScreenTests : MenuTest
 	[Fact]
 	public void AFailedCallShowsTheSpinnerThenARetryDialogThatSendsAgain()
 	{
-		var user = ServerUser();
+		var user = Data("dataUser");
 		user["BattleTower"]["Season"] = 19000;
 		Server.SetAnswer("dataUser", user.ToString());
 		BootWithMap();

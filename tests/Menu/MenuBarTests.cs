@@ -8,8 +8,8 @@ public class MenuBarTests : MenuTest
 	{
 		BootToMainMenu();
 		CloseBootPopups();
-		ScrollTemplate<SummonPanelSummonTypeScrollItem>(SummonPanel.Instance.SummonTypesQuickScroll);
-		ScrollTemplate<ShopPanelScrollItem>(Field<tk2dUIQuickScrollableArea>(ShopPanel.Instance, "_quickScroll"));
+		Template<SummonPanelSummonTypeScrollItem>(SummonPanel.Instance.SummonTypesQuickScroll);
+		Template<ShopPanelScrollItem>(Field<tk2dUIQuickScrollableArea>(ShopPanel.Instance, "_quickScroll"));
 		var opened = new (string button, PanelBase panel)[] {
 			("UnitsBtn", UnitsPanel.Instance), ("ShopBtn", ShopPanel.Instance), ("SummonBtn", SummonPanel.Instance),
 			("FriendsBtn", SocialPanel.Instance), ("SettingsBtn", SettingsPanel.Instance) };
@@ -30,7 +30,7 @@ public class MenuBarTests : MenuTest
 	[Fact]
 	public void TopBarShowsTheUsersDataAndRegainsStamina()
 	{
-		var user = ServerUser();
+		var user = Data("dataUser");
 		user["Currencies"]["Stamina"] = 10;
 		user["Currencies"]["LastStamRegen"] = 1700000000 - 650; // two 5-minute regens and 50 s passed
 		user["CalendarRecords"]["LastCalendarCollectionTimestamp"] = 1700000000; // no login gift today
@@ -52,8 +52,8 @@ public class MenuBarTests : MenuTest
 	{
 		BootToMainMenu();
 		CloseBootPopups();
-		ScrollTemplate<MailListScrollItem>(Field<tk2dUIQuickScrollableArea>(MailPanel.Instance, "_quickScroll"));
-		ScrollTemplate<MissionPanelScrollItem>(MissionPanel.Instance.QuickScrollableArea);
+		Template<MailListScrollItem>(Field<tk2dUIQuickScrollableArea>(MailPanel.Instance, "_quickScroll"));
+		Template<MissionPanelScrollItem>(MissionPanel.Instance.QuickScrollableArea);
 		foreach (var (button, panel) in new (string, PanelBase)[] {
 			("_mailBtn", MailPanel.Instance), ("_missionBtn", MissionPanel.Instance), ("_coOpHotkey", CoOpPanel.Instance) })
 		{

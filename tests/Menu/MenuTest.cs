@@ -9,13 +9,6 @@ using Object = UnityEngine.Object;
 // nodes) set before the scene starts, and the server's user read for tests that answer with another one.
 public abstract class MenuTest : GameTest
 {
-	// The server's user (data/dataUser.json), for a test that answers /dataUser.php with a changed one.
-	protected static JObject ServerUser() =>
-		JObject.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "data", "dataUser.json")));
-
-	protected static T Field<T>(object target, string name) =>
-		(T)target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(target);
-
 	// BootToMainMenu, with the map prefab's worlds as the scene holds them: world 0 (portal to world 1, Arena, CoOp,
 	// Events, tower portal), world 1 (chapter 1) and the battle tower world (stage 1, exit portal).
 	protected void BootWithMap()
@@ -50,18 +43,10 @@ public abstract class MenuTest : GameTest
 	protected static AdventureMapNode Node(AdvMapNodeType type, int worldId = 0) =>
 		AdventureMap.Instance.FindNode(worldId, type, type == AdvMapNodeType.AdventureChapter || type == AdvMapNodeType.WorldPortal ? 1 : 0);
 
-	// Gives a list panel's quick scroll the item prefab its scene holds, under the list.
-	protected static void ScrollTemplate<T>(tk2dUIQuickScrollableArea quick) where T : SolvaraMonoBehaviour
-	{
-		var item = ((GameObject)Object.Instantiate(Resources.Load(typeof(T).Name))).GetComponent<T>();
-		item.transform.parent = quick.transform;
-		quick.ScrollItemTemplate = item;
-	}
-
 	protected static AdventurePanel PreparedAdventurePanel()
 	{
-		ScrollTemplate<AdventurePanelChapterScrollItem>(AdventurePanel.Instance.ChapterQuickScroll);
-		ScrollTemplate<AdventurePanelStageScrollItem>(AdventurePanel.Instance.StageQuickScroll);
+		Template<AdventurePanelChapterScrollItem>(AdventurePanel.Instance.ChapterQuickScroll);
+		Template<AdventurePanelStageScrollItem>(AdventurePanel.Instance.StageQuickScroll);
 		return AdventurePanel.Instance;
 	}
 

@@ -17,13 +17,13 @@ public class PlatformTests : MenuTest
 	[Fact]
 	public void AViewAdMissionFindsNoAdAndGrantsNothing()
 	{
-		var user = ServerUser();
+		var user = Data("dataUser");
 		((JArray)user["DailyMissions"]).Add(JObject.Parse(
 			"{\"_id\": 3, \"SortPriority\": 3, \"Title\": \"Watch\", \"Type\": \"ViewAd\", \"TargetValue\": 1, \"MissionParams\": [0], \"Reward\": {\"Type\": \"Gem\", \"Qty\": 5}, \"Claimed\": false}"));
 		Server.SetAnswer("dataUser", user.ToString());
 		BootToMainMenu();
 		CloseBootPopups();
-		ScrollTemplate<MissionPanelScrollItem>(MissionPanel.Instance.QuickScrollableArea);
+		Template<MissionPanelScrollItem>(MissionPanel.Instance.QuickScrollableArea);
 		Press("_missionBtn");
 		Run(1f);
 		int gems = PersistentDataController.Instance.User.Currencies.Gems;

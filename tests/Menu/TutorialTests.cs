@@ -6,7 +6,7 @@ public class TutorialTests : MenuTest
 	// A user past the story stages who has not had the tutorial's end recorded.
 	Newtonsoft.Json.Linq.JObject TutorialUser(int gems)
 	{
-		var user = ServerUser();
+		var user = Data("dataUser");
 		user["Progression"]["TutorialClearedTimestamp"] = 0;
 		user["Currencies"]["Gems"] = gems;
 		user["Records"]["ServerUpdated"]["GemsUsedToSummonUnits"] = 0;
@@ -50,7 +50,7 @@ public class TutorialTests : MenuTest
 		Assert.True(panel.PointerSprite.gameObject.activeSelf);
 		Assert.Same(MainMenuBtmBar.Instance.SummonBtn.transform, panel.PointerSprite.transform.parent);
 
-		ScrollTemplate<SummonPanelSummonTypeScrollItem>(SummonPanel.Instance.SummonTypesQuickScroll);
+		Template<SummonPanelSummonTypeScrollItem>(SummonPanel.Instance.SummonTypesQuickScroll);
 		Press("SummonBtn");
 		RunUntil(() => panel.ContentTextMesh.text.StartsWith("I heard"));
 		Assert.False(panel.PointerSprite.gameObject.activeSelf);

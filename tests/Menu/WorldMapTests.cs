@@ -26,7 +26,7 @@ public class WorldMapTests : MenuTest
 	[Fact]
 	public void SpecialNodesCheckTheLevelAndPullTheTowerStage()
 	{
-		var user = ServerUser();
+		var user = Data("dataUser");
 		user["BattleTower"]["Season"] = 19000; // last season's tower: the portal pulls this season's
 		Server.SetAnswer("dataUser", user.ToString());
 		BootWithMap();

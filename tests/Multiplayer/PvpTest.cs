@@ -9,35 +9,13 @@ using Object = UnityEngine.Object;
 // answered by the server), the list items of the panels' scenes, and what the dialog and the server saw.
 public abstract class PvpTest : GameTest
 {
-	protected static PanelBase Shown => NonStackablePanelCurrentDisplay.CurrentDisplayedPanel;
-
-	protected static string DialogText => DialogPanel.Instance.DialogBoxText.text;
-
-	protected static UserData User => PersistentDataController.Instance.User;
-
 	// Boots into the main menu (the server's user with this much exp, if given) and closes the login calendar.
 	protected void Boot(int exp = 0)
 	{
 		if (exp > 0)
 			Server.SetAnswer("dataUser", File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "data", "dataUser.json"))
 				.Replace("\"Exp\": 300,", "\"Exp\": " + exp + ","));
-		BootToMainMenu();
-		RunUntil(() => Shown is CalendarPanel);
-		Shown.BackBtn.SimulateClick();
-		RunUntil(() => Shown == null);
-	}
-
-	protected static T Field<T>(object target, string name) =>
-		(T)target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(target);
-
-	// A list gets the scroll item prefab its scene holds, before its panel is shown.
-	protected static void Template<T>(tk2dUIQuickScrollableArea quick) where T : SolvaraMonoBehaviour
-	{
-		var item = ((GameObject)Object.Instantiate(Resources.Load(typeof(T).Name))).GetComponent<T>();
-		item.transform.parent = quick.transform;
-		quick.ScrollItemTemplate = item;
-		if (quick.ScrollableArea == null) // deeper than the panel placeholder's blanks reach
-			quick.ScrollableArea = new GameObject("ScrollableArea").AddComponent<tk2dUIScrollableArea>();
+		BootAndCloseCalendar();
 	}
 
 	// Waits for the loading screen's "Tap to Continue" and taps it, then for the scene it loads.
@@ -70,10 +48,5 @@ public abstract class PvpTest : GameTest
 		BattleTowerPanel.Instance.StageTab.UnitIcons[slot].Btn.SimulateClick();
 		var grid = Field<UnitsSelectionGrid>(BattleTowerPanel.Instance.InventoryTab, "_unitsSelectionGrid");
 		((UnitsSelectionGridScrollItemRow)grid.QuickScrollArea.ScrollListItemInstances[gridIdx / 5]).UnitIcons[gridIdx % 5].UIItem.SimulateClick();
-	}
-
-	protected int Count(string endpoint)
-	{
-		lock (Server.Requests) return Server.Requests.Count(r => r.path == endpoint);
 	}
 }

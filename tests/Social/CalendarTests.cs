@@ -37,7 +37,7 @@ public class CalendarTests : SocialTest
 	[InlineData(1698000000, 1)]
 	public void FullMonthClaimsNothingUntilTheNextMonth(int lastClaim, int claims)
 	{
-		GiveUser(user => {
+		ChangeAnswer("dataUser", user => {
 			user["CalendarRecords"]["LastCalendarCollectionTimestamp"] = lastClaim;
 			user["CalendarRecords"]["NumOfCalendarCollectionThisMonth"] = 28;
 		});

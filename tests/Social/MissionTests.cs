@@ -25,7 +25,7 @@ public class MissionTests : SocialTest
 	[InlineData("_btnEventMission", "/missionClaimEvent.php", "missionIds", 201, "Coin x 500")]
 	public void ClaimingACompleteMissionGrantsItsReward(string tab, string endpoint, string ids, int id, string reward)
 	{
-		GiveUser(user => user["EventMissions"] = new JArray(Mission(201, "ClearAnyAdventureStage", 3)));
+		ChangeAnswer("dataUser", user => user["EventMissions"] = new JArray(Mission(201, "ClearAnyAdventureStage", 3)));
 		var mission = OpenMissions(tab)[0];
 		Assert.Equal(id, mission.AttachedMission.Id);
 		Assert.Equal("Claim", mission.CollectBtnTextmesh.text);
@@ -45,7 +45,7 @@ public class MissionTests : SocialTest
 	[InlineData("ViewAd", "Play", "There are no ads available at the moment.\nPlease try again later!")]
 	public void IncompleteMissionIsNotClaimed(string type, string button, string dialog)
 	{
-		GiveUser(user => user["DailyMissions"] = new JArray(Mission(7, type, 1)));
+		ChangeAnswer("dataUser", user => user["DailyMissions"] = new JArray(Mission(7, type, 1)));
 		var mission = OpenMissions("_btnDailyMission")[0];
 		Assert.Equal(button, mission.CollectBtnTextmesh.text);
 

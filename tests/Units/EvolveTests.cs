@@ -26,7 +26,7 @@ public class EvolveTests : UnitsGameTest
 		Tap(EvolvePanel.Instance, "EvolveBtn");
 		TapDialogOk();
 		RunUntil(() => FusionAnimationPanel.Reference != null && FusionAnimationPanel.Instance.IsShowing);
-		RunUntil(() => Requests("/chatSendNGet.php") > 0);
+		RunUntil(() => Count("/chatSendNGet.php") > 0);
 
 		var request = LastRequest("/unitsEvolve.php");
 		Assert.Equal(Base, request["unitId"].ToString());
@@ -49,6 +49,6 @@ public class EvolveTests : UnitsGameTest
 		Tap(EvolvePanel.Instance, "EvolveBtn");
 
 		Assert.Equal(message, DialogPanel.Instance.DialogBoxText.text);
-		Assert.Equal(0, Requests("/unitsEvolve.php"));
+		Assert.Equal(0, Count("/unitsEvolve.php"));
 	}
 }

@@ -42,6 +42,6 @@ public class FusionTests : UnitsGameTest
 		Tap(FusionPanel.Instance, "_fuseBtn");
 
 		Assert.Equal("Not enough coins!", DialogPanel.Instance.DialogBoxText.text);
-		Assert.Equal(0, Requests("/unitsLevelUp.php"));
+		Assert.Equal(0, Count("/unitsLevelUp.php"));
 	}
 }

@@ -40,7 +40,7 @@ public class PromoCodeTests : UnitsGameTest
 		RunUntil(() => DialogPanel.Instance.IsShowing);
 
 		Assert.Equal("Not a valid Id.", DialogPanel.Instance.DialogBoxText.text);
-		Assert.Equal(requests, Requests("/accountClaimReferral.php"));
+		Assert.Equal(requests, Count("/accountClaimReferral.php"));
 		Assert.Equal(100, User.Currencies.Gems);
 		Assert.Equal("MainMenuScene", Application.loadedLevelName);
 	}

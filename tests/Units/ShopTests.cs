@@ -68,7 +68,7 @@ public class ShopTests : UnitsGameTest
 		TapDialogOk();
 
 		Assert.Equal("GEMS", ShopPanel.Instance.GetComponentsInChildren<TMPro.TextMeshPro>().First(t => t.name == "_titleTextMesh").text);
-		Assert.Equal(0, Requests("/shopBuyValorItem.php") + Requests("/shopBuyCoinItem.php"));
+		Assert.Equal(0, Count("/shopBuyValorItem.php") + Count("/shopBuyCoinItem.php"));
 	}
 
 	[Fact]
@@ -78,7 +78,7 @@ public class ShopTests : UnitsGameTest
 		Server.SetAnswer("shopBuyCoinItem", "error: sold out", plain: true);
 		OpenShopList("_coinsBtn").BuyBtn.SimulateClick();
 		TapDialogOk();
-		RunUntil(() => Requests("/shopBuyCoinItem.php") > 0);
+		RunUntil(() => Count("/shopBuyCoinItem.php") > 0);
 		Run(2f);
 
 		Assert.Equal(5000, User.Currencies.Coins);
@@ -93,7 +93,7 @@ public class ShopTests : UnitsGameTest
 		OpenShop();
 		Tap(ShopPanel.Instance, "_boxSpaceBtn");
 		TapDialogOk();
-		RunUntil(() => Requests("/shopBoxSpace.php") > 0 && DialogPanel.Instance.IsShowing);
+		RunUntil(() => Count("/shopBoxSpace.php") > 0 && DialogPanel.Instance.IsShowing);
 
 		Assert.Equal(55, User.Currencies.BoxSpace);
 		Assert.Equal(90, User.Currencies.Gems);
@@ -107,7 +107,7 @@ public class ShopTests : UnitsGameTest
 		// BattlersTab's refresh with no tickets left asks the shop.
 		ShopPanel.Instance.HandleBuyArenaTixOnClick();
 		TapDialogOk();
-		RunUntil(() => Requests("/shopRestoreArenaTickets.php") > 0 && DialogPanel.Instance.IsShowing);
+		RunUntil(() => Count("/shopRestoreArenaTickets.php") > 0 && DialogPanel.Instance.IsShowing);
 
 		Assert.Equal(5, User.Currencies.ArenaTickets);
 		Assert.Equal(90, User.Currencies.Gems);
@@ -130,11 +130,11 @@ public class ShopTests : UnitsGameTest
 		Tap(panel, "_startBtn");
 		Assert.Equal("You do not have enough stamina. Use 10 gem to restore stamina?", DialogPanel.Instance.DialogBoxText.text);
 		TapDialogOk();
-		RunUntil(() => Requests("/shopRestoreStam.php") > 0 && DialogPanel.Instance.IsShowing);
+		RunUntil(() => Count("/shopRestoreStam.php") > 0 && DialogPanel.Instance.IsShowing);
 
 		Assert.Equal(50, User.Currencies.Stamina);
 		Assert.Equal(90, User.Currencies.Gems);
 		Assert.Equal("Stamina Refilled!", DialogPanel.Instance.Title.text);
-		Assert.Equal(0, Requests("/stageStartSinglePlayer.php"));
+		Assert.Equal(0, Count("/stageStartSinglePlayer.php"));
 	}
 }

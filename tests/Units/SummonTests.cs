@@ -51,6 +51,6 @@ public class SummonTests : UnitsGameTest
 		Tap(SummonPanel.Instance, "_summon1Btn");
 
 		Assert.Equal(title, DialogPanel.Instance.Title.text);
-		Assert.Equal(0, Requests("/gachaGems.php"));
+		Assert.Equal(0, Count("/gachaGems.php"));
 	}
 }

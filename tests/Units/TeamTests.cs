@@ -20,7 +20,7 @@ public class TeamTests : UnitsGameTest
 	{
 		BootWith(u => AddUnit(u, Spare, 5, 0));
 		PickForEmptySlot();
-		RunUntil(() => Requests("/unitsSetTeams.php") > 0);
+		RunUntil(() => Count("/unitsSetTeams.php") > 0);
 
 		Assert.Equal(Spare, User.TeamData[0][3]);
 		Assert.Equal(Spare, LastRequest("/unitsSetTeams.php")["teamData"][0][3].ToString());
@@ -40,7 +40,7 @@ public class TeamTests : UnitsGameTest
 		Assert.Equal("COST", icon.CenterTextMesh.text);
 		Assert.True(UnitsInventoryPanel.Instance.IsShowing);
 		Assert.Null(User.TeamData[0][3]);
-		Assert.Equal(0, Requests("/unitsSetTeams.php"));
+		Assert.Equal(0, Count("/unitsSetTeams.php"));
 	}
 
 	[Fact]
@@ -52,7 +52,7 @@ public class TeamTests : UnitsGameTest
 		TapUnit(UnitsInventoryPanel.Instance.UnitSelectionGrid, "5f0a000000000000000000a2");
 		Tap(UnitDescriptionPanel.Instance, "_lockToggle");
 		Tap(UnitDescriptionPanel.Instance, "_backBtn");
-		RunUntil(() => Requests("/unitsSetTeams.php") > 0);
+		RunUntil(() => Count("/unitsSetTeams.php") > 0);
 
 		Assert.Equal(new[] { "5f0a000000000000000000a2" }, LastRequest("/unitsSetTeams.php")["lockData"].ToObject<string[]>());
 		Assert.True(User.Units.Single(u => u.MongoId == "5f0a000000000000000000a2").Lock);

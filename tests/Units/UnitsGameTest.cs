@@ -7,8 +7,6 @@ using UnityEngine;
 // The Units group's set-up: the server's user changed for one test, and the list prefabs a panel's scene holds.
 public abstract class UnitsGameTest : GameTest
 {
-	protected static JObject Data(string endpoint) => JObject.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "data", endpoint + ".json")));
-
 	// Boots a returning player whose server user is the stand-in's, changed by change (the mail poll reports the same currencies).
 	protected void BootWith(Action<JObject> change)
 	{
@@ -24,15 +22,6 @@ public abstract class UnitsGameTest : GameTest
 	protected static void AddUnit(JObject user, string id, int unitNum, int exp)
 	{
 		((JArray)user["Units"]).Add(new JObject { ["_id"] = id, ["UnitNum"] = unitNum, ["Exp"] = exp });
-	}
-
-	// The scroll item prefab the panel's scene gives its list, placed where the scene places it.
-	protected static T Template<T>(tk2dUIQuickScrollableArea quick) where T : SolvaraMonoBehaviour
-	{
-		var item = ((GameObject)UnityEngine.Object.Instantiate(Resources.Load(typeof(T).Name))).GetComponent<T>();
-		item.transform.parent = quick.transform;
-		quick.ScrollItemTemplate = item;
-		return item;
 	}
 
 	protected static void GridTemplate(UnitsSelectionGrid grid) => Template<UnitsSelectionGridScrollItemRow>(grid.QuickScrollArea);
@@ -67,12 +56,5 @@ public abstract class UnitsGameTest : GameTest
 	{
 		DialogPanel.Instance.OkBtn.SimulateClick();
 		Run(0.5f);
-	}
-
-	protected static UserData User => PersistentDataController.Instance.User;
-
-	protected int Requests(string endpoint)
-	{
-		lock (Server.Requests) return Server.Requests.Count(r => r.path == endpoint);
 	}
 }

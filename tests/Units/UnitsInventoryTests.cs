@@ -40,7 +40,7 @@ public class UnitsInventoryTests : UnitsGameTest
 		Run(1f);
 
 		Assert.Equal("No units selected", DialogPanel.Instance.DialogBoxText.text);
-		Assert.Equal(0, Requests("/unitsSell.php"));
+		Assert.Equal(0, Count("/unitsSell.php"));
 	}
 
 	[Fact]
@@ -54,7 +54,7 @@ public class UnitsInventoryTests : UnitsGameTest
 		Run(1f);
 
 		Assert.Equal("Leader unit cannot be sold!", DialogPanel.Instance.DialogBoxText.text);
-		Assert.Equal(0, Requests("/unitsSell.php"));
+		Assert.Equal(0, Count("/unitsSell.php"));
 	}
 
 	[Fact]
@@ -66,7 +66,7 @@ public class UnitsInventoryTests : UnitsGameTest
 		TapDialogOk();
 
 		TapUnit(UnitsInventoryPanel.Instance.UnitSelectionGrid, "5f0a000000000000000000a2");
-		RunUntil(() => Requests("/unitsSetLeader.php") > 0);
+		RunUntil(() => Count("/unitsSetLeader.php") > 0);
 		Run(1f);
 
 		Assert.Equal("5f0a000000000000000000a2", LastRequest("/unitsSetLeader.php")["unitId"].ToString());
@@ -100,6 +100,6 @@ public class UnitsInventoryTests : UnitsGameTest
 		Run(1f);
 
 		Assert.Equal("Insufficient Shards", DialogPanel.Instance.Title.text);
-		Assert.Equal(0, Requests("/shardSummon.php"));
+		Assert.Equal(0, Count("/shardSummon.php"));
 	}
 }
