@@ -1,11 +1,6 @@
-using System;
-using System.IO;
-using System.Linq;
-using System.Reflection;
-using Newtonsoft.Json.Linq;
 using UnityEngine;
 
-// What the account tests share: a new player's first launch, and what the dialog and the server saw.
+// What the account tests share: a new player's first launch, and the dialog.
 public abstract class AccountTest : GameTest
 {
 	protected static DialogPanel Dialog => SolvaraMonoSingletonPanel<DialogPanel>.Instance;
@@ -16,6 +11,4 @@ public abstract class AccountTest : GameTest
 		Application.LoadLevel("PreLoadScene");
 		Press("ConfirmBtn");
 	}
-
-	protected static string DataFile(string endpoint) => File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "data", endpoint + ".json"));
 }

@@ -16,7 +16,7 @@ public class MaintenanceTests : AccountTest
 		Assert.Equal("Back in an hour.", Dialog.DialogBoxText.text);
 		Assert.False(UserDataService.Instance.IsUserDataPulled);
 
-		Server.SetAnswer("dataUser", DataFile("dataUser"));
+		Server.SetAnswer("dataUser", Data("dataUser").ToString());
 		Press("OkBtn");
 		RunUntil(() => Application.loadedLevelName == "MainMenuScene");
 		Assert.Equal("Player", User.Name);

@@ -15,7 +15,7 @@ public class ServiceRulesTests : AccountTest
 		Assert.True(Count("/dataUnits.php") >= 3);
 		Assert.False(UnitDataService.Instance.IsInitialised);
 
-		Server.SetAnswer("dataUnits", DataFile("dataUnits"));
+		Server.SetAnswer("dataUnits", Data("dataUnits").ToString());
 		RunUntil(() => Application.loadedLevelName == "MainMenuScene");
 		Assert.True(UnitDataService.Instance.IsInitialised);
 	}

@@ -1,12 +1,7 @@
-using System;
-using System.IO;
-using System.Reflection;
-using Newtonsoft.Json.Linq;
 using UnityEngine;
-using Object = UnityEngine.Object;
 
 // Menu tests: the fixture's boot, with the host's part of the scene's prefabs (the adventure map's worlds and
-// nodes) set before the scene starts, and the server's user read for tests that answer with another one.
+// nodes) set before the scene starts.
 public abstract class MenuTest : GameTest
 {
 	// BootToMainMenu, with the map prefab's worlds as the scene holds them: world 0 (portal to world 1, Arena, CoOp,

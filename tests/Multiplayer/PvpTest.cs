@@ -1,20 +1,14 @@
-using System;
-using System.IO;
-using System.Linq;
-using System.Reflection;
 using UnityEngine;
-using Object = UnityEngine.Object;
 
 // What the multiplayer tests share: the main menu reached as a returning player (optionally one of a higher level,
-// answered by the server), the list items of the panels' scenes, and what the dialog and the server saw.
+// answered by the server), the battle tower opened as its map node opens it, and the loading screen's tap.
 public abstract class PvpTest : GameTest
 {
 	// Boots into the main menu (the server's user with this much exp, if given) and closes the login calendar.
 	protected void Boot(int exp = 0)
 	{
 		if (exp > 0)
-			Server.SetAnswer("dataUser", File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "data", "dataUser.json"))
-				.Replace("\"Exp\": 300,", "\"Exp\": " + exp + ","));
+			ChangeAnswer("dataUser", user => user["Progression"]["Exp"] = exp);
 		BootAndCloseCalendar();
 	}
 

@@ -1,12 +1,8 @@
-using System;
-using System.IO;
 using System.Linq;
-using Newtonsoft.Json.Linq;
 using UnityEngine;
 using Object = UnityEngine.Object;
 
-// What the social tests share: the main menu reached as a returning player, the panels' list items from the
-// prefabs their scenes hold, and what the dialog and the server saw.
+// What the social tests share: the panels' list items from the prefabs their scenes hold, and their texts.
 public abstract class SocialTest : GameTest
 {
 	protected static string RewardText => Child<TMPro.TextMeshPro>(RewardCollectionPanel.Instance, "DialogBoxText").text;
