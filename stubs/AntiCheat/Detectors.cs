@@ -1,6 +1,6 @@
 // Stand-in for Anti-Cheat Toolkit's detectors (CodeStage.AntiCheat.Detectors, plug-in not rebuilt): StartDetection
-// puts the detector on an object of its own and StopDetection stops it; nothing is ever detected on this machine,
-// so the callback given is never called. A detector with keepAlive set survives scene loads.
+// puts the detector on an object of its own; nothing is ever detected on this machine, so the callback given is
+// never called and StopDetection has nothing to stop. A detector with keepAlive set survives scene loads.
 using System;
 using UnityEngine;
 
@@ -10,20 +10,13 @@ namespace CodeStage.AntiCheat.Detectors
 	{
 		public static T Instance { get; private set; }
 		public bool keepAlive;
-		Action _onDetection;   // never called: nothing is detected
-		bool _running;
 
 		public static void StartDetection(Action callback)
 		{
 			if (Instance == null) Instance = new GameObject(typeof(T).Name).AddComponent<T>();
-			Instance._onDetection = callback;
-			Instance._running = true;
 		}
 
-		public static void StopDetection()
-		{
-			if (Instance != null) Instance._running = false;
-		}
+		public static void StopDetection() { }
 
 		void Start()
 		{

@@ -1,5 +1,5 @@
 // Stand-in for Photon PUN 1.x's PhotonView, PunRPC, PhotonMessageInfo and PhotonTargets (Photon cloud not rebuilt).
-// With the local player alone in the room, an RPC whose targets include this player (All..., MasterClient, or the
+// With the local player alone in the room, an RPC whose targets include this player (MasterClient, or the
 // local player itself) runs at once on the [PunRPC] methods of that name on the MonoBehaviours of the view's
 // GameObject, a trailing PhotonMessageInfo parameter getting the local player as sender; Others/OthersBuffered reach
 // nobody and are dropped.
@@ -7,7 +7,7 @@ using System;
 using System.Reflection;
 using UnityEngine;
 
-public enum PhotonTargets { All, Others, MasterClient, AllBuffered, OthersBuffered, AllViaServer, AllBufferedViaServer }
+public enum PhotonTargets { Others, MasterClient, OthersBuffered }
 
 [AttributeUsage(AttributeTargets.Method)]
 public class PunRPC : Attribute

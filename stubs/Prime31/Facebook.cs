@@ -12,7 +12,6 @@ namespace Prime31
 {
 	public class P31Error
 	{
-		public string message;
 	}
 
 	public class FacebookMeResult
@@ -24,7 +23,6 @@ namespace Prime31
 	public class FacebookFriend
 	{
 		public string id;
-		public string name;
 	}
 
 	public class FacebookFriendsResult
@@ -41,7 +39,7 @@ namespace Prime31
 
 		internal static void RaiseLoginFailed()
 		{
-			if (loginFailedEvent != null) loginFailedEvent(new P31Error { message = "No Facebook session can be opened here." });
+			if (loginFailedEvent != null) loginFailedEvent(new P31Error());
 		}
 	}
 

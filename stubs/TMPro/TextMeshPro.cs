@@ -5,7 +5,7 @@ using UnityEngine;
 
 namespace TMPro
 {
-	public enum TextAlignmentOptions { TopLeft, TopRight }
+	public enum TextAlignmentOptions { TopRight }
 
 	// The four corner colours; the game assigns them one by one.
 	public struct VertexGradient

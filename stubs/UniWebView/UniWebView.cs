@@ -5,14 +5,8 @@ using UnityEngine;
 
 public struct UniWebViewEdgeInsets
 {
-	public int top, left, bottom, right;
-
 	public UniWebViewEdgeInsets(int aTop, int aLeft, int aBottom, int aRight)
 	{
-		top = aTop;
-		left = aLeft;
-		bottom = aBottom;
-		right = aRight;
 	}
 }
 

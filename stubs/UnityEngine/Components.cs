@@ -19,16 +19,16 @@ namespace UnityEngine
 
 	public class TrailRenderer : Renderer
 	{
-		public float time { get; set; } = 5f;
+		public float time { get; set; }
 	}
 
 	public class ParticleSystem : Component
 	{
-		public Color startColor { get; set; } = Color.white;
-		public float startSize { get; set; } = 1f;
+		public Color startColor { get; set; }
+		public float startSize { get; set; }
 		public float startLifetime { get; set; } = 5f;
-		public float startSpeed { get; set; } = 5f;
-		public float emissionRate { get; set; } = 10f;
+		public float startSpeed { get; set; }
+		public float emissionRate { get; set; }
 		public float duration { get; set; } = 5f;
 		public bool isPlaying { get; private set; }
 		public void Play() => Play(true);
@@ -53,8 +53,8 @@ namespace UnityEngine
 
 	public class AudioSource : Behaviour
 	{
-		public float pitch { get; set; } = 1f;
-		public float volume { get; set; } = 1f;
+		public float pitch { get; set; }
+		public float volume { get; set; }
 		public void Play() { }
 		public void Stop() { }
 	}

@@ -29,8 +29,6 @@ namespace UnityEngine
 			foreach (Coroutine c in coroutines.ToArray()) if (c.root == routine) c.Stop();
 		}
 
-		public void StopCoroutine(Coroutine routine) => routine?.Stop();
-
 		public void StopAllCoroutines()
 		{
 			foreach (Coroutine c in coroutines.ToArray()) c.Stop();

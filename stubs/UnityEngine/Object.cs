@@ -26,7 +26,6 @@ namespace UnityEngine
 		public override string ToString() => name + " (" + GetType().Name + ")";
 
 		public static Object Instantiate(Object original) => UnityHost.Clone(original, null, null);
-		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) => UnityHost.Clone(original, position, rotation);
 		public static T Instantiate<T>(T original) where T : Object => (T)UnityHost.Clone(original, null, null);
 		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => (T)UnityHost.Clone(original, position, rotation);
 
@@ -75,6 +74,5 @@ namespace UnityEngine
 			UnityHost.ApplyDefaults(so, 0);
 			return so;
 		}
-		public static T CreateInstance<T>() where T : ScriptableObject => (T)CreateInstance(typeof(T));
 	}
 }

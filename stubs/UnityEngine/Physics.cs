@@ -29,7 +29,6 @@ namespace UnityEngine
 		public Collider collider { get; internal set; }
 		public Vector3 point { get; internal set; }
 		public float distance { get; internal set; }
-		public Transform transform => collider?.transform;
 	}
 
 	public class Rigidbody : Component
@@ -157,8 +156,8 @@ namespace UnityEngine
 			UnityHost.SendMessage(b.go, message, a);
 		}
 
-		public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask = -1)
-			=> Colliders(layerMask).FindAll(c => Distance(c, position) <= radius).ToArray();
+		public static Collider[] OverlapSphere(Vector3 position, float radius)
+			=> Colliders(-1).FindAll(c => Distance(c, position) <= radius).ToArray();
 
 		// Every collider the sphere touches as it moves from origin along direction up to maxDistance
 		// (a box is taken grown by the radius on each side).

@@ -13,7 +13,6 @@ namespace UnityEngine
 	public static class Resources
 	{
 		public static Object Load(string path) => UnityHost.LoadPlaceholder(path, typeof(Object));
-		public static Object Load(string path, Type type) => UnityHost.LoadPlaceholder(path, type);
 		public static T Load<T>(string path) where T : Object => UnityHost.LoadPlaceholder(path, typeof(T)) as T;
 		public static AsyncOperation UnloadUnusedAssets() => new AsyncOperation { isDone = true, progress = 1f };
 	}

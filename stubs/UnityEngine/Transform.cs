@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-	public enum Space { World, Self }
+	public enum Space { Self }
 
 	public class Transform : Component
 	{
@@ -69,13 +69,8 @@ namespace UnityEngine
 			return new Vector3(Div(d.x, s.x), Div(d.y, s.y), Div(d.z, s.z));
 		}
 
-		public void Translate(Vector3 t, Space relativeTo = Space.Self) => position += relativeTo == Space.Self ? rotation * t : t;
-		public void Translate(float x, float y, float z, Space relativeTo = Space.Self) => Translate(new Vector3(x, y, z), relativeTo);
+		public void Translate(float x, float y, float z, Space relativeTo = Space.Self) => position += rotation * new Vector3(x, y, z);
 
-		public void Rotate(Vector3 eulers, Space relativeTo = Space.Self)
-		{
-			if (relativeTo == Space.Self) localRotation = localRotation * Quaternion.Euler(eulers);
-			else rotation = Quaternion.Euler(eulers) * rotation;
-		}
+		public void Rotate(Vector3 eulers) => localRotation = localRotation * Quaternion.Euler(eulers);
 	}
 }

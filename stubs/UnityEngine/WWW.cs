@@ -10,7 +10,7 @@ using System.Threading.Tasks;
 
 namespace UnityEngine
 {
-	public enum ThreadPriority { Low = 0, BelowNormal = 1, Normal = 2, High = 4 }
+	public enum ThreadPriority { Low = 0 }
 
 	public class WWWForm
 	{
@@ -19,7 +19,7 @@ namespace UnityEngine
 		public void AddField(string fieldName, int i) => AddField(fieldName, i.ToString());
 	}
 
-	public class WWW : IDisposable
+	public class WWW
 	{
 		static readonly HttpClient client = new HttpClient { Timeout = TimeSpan.FromSeconds(30) };
 		static readonly List<Task> inFlight = new List<Task>();
@@ -30,9 +30,8 @@ namespace UnityEngine
 		public string error { get; private set; }
 		public bool isDone => done;
 		public float progress => done ? 1f : 0f;
-		public ThreadPriority threadPriority { get; set; } = ThreadPriority.Normal;
+		public ThreadPriority threadPriority { get; set; }
 		public AssetBundle assetBundle { get; private set; }
-		public byte[] bytes => body;
 		public string text => Encoding.UTF8.GetString(body);
 		public Texture2D texture => new Texture2D { name = url };
 

@@ -1,7 +1,7 @@
 // Stand-in for 2D Toolkit's sprites and sprite collections (plug-in not rebuilt): tk2dSpriteCollectionData,
 // tk2dSpriteDefinition, tk2dBaseSprite, tk2dSprite, tk2dSlicedSprite, tk2dTiledSprite and tk2dSystem. There is no
 // sprite art: a collection gives every sprite name an id (the same name always the same id) and a definition of
-// 100 x 100 units; a sprite keeps its collection, sprite id, colour, scale, flips and dimensions; nothing is drawn.
+// 100 x 100 units; a sprite keeps its sprite id, colour, scale, flips and dimensions; nothing is drawn.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -35,7 +35,6 @@ public class tk2dSpriteCollectionData : MonoBehaviour
 
 public class tk2dBaseSprite : MonoBehaviour
 {
-	public tk2dSpriteCollectionData Collection;
 	public int spriteId;
 	public Color color = Color.white;
 	public Vector3 scale = Vector3.one;
@@ -47,11 +46,7 @@ public class tk2dBaseSprite : MonoBehaviour
 	public void SetSprite(int newSpriteId) => spriteId = newSpriteId;
 	public void SetSprite(string spriteName) => spriteId = GetSpriteIdByName(spriteName);
 
-	public void SetSprite(tk2dSpriteCollectionData newCollection, int newSpriteId)
-	{
-		Collection = newCollection;
-		spriteId = newSpriteId;
-	}
+	public void SetSprite(tk2dSpriteCollectionData newCollection, int newSpriteId) => spriteId = newSpriteId;
 
 	public void SetSprite(tk2dSpriteCollectionData newCollection, string spriteName) => SetSprite(newCollection, GetSpriteIdByName(spriteName));
 

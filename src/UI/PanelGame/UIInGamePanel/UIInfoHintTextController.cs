@@ -7,17 +7,13 @@ public class UIInfoHintTextController : SolvaraMonoSingleton<UIInfoHintTextContr
 
     public TMPro.TextMeshPro HintTextMesh;
 
-    private float _revealPercent;
-
     /// <summary>
     /// 0 hidden .. 1 fully shown
     /// </summary>
     public float RevealPercent {
-        get { return _revealPercent; }
         set {
-            _revealPercent = Mathf.Clamp01(value);
             Color c = HintTextMesh.color;
-            c.a = _revealPercent;
+            c.a = Mathf.Clamp01(value);
             HintTextMesh.color = c;
         }
     }

@@ -5,10 +5,7 @@ using System;
 /// </summary>
 public class BitMaskAttribute : Attribute
 {
-	public Type propType;
-
 	public BitMaskAttribute(Type aType)
 	{
-		propType = aType;
 	}
 }
