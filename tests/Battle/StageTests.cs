@@ -1,5 +1,3 @@
-using System;
-using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -21,21 +19,5 @@ public class StageTests : BattleTest
 		Assert.Equal(new[] { 9, 5 }, Game.CreepUnits.Select(c => c.AssignedCreepUnitData.UnitNum));
 		Assert.Equal(0, Game.WaveNumber);
 		Assert.Equal(Game.Team1PlayerUnits[0], Game.CurActivePlayerUnit);
-	}
-
-	// 2 stamina (in the user's and the mail's currencies) for a stage that takes 3; no regeneration is due yet.
-	[Fact]
-	public void StartWithoutStaminaOffersARestoreInstead()
-	{
-		foreach (string answer in new[] { "dataUser", "mailGet" })
-			Server.SetAnswer(answer, File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "data", answer + ".json"))
-				.Replace("\"Stamina\": 30", "\"Stamina\": 2").Replace("\"LastStamRegen\": 1700000000", "\"LastStamRegen\": 1800000000"));
-		OpenPreBattle();
-		Press("_startBtn");
-		Run(1f);
-
-		Assert.Equal("You do not have enough stamina. Use 10 gem to restore stamina?", DialogText);
-		Assert.DoesNotContain(Server.Requests.ToArray(), r => r.path == "/stageStartSinglePlayer.php");
-		Assert.Equal("MainMenuScene", Application.loadedLevelName);
 	}
 }

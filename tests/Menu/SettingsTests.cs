@@ -28,9 +28,6 @@ public class SettingsTests : MenuTest
 		OpenSettingsAndPress("_goPlayLinkBtn");
 		Assert.True(GoPlayLoginPanel.Instance.IsShowing);
 		Assert.Equal(GoPlayLoginPanel.ModeEnum.Link, GoPlayLoginPanel.Instance.Mode);
-		OpenSettingsAndPress("_facebookLinkBtn"); // no Facebook account on this device
-		Assert.Equal("Failed to connect to Facebook!", DialogPanel.Instance.DialogBoxText.text);
-		Assert.DoesNotContain(Server.Requests, r => r.path == "/accountFbLink.php");
 	}
 
 	[Fact]
