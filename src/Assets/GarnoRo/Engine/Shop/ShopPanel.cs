@@ -179,20 +179,24 @@ public class ShopPanel : NonStackablePanel<ShopPanel>
 		scrollItem.AttachedValorItem = null;
 		scrollItem.AttachedGemItem   = null;
 
+		var coinItems = SolvaraMonoSingleton<ShopService>.Instance.CoinShopItems;
+		var valorItems = SolvaraMonoSingleton<ShopService>.Instance.ValorShopItems;
+		PurchasableItem[] gemItems = Unibiller.AllPurchasableItems;
+		int count = _selectionState == SelectionStateEnum.Coins ? (coinItems == null ? 0 : coinItems.Count)
+			: _selectionState == SelectionStateEnum.Valor ? (valorItems == null ? 0 : valorItems.Count)
+			: gemItems.Length;
+		if (idx == 0)
+		{
+			_quickScroll.SetContentLength(count);
+		}
+		if (count <= idx)
+		{
+			scrollItem.gameObject.SetActive(false);
+			return;
+		}
+
 		if (_selectionState == SelectionStateEnum.Coins)
 		{
-			var coinItems = SolvaraMonoSingleton<ShopService>.Instance.CoinShopItems;
-			int count = coinItems == null ? 0 : coinItems.Count;
-			if (idx == 0)
-			{
-				_quickScroll.SetContentLength(count);
-			}
-			if (count <= idx)
-			{
-				scrollItem.gameObject.SetActive(false);
-				return;
-			}
-
 			CoinShopItem item = coinItems[idx];
 			scrollItem.AttachedCoinItem = item;
 			scrollItem.TitleTextMesh.text = item.Title;
@@ -205,18 +209,6 @@ public class ShopPanel : NonStackablePanel<ShopPanel>
 		}
 		else if (_selectionState == SelectionStateEnum.Valor)
 		{
-			var valorItems = SolvaraMonoSingleton<ShopService>.Instance.ValorShopItems;
-			int count = valorItems == null ? 0 : valorItems.Count;
-			if (idx == 0)
-			{
-				_quickScroll.SetContentLength(count);
-			}
-			if (count <= idx)
-			{
-				scrollItem.gameObject.SetActive(false);
-				return;
-			}
-
 			ValorShopItem item = valorItems[idx];
 			scrollItem.AttachedValorItem = item;
 			scrollItem.TitleTextMesh.text = item.Title;
@@ -237,17 +229,6 @@ public class ShopPanel : NonStackablePanel<ShopPanel>
 		}
 		else
 		{
-			PurchasableItem[] gemItems = Unibiller.AllPurchasableItems;
-			if (idx == 0)
-			{
-				_quickScroll.SetContentLength(gemItems.Length);
-			}
-			if (gemItems.Length <= idx)
-			{
-				scrollItem.gameObject.SetActive(false);
-				return;
-			}
-
 			PurchasableItem item = gemItems[idx];
 			scrollItem.AttachedGemItem = item;
 			scrollItem.TitleTextMesh.text = item.name;
