@@ -68,6 +68,7 @@ namespace UnityEngine
 				{
 					var go = new GameObject(name) { asset = true };
 					if (named != null && typeof(Component).IsAssignableFrom(named)) Fill(go.AddComponent(named), 0);
+					if (prefabs.TryGetValue(name, out Action<GameObject> complete)) complete(go);
 					if (typeof(Component).IsAssignableFrom(type))
 					{
 						if (go.GetComponent(type) == null && !type.IsAbstract) Fill(go.AddComponent(type), 0);

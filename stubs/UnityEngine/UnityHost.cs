@@ -21,6 +21,7 @@ namespace UnityEngine
 		internal static int fixedSteps;
 
 		static readonly Dictionary<string, (int index, Action build)> scenes = new Dictionary<string, (int, Action)>();
+		static readonly Dictionary<string, Action<GameObject>> prefabs = new Dictionary<string, Action<GameObject>>();
 		static string pendingLevel;
 		static bool buildingScene;
 		static readonly List<(string level, AsyncOperation op)> pendingAsync = new List<(string, AsyncOperation)>();
@@ -50,6 +51,10 @@ namespace UnityEngine
 		}
 
 		public static void RegisterScene(string name, int index, Action build) => scenes[name] = (index, build);
+
+		// The host's part of a prefab file (what the placeholder cannot derive from field types): called on the
+		// placeholder prefab of this name when it is made.
+		public static void RegisterPrefab(string name, Action<GameObject> complete) => prefabs[name] = complete;
 
 		public static void SetMouse(Vector3 pos, bool down)
 		{
