@@ -60,6 +60,59 @@ public static class Scenes
 			Root<UIUnitHighlightController>();
 			Root<UIInfoHintTextController>();
 		});
+		foreach (string panel in new[] { "MailPanel", "MissionPanel", "FriendListPanel", "SearchFriendsPanel", "InviteFriendsPanel",
+			"SummonPanel", "SummonHighlightsPanel", "ShopPanel", "AdventurePanel", "UnitsInventoryPanel", "FusionPanel", "EvolvePanel",
+			"BattleTowerPanel", "CoOpPanel", "ArenaPanel", "ArenaHallOfFamePanel" })
+			UnityHost.RegisterPrefab(panel, Rows);
+		// In the top bar's package strip an item's own object is its button.
+		UnityHost.RegisterPrefab("MainMenuTopBar", go => {
+			foreach (LeftBarScrollItem item in (System.Collections.Generic.List<LeftBarScrollItem>)Get(go.GetComponent<MainMenuTopBar>(), "_instantiatedScrollItems"))
+				item.Btn = item.gameObject.AddComponent<tk2dUIItem>();
+		});
+		// The loading screen's tip variants.
+		UnityHost.RegisterPrefab("SceneTransitionTipsOverlay", go => Set(go.GetComponent<SceneTransitionTipsOverlay>(), "_tipPrefabs", new[] {
+			Resources.Load<ScreenTransitionMonsterFeatureWithTipText>("ScreenTransitionMonsterFeatureWithTipText").gameObject,
+			Resources.Load<SceneTransitionUnitDetails>("SceneTransitionUnitDetails").gameObject,
+			Resources.Load<SceneTransitionCustomFromWeb>("SceneTransitionCustomFromWeb").gameObject,
+			Resources.Load<ScreenTransitionSparks>("ScreenTransitionSparks").gameObject }));
+	}
+
+	// The row each quick-scroll list of the panel prefabs holds: the list's owner, its field, the row.
+	static readonly (System.Type owner, string list, System.Type row)[] rows = {
+		(typeof(MailPanel), "_quickScroll", typeof(MailListScrollItem)),
+		(typeof(MissionPanel), "_quickScroll", typeof(MissionPanelScrollItem)),
+		(typeof(FriendListPanel), "_quickScrollArea", typeof(FriendListPanelScrollItem)),
+		(typeof(SearchFriendsPanel), "_fbFriendsQuickScrollArea", typeof(AddFriendsPanelFbScrollItem)),
+		(typeof(InviteFriendsPanel), "_quickScrollArea", typeof(InviteFriendsPanelScrollItem)),
+		(typeof(SummonPanel), "SummonTypesQuickScroll", typeof(SummonPanelSummonTypeScrollItem)),
+		(typeof(SummonHighlightsPanel), "_quickScroll", typeof(SummonHighlightsPanelScrollItem)),
+		(typeof(ShopPanel), "_quickScroll", typeof(ShopPanelScrollItem)),
+		(typeof(AdventurePanel), "_chapterQuickScroll", typeof(AdventurePanelChapterScrollItem)),
+		(typeof(AdventurePanel), "_stageQuickScroll", typeof(AdventurePanelStageScrollItem)),
+		(typeof(UnitsSelectionGrid), "_unitsQuickScroll", typeof(UnitsSelectionGridScrollItemRow)),
+		(typeof(CoOpPanel), "_joinedRoomQuickScroll", typeof(CoOpPanelJoinedRoomPlayerScrollItem)),
+		(typeof(BattlersTab), "_arenaOpponentsScrollableArea", typeof(ArenaPanelBattlerScrollItem)),
+		(typeof(RankingsTab), "_arenaRankingScrollableArea", typeof(ArenaPanelRankingScrollItem)),
+		(typeof(WeeklyRewardsTab), "_arenaRewardsScrollableArea", typeof(ArenaPanelRewardScrollItem)),
+		(typeof(ArenaHallOfFamePanel), "_quickScroll", typeof(ArenaHallOfFamePanelScrollItem)),
+		(typeof(BattleTowerLeaderboardsTab), "_quickScroll", typeof(BattleTowerLeaderboardsTabScrollItem)),
+	};
+
+	// A panel prefab's lists (its own, its tabs' and grids') get their row, a child of the list, and a scrollable area
+	// where the placeholder's blanks do not reach.
+	static void Rows(GameObject prefab)
+	{
+		foreach (MonoBehaviour owner in prefab.GetComponentsInChildren<MonoBehaviour>(true))
+			foreach (var (type, list, row) in rows)
+				if (owner.GetType() == type && Get(owner, list) is tk2dUIQuickScrollableArea quick)
+				{
+					var item = (GameObject)Object.Instantiate(Resources.Load(row.Name));
+					item.name = row.Name;
+					item.transform.parent = quick.transform;
+					quick.ScrollItemTemplate = (SolvaraMonoBehaviour)item.GetComponent(row);
+					if (quick.ScrollableArea == null)
+						(quick.ScrollableArea = new GameObject("ScrollableArea").AddComponent<tk2dUIScrollableArea>()).transform.parent = quick.transform;
+				}
 	}
 
 	static T Root<T>() where T : Component

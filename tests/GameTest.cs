@@ -76,17 +76,6 @@ public abstract class GameTest : IDisposable
 	protected static T Field<T>(object target, string name) =>
 		(T)target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(target);
 
-	// A list gets the scroll item prefab its panel's scene holds, under the list, before the panel is shown.
-	protected static T Template<T>(tk2dUIQuickScrollableArea quick) where T : SolvaraMonoBehaviour
-	{
-		var item = ((GameObject)UnityEngine.Object.Instantiate(Resources.Load(typeof(T).Name))).GetComponent<T>();
-		item.transform.parent = quick.transform;
-		quick.ScrollItemTemplate = item;
-		if (quick.ScrollableArea == null) // deeper than the panel placeholder's blanks reach
-			quick.ScrollableArea = new GameObject("ScrollableArea").AddComponent<tk2dUIScrollableArea>();
-		return item;
-	}
-
 	// The server stand-in's own answer for an endpoint (its data file), and that answer changed for this test.
 	protected static JObject Data(string endpoint) =>
 		JObject.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "data", endpoint + ".json")));

@@ -12,7 +12,7 @@ public class AdventurePanelTests : MenuTest
 	static void OpenChapter(int worldId, int chapterId)
 	{
 		var world = PersistentDataController.Instance.Worlds.First(w => w.Id == worldId);
-		var panel = PreparedAdventurePanel();
+		var panel = AdventurePanel.Instance;
 		panel.SelectedWorld = world;
 		panel.SelectedChapter = world.Chapters.FirstOrDefault(c => c.Id == chapterId);
 		panel.AnimateIn();
@@ -33,7 +33,6 @@ public class AdventurePanelTests : MenuTest
 		Assert.True(Field<GameObject>(items[1], "_stageClearedGO").activeSelf);
 		Assert.False(items[3].gameObject.activeSelf);
 
-		Template<FriendListPanelScrollItem>(Field<tk2dUIQuickScrollableArea>(FriendListPanel.Instance, "_quickScrollArea"));
 		items[1].StartSPBtn.SimulateClick();
 		Run(1f);
 		Assert.Equal("1-1-2", AdventurePanel.Instance.SelectedStage.Id);

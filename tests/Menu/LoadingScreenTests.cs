@@ -9,17 +9,19 @@ public class LoadingScreenTests : MenuTest
 		BootToMainMenu();
 		CloseBootPopups();
 		var overlay = SceneTransitionTipsOverlay.Instance;
-		var tips = Field<GameObject[]>(overlay, "_tipPrefabs");
-		for (int i = 0; i < tips.Length; i++)
-			tips[i] = (GameObject)Resources.Load("SceneTransitionCustomFromWeb");
 		var continueBtn = Field<tk2dUIItem>(overlay, "_continueBtn");
 		continueBtn.gameObject.AddComponent<BoxCollider>().size = new Vector3(1e6f, 1e6f, 1f);
 		var oldMap = AdventureMap.Instance;
 
 		overlay.AllowSceneChange = false; // as LeaveGame does, until the result is sent
 		overlay.SceneToLoad = "MainMenuScene";
-		overlay.AnimateIn();
-		Run(3f);
+		// Each showing has the next of the tip variants: within four, the one from the web.
+		for (int i = 0; i < 4 && overlay.GetComponentInChildren<SceneTransitionCustomFromWeb>() == null; i++)
+		{
+			overlay.AnimateOut();
+			overlay.AnimateIn();
+			Run(3f);
+		}
 		Assert.StartsWith("Loading", Field<TMPro.TextMeshPro>(overlay, "_indicatorText").text);
 		Assert.Contains(Server.Requests, r => r.path == "/screenTransitionTip.php");
 		Assert.True(overlay.GetComponentInChildren<SceneTransitionCustomFromWeb>().WebTextureRenderer.enabled);

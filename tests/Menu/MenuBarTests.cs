@@ -8,8 +8,6 @@ public class MenuBarTests : MenuTest
 	{
 		BootToMainMenu();
 		CloseBootPopups();
-		Template<SummonPanelSummonTypeScrollItem>(SummonPanel.Instance.SummonTypesQuickScroll);
-		Template<ShopPanelScrollItem>(Field<tk2dUIQuickScrollableArea>(ShopPanel.Instance, "_quickScroll"));
 		var opened = new (string button, PanelBase panel)[] {
 			("UnitsBtn", UnitsPanel.Instance), ("ShopBtn", ShopPanel.Instance), ("SummonBtn", SummonPanel.Instance),
 			("FriendsBtn", SocialPanel.Instance), ("SettingsBtn", SettingsPanel.Instance) };
@@ -52,8 +50,6 @@ public class MenuBarTests : MenuTest
 	{
 		BootToMainMenu();
 		CloseBootPopups();
-		Template<MailListScrollItem>(Field<tk2dUIQuickScrollableArea>(MailPanel.Instance, "_quickScroll"));
-		Template<MissionPanelScrollItem>(MissionPanel.Instance.QuickScrollableArea);
 		foreach (var (button, panel) in new (string, PanelBase)[] {
 			("_mailBtn", MailPanel.Instance), ("_missionBtn", MissionPanel.Instance), ("_coOpHotkey", CoOpPanel.Instance) })
 		{

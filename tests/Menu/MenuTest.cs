@@ -38,13 +38,6 @@ public abstract class MenuTest : GameTest
 	protected static AdventureMapNode Node(AdvMapNodeType type, int worldId = 0) =>
 		AdventureMap.Instance.FindNode(worldId, type, type == AdvMapNodeType.AdventureChapter || type == AdvMapNodeType.WorldPortal ? 1 : 0);
 
-	protected static AdventurePanel PreparedAdventurePanel()
-	{
-		Template<AdventurePanelChapterScrollItem>(AdventurePanel.Instance.ChapterQuickScroll);
-		Template<AdventurePanelStageScrollItem>(AdventurePanel.Instance.StageQuickScroll);
-		return AdventurePanel.Instance;
-	}
-
 	// Closes the panel the boot's popups left open (the login calendar).
 	protected void CloseBootPopups()
 	{

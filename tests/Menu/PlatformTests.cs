@@ -23,7 +23,6 @@ public class PlatformTests : MenuTest
 		Server.SetAnswer("dataUser", user.ToString());
 		BootToMainMenu();
 		CloseBootPopups();
-		Template<MissionPanelScrollItem>(MissionPanel.Instance.QuickScrollableArea);
 		Press("_missionBtn");
 		Run(1f);
 		int gems = PersistentDataController.Instance.User.Currencies.Gems;

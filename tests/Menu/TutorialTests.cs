@@ -50,7 +50,6 @@ public class TutorialTests : MenuTest
 		Assert.True(panel.PointerSprite.gameObject.activeSelf);
 		Assert.Same(MainMenuBtmBar.Instance.SummonBtn.transform, panel.PointerSprite.transform.parent);
 
-		Template<SummonPanelSummonTypeScrollItem>(SummonPanel.Instance.SummonTypesQuickScroll);
 		Press("SummonBtn");
 		RunUntil(() => panel.ContentTextMesh.text.StartsWith("I heard"));
 		Assert.False(panel.PointerSprite.gameObject.activeSelf);

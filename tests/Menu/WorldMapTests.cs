@@ -16,7 +16,6 @@ public class WorldMapTests : MenuTest
 		Assert.Equal("Green Valley", Node(AdvMapNodeType.AdventureChapter, 1).TextMesh.text);
 		Assert.Equal(Node(AdvMapNodeType.AdventureChapter, 1).transform.localPosition.x, AdventureMap.Instance.PlayerSpriteRootTransform.localPosition.x);
 
-		PreparedAdventurePanel();
 		Node(AdvMapNodeType.AdventureChapter, 1).UIItem.SimulateClick();
 		RunUntil(() => AdventurePanel.Instance.IsShowing);
 		Assert.Equal("Green Valley", AdventurePanel.Instance.SelectedChapter.Name);

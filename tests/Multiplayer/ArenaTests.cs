@@ -9,18 +9,9 @@ public class ArenaTests : PvpTest
 	static T[] Items<T>(Component tab, string quickScroll) where T : SolvaraMonoBehaviour =>
 		Field<tk2dUIQuickScrollableArea>(tab, quickScroll).ScrollListItemInstances.Cast<T>().ToArray();
 
-	// The arena panel's lists get the items of its scene (MainMenuScene builds a new panel after each battle).
-	static void PrepareArenaPanel()
-	{
-		Template<ArenaPanelBattlerScrollItem>(Field<tk2dUIQuickScrollableArea>(ArenaPanel.Instance.BattlersTab, "_arenaOpponentsScrollableArea"));
-		Template<ArenaPanelRankingScrollItem>(Field<tk2dUIQuickScrollableArea>(Field<RankingsTab>(ArenaPanel.Instance, "_rankingsTab"), "_arenaRankingScrollableArea"));
-		Template<ArenaPanelRewardScrollItem>(Field<tk2dUIQuickScrollableArea>(Field<WeeklyRewardsTab>(ArenaPanel.Instance, "_weeklyRewardsTab"), "_arenaRewardsScrollableArea"));
-	}
-
 	// The arena hotkey of the map's side bar.
 	void OpenArena()
 	{
-		PrepareArenaPanel();
 		Press("_arenasHotkey");
 		RunUntil(() => ArenaPanel.Instance.IsShowing);
 	}
@@ -71,7 +62,6 @@ public class ArenaTests : PvpTest
 		Assert.Equal("You will lose the match if you quit. Are you sure?", DialogText);
 		DialogPanel.Instance.OkBtn.SimulateClick();
 		TapToContinue("MainMenuScene");
-		PrepareArenaPanel();
 		RunUntil(() => ArenaPanel.Instance.IsShowing);
 
 		var result = LastRequest("/stageCompleteArena.php");
@@ -147,7 +137,6 @@ public class ArenaTests : PvpTest
 	public void TheHallOfFameListsLastWeeksTopPlayers()
 	{
 		Boot();
-		Template<ArenaHallOfFamePanelScrollItem>(Field<tk2dUIQuickScrollableArea>(ArenaHallOfFamePanel.Instance, "_quickScroll"));
 		AdventureMapSpecialNodeBtn.SpecialNodeReaction(AdvMapNodeType.HallOfFame);
 		RunUntil(() => ArenaHallOfFamePanel.Instance.IsShowing);
 

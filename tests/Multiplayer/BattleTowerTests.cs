@@ -111,7 +111,6 @@ public class BattleTowerTests : PvpTest
 	public void TheLeaderboardAndRewardPoolComeFromTheServer()
 	{
 		Boot();
-		Template<BattleTowerLeaderboardsTabScrollItem>(Field<tk2dUIQuickScrollableArea>(BattleTowerPanel.Instance.BattleTowerLeaderboardsTab, "_quickScroll"));
 		OpenBattleTower();
 		Tab.LeaderboardsBtn.SimulateClick();
 		RunUntil(() => BattleTowerPanel.Instance.BattleTowerLeaderboardsTab.gameObject.activeSelf);

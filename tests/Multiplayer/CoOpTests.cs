@@ -9,16 +9,11 @@ public class CoOpTests : PvpTest
 	static string[] RoomRows() => Field<tk2dUIQuickScrollableArea>(CoOpPanel.Instance, "_joinedRoomQuickScroll").ScrollListItemInstances
 		.Cast<CoOpPanelJoinedRoomPlayerScrollItem>().Select(i => (i.PlayerCountTextMesh.text + " " + i.UsernameTextMesh.text + " " + i.UnitLvlTextMesh.text).Trim()).ToArray();
 
-	void PrepareCoOpPanel() => Template<CoOpPanelJoinedRoomPlayerScrollItem>(Field<tk2dUIQuickScrollableArea>(CoOpPanel.Instance, "_joinedRoomQuickScroll"));
-
 	// Stage list co-op button -> PreBattlePanel (host team) -> Start: the room "<name>coop" for the stage.
 	[Fact]
 	public void TheHostOpensARoomForTheStageAndCannotStartAlone()
 	{
 		Boot();
-		PrepareCoOpPanel();
-		Template<AdventurePanelChapterScrollItem>(AdventurePanel.Instance.ChapterQuickScroll);
-		Template<AdventurePanelStageScrollItem>(AdventurePanel.Instance.StageQuickScroll);
 		var world = PersistentDataController.Instance.Worlds.First(w => w.Id == 1);
 		AdventurePanel.Instance.SelectedWorld = world;
 		AdventurePanel.Instance.SelectedChapter = world.Chapters.First(c => c.Id == 1);
@@ -49,7 +44,6 @@ public class CoOpTests : PvpTest
 	public void TheTowerHostOpensARoomForTwo()
 	{
 		Boot();
-		PrepareCoOpPanel();
 		OpenBattleTower();
 		PickTowerUnit(0, 2);
 		BattleTowerPanel.Instance.StageTab.CoOpBtn.SimulateClick();
@@ -69,7 +63,6 @@ public class CoOpTests : PvpTest
 	public void JoiningNeedsAnotherHostsOpenRoom(string host, string message)
 	{
 		Boot();
-		PrepareCoOpPanel();
 		Press("_coOpHotkey");
 		Press("_joinGameBtn");
 		CoOpPanel.Instance.HostNameInput.Text = host;

@@ -27,7 +27,6 @@ public abstract class PvpTest : GameTest
 	// What the map's tower stage node does: the stage summary from the server, then the panel on that stage.
 	protected void OpenBattleTower(int stage = 1)
 	{
-		Template<UnitsSelectionGridScrollItemRow>(Field<UnitsSelectionGrid>(BattleTowerPanel.Instance.InventoryTab, "_unitsSelectionGrid").QuickScrollArea);
 		BattleTowerService.Instance.GetCurStageSummary(true, ok => {
 			BattleTowerPanel.Instance.StageNumToDisplay = stage;
 			BattleTowerPanel.Instance.AnimateIn(0f);

@@ -8,12 +8,11 @@ public class FriendsTests : SocialTest
 	{
 		BootAndCloseCalendar();
 		Run(15f);
-		Items<FriendListPanelScrollItem>(SolvaraMonoSingletonPanel<FriendListPanel>.Instance);
 		Press("FriendsBtn");
 		Child<tk2dUIItem>(SocialPanel.Instance, button).SimulateClick();
 		RunUntil(() => Count("/friendGetList.php") == 1 && UserDataService.Instance.IsFriendDataPulled);
 		Run(1f);
-		return Items<FriendListPanelScrollItem>(FriendListPanel.Instance);
+		return Rows<FriendListPanelScrollItem>(FriendListPanel.Instance);
 	}
 
 	[Fact]

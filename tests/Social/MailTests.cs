@@ -15,11 +15,10 @@ public class MailTests : SocialTest
 		BootAndCloseCalendar();
 		RunUntil(() => Count("/mailGet.php") > 0);
 		Run(1f);
-		Items<MailListScrollItem>(SolvaraMonoSingletonPanel<MailPanel>.Instance);
 		Press("_mailBtn");
 		Run(1f);
 		Server.SetAnswer("mailGet", "{\"Mail\": [], " + Currencies + "}");
-		return Items<MailListScrollItem>(MailPanel.Instance);
+		return Rows<MailListScrollItem>(MailPanel.Instance);
 	}
 
 	[Fact]

@@ -11,11 +11,10 @@ public class MissionTests : SocialTest
 	MissionPanelScrollItem[] OpenMissions(string tab)
 	{
 		BootAndCloseCalendar();
-		Items<MissionPanelScrollItem>(SolvaraMonoSingletonPanel<MissionPanel>.Instance);
 		Press("_missionBtn");
 		Press(tab);
 		Run(1f);
-		return Items<MissionPanelScrollItem>(MissionPanel.Instance);
+		return Rows<MissionPanelScrollItem>(MissionPanel.Instance);
 	}
 
 	// A complete mission's Claim button sends the claim of its tab and grants the reward the server gives.

@@ -7,7 +7,6 @@ public class SearchFriendsTests : SocialTest
 	void Search(string name)
 	{
 		BootAndCloseCalendar();
-		Items<AddFriendsPanelFbScrollItem>(SolvaraMonoSingletonPanel<SearchFriendsPanel>.Instance);
 		Press("FriendsBtn");
 		Child<tk2dUIItem>(SocialPanel.Instance, "_addFriendBtn").SimulateClick();
 		Run(1f);

@@ -7,8 +7,6 @@ public class EvolveTests : UnitsGameTest
 
 	void SelectMaterialForBase()
 	{
-		GridTemplate(UnitsInventoryPanel.Instance.UnitSelectionGrid);
-		GridTemplate(EvolvePanel.Instance.UnitsSelectionGrid);
 		OpenUnits("EvolveBtn");
 		TapUnit(UnitsInventoryPanel.Instance.UnitSelectionGrid, Base);
 		TapUnit(EvolvePanel.Instance.UnitsSelectionGrid, Material);

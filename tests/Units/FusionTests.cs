@@ -7,8 +7,6 @@ public class FusionTests : UnitsGameTest
 
 	void SelectSeedForMain()
 	{
-		GridTemplate(UnitsInventoryPanel.Instance.UnitSelectionGrid);
-		GridTemplate(FusionPanel.Instance.UnitsGrid);
 		OpenUnits("LevelUpBtn");
 		TapUnit(UnitsInventoryPanel.Instance.UnitSelectionGrid, Main);
 		TapUnit(FusionPanel.Instance.UnitsGrid, Seed);

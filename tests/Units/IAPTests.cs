@@ -10,11 +10,9 @@ public class IAPTests : UnitsGameTest
 		PlayerPrefs.SetString("MongoId", SolvaraAES.Instance.Encrypt(MongoId));
 		Application.LoadLevel("PreLoadScene");
 		Press("ConfirmBtn");
-		RunUntil(() => Object.FindObjectOfType<MainMenuTopBar>() != null);
-		// In the strip's prefab the item's own object is its button.
-		foreach (var item in Object.FindObjectsOfType<LeftBarScrollItem>()) item.Btn = item.gameObject.AddComponent<tk2dUIItem>();
+		RunUntil(() => Application.loadedLevelName == "MainMenuScene");
 		Run(2f);
-		Object.FindObjectsOfType<LeftBarScrollItem>().First(i => i.AssociatedIAPPackageData != null).Btn.SimulateClick();
+		Press("_instantiatedScrollItems0");
 		Run(1f);
 		Assert.Equal("Starter pack", ShopPackagePanel.Instance.GetComponentsInChildren<TMPro.TextMeshPro>().First(t => t.name == "_titleTextMesh").text);
 		Tap(ShopPackagePanel.Instance, "_buyBtn");

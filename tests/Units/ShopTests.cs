@@ -6,7 +6,6 @@ public class ShopTests : UnitsGameTest
 	// The bottom bar's shop.
 	void OpenShop()
 	{
-		Template<ShopPanelScrollItem>(ShopPanel.Instance.GetComponentsInChildren<tk2dUIQuickScrollableArea>(true).First());
 		Tap(MainMenuBtmBar.Instance, "ShopBtn");
 		Run(1f);
 	}

@@ -5,7 +5,6 @@ public class SummonTests : UnitsGameTest
 {
 	void OpenSummon()
 	{
-		Template<SummonPanelSummonTypeScrollItem>(SummonPanel.Instance.SummonTypesQuickScroll);
 		Tap(MainMenuBtmBar.Instance, "SummonBtn");
 		Run(1f);
 	}

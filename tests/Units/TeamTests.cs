@@ -8,7 +8,6 @@ public class TeamTests : UnitsGameTest
 	// UnitsPanel's team button, then a team slot, then a unit of the inventory.
 	void PickForEmptySlot()
 	{
-		GridTemplate(UnitsInventoryPanel.Instance.UnitSelectionGrid);
 		OpenUnits("TeamSetupBtn");
 		TeamPanel.Instance.ScrollItems[0].UnitIcons[3].Btn.SimulateClick();
 		Run(1f);
@@ -47,7 +46,6 @@ public class TeamTests : UnitsGameTest
 	public void LockingAUnitInItsDetailsSendsTheLockList()
 	{
 		BootToMainMenu();
-		GridTemplate(UnitsInventoryPanel.Instance.UnitSelectionGrid);
 		OpenUnits("ViewInventoryBtn");
 		TapUnit(UnitsInventoryPanel.Instance.UnitSelectionGrid, "5f0a000000000000000000a2");
 		Tap(UnitDescriptionPanel.Instance, "_lockToggle");

@@ -7,7 +7,6 @@ public class UnitDetailsTests : UnitsGameTest
 	public void AUnitsDetailsShowItsSkills()
 	{
 		BootToMainMenu();
-		GridTemplate(UnitsInventoryPanel.Instance.UnitSelectionGrid);
 		OpenUnits("ViewInventoryBtn");
 		TapUnit(UnitsInventoryPanel.Instance.UnitSelectionGrid, "5f0a000000000000000000a1");
 

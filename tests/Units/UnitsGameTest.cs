@@ -3,7 +3,7 @@ using System.Linq;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
 
-// The Units group's set-up: the server's user changed for one test, and the list prefabs a panel's scene holds.
+// The Units group's set-up: the server's user changed for one test, and taps on the units panels.
 public abstract class UnitsGameTest : GameTest
 {
 	// Boots a returning player whose server user is the stand-in's, changed by change (the mail poll reports the same currencies).
@@ -22,8 +22,6 @@ public abstract class UnitsGameTest : GameTest
 	{
 		((JArray)user["Units"]).Add(new JObject { ["_id"] = id, ["UnitNum"] = unitNum, ["Exp"] = exp });
 	}
-
-	protected static void GridTemplate(UnitsSelectionGrid grid) => Template<UnitsSelectionGridScrollItemRow>(grid.QuickScrollArea);
 
 	protected static UnitSelectionGridUnitIcon[] Icons(UnitsSelectionGrid grid) =>
 		grid.QuickScrollArea.ScrollListItemInstances.Cast<UnitsSelectionGridScrollItemRow>().SelectMany(r => r.UnitIcons).ToArray();

@@ -5,17 +5,11 @@ public class UnitsInventoryTests : UnitsGameTest
 {
 	const string Spare = "5f0a000000000000000000a4";
 
-	void OpenInventory(string modeBtn)
-	{
-		GridTemplate(UnitsInventoryPanel.Instance.UnitSelectionGrid);
-		OpenUnits(modeBtn);
-	}
-
 	[Fact]
 	public void SellingASpareUnitGetsItsCoins()
 	{
 		BootWith(u => AddUnit(u, Spare, 5, 0));
-		OpenInventory("SellBtn");
+		OpenUnits("SellBtn");
 
 		TapUnit(UnitsInventoryPanel.Instance.UnitSelectionGrid, Spare);
 		Press("_sellBtn");
@@ -33,7 +27,7 @@ public class UnitsInventoryTests : UnitsGameTest
 	public void SellRefusesTeamUnitsAndAnEmptySelection()
 	{
 		BootToMainMenu();
-		OpenInventory("SellBtn");
+		OpenUnits("SellBtn");
 
 		TapUnit(UnitsInventoryPanel.Instance.UnitSelectionGrid, "5f0a000000000000000000a2");
 		Press("_sellBtn");
@@ -47,7 +41,7 @@ public class UnitsInventoryTests : UnitsGameTest
 	public void SellRefusesTheLeaderUnit()
 	{
 		BootWith(u => { AddUnit(u, Spare, 5, 0); u["LeaderUnit"] = u["Units"].Last.DeepClone(); });
-		OpenInventory("SellBtn");
+		OpenUnits("SellBtn");
 
 		TapUnit(UnitsInventoryPanel.Instance.UnitSelectionGrid, Spare);
 		Press("_sellBtn");
@@ -61,7 +55,6 @@ public class UnitsInventoryTests : UnitsGameTest
 	public void ChoosingALeaderSendsItToTheServer()
 	{
 		BootToMainMenu();
-		GridTemplate(UnitsInventoryPanel.Instance.UnitSelectionGrid);
 		Press("LeaderUnitBtn");
 		TapDialogOk();
 
@@ -78,7 +71,7 @@ public class UnitsInventoryTests : UnitsGameTest
 	public void HundredShardsSummonTheirUnit()
 	{
 		BootWith(u => u["Shards"] = new Newtonsoft.Json.Linq.JObject { ["5"] = 120 });
-		OpenInventory("ShardBtn");
+		OpenUnits("ShardBtn");
 
 		Icons(UnitsInventoryPanel.Instance.UnitSelectionGrid)[0].UIItem.SimulateClick();
 		TapDialogOk();
@@ -93,7 +86,7 @@ public class UnitsInventoryTests : UnitsGameTest
 	public void FewerThanHundredShardsCannotSummon()
 	{
 		BootToMainMenu();
-		OpenInventory("ShardBtn");
+		OpenUnits("ShardBtn");
 
 		Assert.Equal("2", Icons(UnitsInventoryPanel.Instance.UnitSelectionGrid)[0].LowerTextMesh.text);
 		Icons(UnitsInventoryPanel.Instance.UnitSelectionGrid)[0].UIItem.SimulateClick();
