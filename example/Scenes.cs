@@ -60,6 +60,7 @@ public static class Scenes
 			Root<UIUnitHighlightController>();
 			Root<UIInfoHintTextController>();
 		});
+		// The panel prefabs whose lists (their own, their tabs' and grids') hold a row.
 		foreach (string panel in new[] { "MailPanel", "MissionPanel", "FriendListPanel", "SearchFriendsPanel", "InviteFriendsPanel",
 			"SummonPanel", "SummonHighlightsPanel", "ShopPanel", "AdventurePanel", "UnitsInventoryPanel", "FusionPanel", "EvolvePanel",
 			"BattleTowerPanel", "CoOpPanel", "ArenaPanel", "ArenaHallOfFamePanel" })
@@ -98,8 +99,8 @@ public static class Scenes
 		(typeof(BattleTowerLeaderboardsTab), "_quickScroll", typeof(BattleTowerLeaderboardsTabScrollItem)),
 	};
 
-	// A panel prefab's lists (its own, its tabs' and grids') get their row, a child of the list, and a scrollable area
-	// where the placeholder's blanks do not reach.
+	// A panel prefab's lists get their row, a child of the list, and a scrollable area where the placeholder's blanks
+	// do not reach.
 	static void Rows(GameObject prefab)
 	{
 		foreach (MonoBehaviour owner in prefab.GetComponentsInChildren<MonoBehaviour>(true))
