@@ -1,6 +1,8 @@
 // Stand-in for the game's PHP web server (not rebuilt): an HttpListener on 127.0.0.1 that answers each
 // /xxx.php call from its data folder: data/<xxx>.json is sent encrypted with the request's iv as
 // SolvaraAES.Decrypt expects (a JSON string is sent as its text), data/<xxx>.txt is sent as it is.
+// A request naming a stage gets data/<xxx>.<stage>.json where there is one; "{field}" in an answer is the
+// request's data field of that name (a rename answers the name sent).
 // Bundle, news and other non-PHP URLs answer empty; unknown endpoints answer 404. It computes nothing.
 using System;
 using System.Collections.Generic;
@@ -118,7 +120,13 @@ public sealed class GameServer : IDisposable
 
 			if (path.EndsWith(".php") && !path.StartsWith("/news/"))
 			{
+				var fields = new Dictionary<string, string>();
+				if (data != null && data.StartsWith("{"))
+					foreach (var p in JsonDocument.Parse(data).RootElement.EnumerateObject())
+						fields[p.Name] = p.Value.ValueKind == JsonValueKind.String ? p.Value.GetString() : p.Value.GetRawText();
 				string name = Name(path), file = Path.Combine(_dataDir, name);
+				if (fields.TryGetValue("stage", out string stage) && File.Exists(file + "." + stage + ".json"))
+					file += "." + stage;
 				(string content, bool plain) answer;
 				bool found;
 				lock (_answers) found = _answers.TryGetValue(name, out answer);
@@ -129,7 +137,13 @@ public sealed class GameServer : IDisposable
 				else if (!found)
 					status = 404;
 				if (status == 200)
-					body = answer.plain || iv == null ? answer.content : Encrypt(Text(answer.content), iv);
+				{
+					bool encrypt = !answer.plain && iv != null;
+					body = encrypt ? Text(answer.content) : answer.content;
+					foreach (var field in fields)
+						body = body.Replace("{" + field.Key + "}", field.Value);
+					if (encrypt) body = Encrypt(body, iv);
+				}
 			}
 		}
 		catch (Exception e)

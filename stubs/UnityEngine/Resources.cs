@@ -99,7 +99,8 @@ namespace UnityEngine
 			return assetTypes[name] = found;
 		}
 
-		// Resources/<path>.asset: a new instance of the "m_Script" type, its fields read from the JSON as Unity's do.
+		// Resources/<path>.asset: a new instance of the "m_Script" type, its fields read from the JSON as Unity's do,
+		// its prefab references left out of the JSON the placeholder prefabs.
 		static Object ReadScriptableAsset(string path, Type type)
 		{
 			string file = ResourceFile(path, ".asset");
@@ -115,7 +116,8 @@ namespace UnityEngine
 				FieldInfo f = t.GetField(p.Name, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance);
 				if (f != null) f.SetValue(asset, System.Text.Json.JsonSerializer.Deserialize(p.Value, f.FieldType, options));
 			}
-			return asset;
+			asset.name = Path.GetFileName(path);
+			return Prefabs(asset);
 		}
 
 		// A placeholder asset's prefab references (a skill's projectile...): the placeholder prefab of the field's type.

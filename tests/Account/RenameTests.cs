@@ -11,13 +11,13 @@ public class RenameTests : AccountTest
 		var panel = SolvaraMonoSingletonPanel<ChangeNamePanel>.Instance;
 		RunUntil(() => panel.IsShowing);
 		Assert.Equal("1st time FREE", panel.CostTextmesh.text);
-		panel.NameInput.Text = "NewName";
+		panel.NameInput.Text = "Emberlord";
 		Press("ConfirmBtn");
 		RunUntil(() => Dialog.IsShowing);
 
-		Assert.Equal("NewName", LastRequest("/accountRename.php")["name"].ToString());
+		Assert.Equal("Emberlord", LastRequest("/accountRename.php")["name"].ToString());
 		Assert.Equal("Success", Dialog.Title.text);
-		Assert.Equal("NewName", User.Name);
+		Assert.Equal("Emberlord", User.Name);
 		Assert.Equal(1, User.TotalNameChanges);
 
 		Press("OkBtn");

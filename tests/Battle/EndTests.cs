@@ -5,15 +5,15 @@ using Xunit;
 
 public class EndTests : BattleTest
 {
-	// A creep beside the third unit that jabs the team dead on the creeps' first turn (7 jabs of 160, each
-	// small enough to pass the unit's ToughPS).
+	// A creep beside the third unit that jabs the team dead on the creeps' first turn (7 jabs of 300, each
+	// halved by the unit's ToughPS).
 	static JObject DeadlyStage()
 	{
 		var stage = StageAnswer();
 		var creep = stage["StageData"]["CreepWaves"][0]["Creeps"][0];
 		creep["X"] = 810;
 		creep["Y"] = 700;
-		creep["Atk"] = 60;
+		creep["Atk"] = 200;
 		creep["FS"][0]["Cd"] = 1;
 		return stage;
 	}

@@ -41,8 +41,8 @@ public class SkillTests : BattleTest
 		Assert.Equal(1, User.Records.ClientUpdated.OneStageMostFriendsActivated);
 	}
 
-	// ToughPS (each stock unit's passive) hooks BeforeTakingDamage: a friendship-skill hit above half the unit's HP is
-	// cut away, a strike is not.
+	// ToughPS (each stock unit's passive) hooks BeforeTakingDamage: a friendship-skill hit above a fifth of the unit's
+	// HP (330) is halved; a smaller one and a strike are not (a Nature creep hits this Water unit 1.5 times as hard).
 	[Fact]
 	public void ToughPassiveCutsBigSkillHitsOnly()
 	{
@@ -51,24 +51,31 @@ public class SkillTests : BattleTest
 		var creep = Game.CreepUnits[0];
 
 		creep.DealDamageToTargetInDmgObj(creep.CreateDamageObj(unit, unit.transform.position, 200, DamageType.FS));
-		Assert.Equal(990, Game.Team1CurHP);
-		creep.DealDamageToTargetInDmgObj(creep.CreateDamageObj(unit, unit.transform.position, 100, DamageType.FS));
 		Assert.Equal(840, Game.Team1CurHP);
+		creep.DealDamageToTargetInDmgObj(creep.CreateDamageObj(unit, unit.transform.position, 40, DamageType.FS));
+		Assert.Equal(780, Game.Team1CurHP);
 		creep.DealDamageToTargetInDmgObj(creep.CreateDamageObj(unit, unit.transform.position, 200, DamageType.Strike));
-		Assert.Equal(540, Game.Team1CurHP);
+		Assert.Equal(480, Game.Team1CurHP);
 	}
 
-	// A turn-limited ATK boost (as BoostSS casts it) raises the unit's ATK and runs out at the end of its turn.
+	// The first unit's BoostSS, activated on the second unit's turn, raises the active unit's ATK by 10%; the boost
+	// runs out at the end of its turn.
 	[Fact]
 	public void AStatusRunsOutWithItsTurns()
 	{
 		StartStage();
-		var unit = Game.CurActivePlayerUnit;
-		ModifierTypeHelper.SetStatusOnTarget(unit, ModifierTypeEnum.ATK, unit, "BoostSS", 0.5f, 1);
-		Assert.Equal(165, unit.TotGongJi);
-
 		Shoot(Game.CreepUnits[0].transform.position);
 		WaitForPlayerTurn(1);
+		var unit = Game.CurActivePlayerUnit;
+		CoreGameBtmPanel.Instance.UnitIcons[0].UIItem.SimulateClick();
+		Run(0.5f);
+		Press("OkBtn");
+		RunUntil(() => unit.TotGongJi == 121);
+		Assert.Equal("BoostSS", unit.StatusControl.Statuses.Single().Name);
+
+		RunUntil(() => CoreGameInputController.Instance.EnableUserInput);
+		Shoot(Game.CreepUnits[0].transform.position);
+		WaitForPlayerTurn(2);
 
 		Assert.Equal(110, unit.TotGongJi);
 		Assert.Empty(unit.StatusControl.Statuses);

@@ -63,23 +63,23 @@ public class AdventurePanelTests : MenuTest
 	[Fact]
 	public void ATimedEventThatRanOutIsReopenedForGems()
 	{
-		var worlds = JObject.Parse(System.IO.File.ReadAllText(System.IO.Path.Combine(System.AppContext.BaseDirectory, "data", "dataWorlds.json")));
-		var chapter = (JObject)worlds["Worlds"][0]["Chapters"][0].DeepClone();
-		chapter["_id"] = 5;
-		chapter["Name"] = "Daily Trial";
-		chapter["CycleType"] = "Daily";
-		chapter["DeactivateTimeOffset"] = 86400;
-		chapter["LimitedDuration"] = 1800;
-		chapter["LimitedDurationResetCost"] = 10;
-		((JArray)worlds["Worlds"]).Add(new JObject { ["Name"] = "Events", ["_id"] = 0, ["Type"] = "Event", ["Chapters"] = new JArray(chapter) });
-		Server.SetAnswer("dataWorlds", worlds.ToString());
+		ChangeAnswer("dataWorlds", worlds =>
+		{
+			var chapter = worlds["Worlds"].Single(w => (int)w["_id"] == 0)["Chapters"][0]; // the event world's chapter, made daily
+			chapter["CycleType"] = "Daily";
+			chapter["DeactivateTimeOffset"] = 86400;
+			chapter["LimitedDuration"] = 1800;
+			chapter["LimitedDurationResetCost"] = 10;
+		});
 		var user = Data("dataUser");
-		user["LimitedDurationChapterStartTime"] = new JObject { ["0-5"] = 1699990000 }; // started today, 30 min are over
+		user["LimitedDurationChapterStartTime"] = new JObject { ["0-1"] = 1699990000 }; // started today, 30 min are over
 		Server.SetAnswer("dataUser", user.ToString());
 		Server.SetAnswer("resetChapterLimitedDuration", "{\"GemsLeft\": 90, \"LimitedDurationChapterStartTime\": {}}");
 		BootToMainMenu();
 		CloseBootPopups();
-		OpenChapter(0, -1);
+		PreparedAdventurePanel();
+		Press("_eventsHotkey");
+		RunUntil(() => AdventurePanel.Instance.IsShowing);
 
 		var item = (AdventurePanelChapterScrollItem)AdventurePanel.Instance.ChapterQuickScroll.ScrollListItemInstances[0];
 		Assert.Equal("EVENTS", Field<TMPro.TextMeshPro>(AdventurePanel.Instance, "_titleTextMesh").text);
@@ -92,7 +92,7 @@ public class AdventurePanelTests : MenuTest
 		RunUntil(() => DialogPanel.Instance.IsShowing && DialogPanel.Instance.Title.text == "Duration reset!");
 		var request = LastRequest("/resetChapterLimitedDuration.php");
 		Assert.Equal(0, (int)request["worldId"]);
-		Assert.Equal(5, (int)request["chapterId"]);
+		Assert.Equal(1, (int)request["chapterId"]);
 		Assert.Equal(90, PersistentDataController.Instance.User.Currencies.Gems);
 		Assert.Empty(PersistentDataController.Instance.User.LimitedDurationChapterStartTime);
 	}
