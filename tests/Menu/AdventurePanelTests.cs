@@ -76,7 +76,6 @@ public class AdventurePanelTests : MenuTest
 		Server.SetAnswer("resetChapterLimitedDuration", "{\"GemsLeft\": 90, \"LimitedDurationChapterStartTime\": {}}");
 		BootToMainMenu();
 		CloseBootPopups();
-		PreparedAdventurePanel();
 		Press("_eventsHotkey");
 		RunUntil(() => AdventurePanel.Instance.IsShowing);
 
