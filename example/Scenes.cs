@@ -13,7 +13,23 @@ public static class Scenes
 		UnityHost.RegisterScene("MainMenuScene", 1, () => {
 			Root<CameraAnchor>();
 			Root<MainMenuManager>();
-			Root<AdventureMap>();
+			// The map's worlds and their nodes, each node's button named for a tap.
+			var map = Root<AdventureMap>();
+			var blanks = (AdventureMapWorld[])Get(map, "_worlds");
+			var tower = Root<AdventureMapBattleTowerWorld>();
+			tower.transform.parent = map.transform;
+			tower.StageBtnTemplate.name = tower.StageBtnTemplate.UIItem.name = "TowerStageNode";
+			tower.StageBtnTemplate.NodeType = AdvMapNodeType.BattleTowerStage;
+			tower.StageBtnTemplate.transform.parent = tower.Node.transform;
+			Set(map, "_worlds", new[] {
+				MapWorld(blanks[0], 0, MapNode("World1PortalNode", AdvMapNodeType.WorldPortal, 1, 1), MapNode("ArenaNode", AdvMapNodeType.Arena),
+					MapNode("CoOpNode", AdvMapNodeType.CoOp), MapNode("LiveDuelNode", AdvMapNodeType.LiveDuel), MapNode("HallOfFameNode", AdvMapNodeType.HallOfFame),
+					MapNode("EventsNode", AdvMapNodeType.Events), MapNode("TowerPortalNode", AdvMapNodeType.BattleTowerEnterPortal)),
+				MapWorld(blanks[1], 1, MapNode("Chapter1Node", AdvMapNodeType.AdventureChapter, 1, 1), MapNode("Chapter2Node", AdvMapNodeType.AdventureChapter, 1, 2),
+					MapNode("World0PortalNode", AdvMapNodeType.WorldPortal, 0, 0, AdvMapNodeType.WorldPortal)),
+				MapWorld(tower, GameGlobals.BATTLE_TOWER_WORLD_ID, MapNode("TowerExitNode", AdvMapNodeType.BattleTowerExitPortal)) });
+			for (int i = 2; i < blanks.Length; i++)
+				Object.Destroy(blanks[i].gameObject);
 			Root<MainMenuBtmBar>();
 			Root<MainMenuTopBar>();
 			Root<ChatInterface>();
@@ -67,6 +83,35 @@ public static class Scenes
 		var go = (GameObject)Object.Instantiate(Resources.Load(typeof(T).Name));
 		go.name = typeof(T).Name;
 		return go.GetComponent<T>();
+	}
+
+	// A world of the map: its id and its nodes, placed in a row under its root object, hidden until the map shows the
+	// world (the blank nodes go).
+	static AdventureMapWorld MapWorld(AdventureMapWorld world, int id, params AdventureMapNode[] nodes)
+	{
+		world.Node.SetActive(false);
+		foreach (AdventureMapNode blank in world.Nodes)
+			Object.Destroy(blank.gameObject);
+		world.WorldId = id;
+		world.Nodes = nodes;
+		for (int i = 0; i < nodes.Length; i++)
+		{
+			nodes[i].transform.parent = world.Node.transform;
+			nodes[i].transform.localPosition = new Vector3(200 * i, 0, 0);
+		}
+		return world;
+	}
+
+	// A map node: what it opens, the world and node (chapter) it names, where a portal lands, and its button's name.
+	static AdventureMapNode MapNode(string name, AdvMapNodeType type, int worldId = 0, int nodeId = 0, AdvMapNodeType goTo = AdvMapNodeType.AdventureChapter)
+	{
+		var node = Root<AdventureMapNode>();
+		node.name = node.UIItem.name = name;
+		node.NodeType = type;
+		node.WorldId = worldId;
+		node.NodeId = nodeId;
+		node.GoToNodeType = goTo;
+		return node;
 	}
 
 	// A unit prefab of CoreGameManager's: a kinematic body and a trigger sphere, the tap item on the unit, its

@@ -67,6 +67,15 @@ public abstract class GameTest : IDisposable
 		RunUntil(() => Shown == null);
 	}
 
+	// The map's portal to world 1 (the map opens on world 0), then the chapter's node: AdventurePanel on its stages.
+	protected void OpenChapterFromMap(int chapter)
+	{
+		Press("World1PortalNode");
+		RunUntil(() => AdventureMap.Instance.CurWorldId == 1);
+		Press("Chapter" + chapter + "Node");
+		RunUntil(() => AdventurePanel.Instance.IsShowing);
+	}
+
 	protected static UserData User => PersistentDataController.Instance.User;
 
 	protected static PanelBase Shown => NonStackablePanelCurrentDisplay.CurrentDisplayedPanel;

@@ -1,5 +1,6 @@
 // Stand-in for Unity's inspector attributes (engine not rebuilt): markers only; SerializeField also marks
-// the fields the stand-in's serialization (defaults, Instantiate) treats as serialized.
+// the fields the stand-in's serialization (defaults, Instantiate) treats as serialized, RequireComponent the
+// components AddComponent adds with a component.
 using System;
 
 namespace UnityEngine
@@ -28,4 +29,12 @@ namespace UnityEngine
 
 	[AttributeUsage(AttributeTargets.Class)]
 	public sealed class SelectionBaseAttribute : Attribute { }
+
+	// A component that comes with another: AddComponent adds that one first, as Unity's does.
+	[AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
+	public sealed class RequireComponent : Attribute
+	{
+		public readonly Type m_Type0;
+		public RequireComponent(Type requiredComponent) => m_Type0 = requiredComponent;
+	}
 }

@@ -11,6 +11,8 @@ namespace UnityEngine
 		public Bounds bounds => new Bounds(transform.position, Vector3.zero);
 	}
 
+	public class MeshRenderer : Renderer { }
+
 	public class SpriteRenderer : Renderer
 	{
 		public Sprite sprite { get; set; }

@@ -42,6 +42,8 @@ namespace UnityEngine
 		public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
 		public Component AddComponent(Type type)
 		{
+			foreach (RequireComponent required in type.GetCustomAttributes(typeof(RequireComponent), true))
+				if (GetComponent(required.m_Type0) == null) AddComponent(required.m_Type0);
 			var c = (Component)Activator.CreateInstance(type, true);
 			c.go = this;
 			components.Add(c);

@@ -33,6 +33,7 @@ public class tk2dSpriteCollectionData : MonoBehaviour
 	internal static tk2dSpriteDefinition Definition(int id) => new tk2dSpriteDefinition { name = id >= 0 && id < names.Count ? names[id] : "" };
 }
 
+[RequireComponent(typeof(MeshRenderer))] // tk2d draws a sprite with its mesh renderer
 public class tk2dBaseSprite : MonoBehaviour
 {
 	public int spriteId;

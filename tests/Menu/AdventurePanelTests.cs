@@ -8,22 +8,13 @@ public class AdventurePanelTests : MenuTest
 	static AdventurePanelStageScrollItem[] StageItems() =>
 		AdventurePanel.Instance.StageQuickScroll.ScrollListItemInstances.Cast<AdventurePanelStageScrollItem>().ToArray();
 
-	// The chapter node's reaction: the panel opens on the chapter's stages.
-	static void OpenChapter(int worldId, int chapterId)
-	{
-		var world = PersistentDataController.Instance.Worlds.First(w => w.Id == worldId);
-		var panel = PreparedAdventurePanel();
-		panel.SelectedWorld = world;
-		panel.SelectedChapter = world.Chapters.FirstOrDefault(c => c.Id == chapterId);
-		panel.AnimateIn();
-	}
-
 	[Fact]
 	public void StageListShowsTheChaptersStagesAndStartOpensTheHelperChoice()
 	{
 		BootToMainMenu();
 		CloseBootPopups();
-		OpenChapter(1, 1);
+		PreparedAdventurePanel();
+		OpenChapterFromMap(1);
 
 		var items = StageItems();
 		Assert.Equal(AdventurePanel.SelectionStateEnum.Stage, AdventurePanel.Instance.SelectionState);
@@ -51,7 +42,8 @@ public class AdventurePanelTests : MenuTest
 		Server.SetAnswer("dataUser", user.ToString());
 		BootToMainMenu();
 		CloseBootPopups();
-		OpenChapter(1, 1);
+		PreparedAdventurePanel();
+		OpenChapterFromMap(1);
 
 		StageItems()[0].StartSPBtn.SimulateClick();
 		Run(1f);
@@ -79,7 +71,9 @@ public class AdventurePanelTests : MenuTest
 		Server.SetAnswer("resetChapterLimitedDuration", "{\"GemsLeft\": 90, \"LimitedDurationChapterStartTime\": {}}");
 		BootToMainMenu();
 		CloseBootPopups();
-		OpenChapter(0, -1);
+		PreparedAdventurePanel();
+		Press("EventsNode");
+		RunUntil(() => AdventurePanel.Instance.IsShowing);
 
 		var item = (AdventurePanelChapterScrollItem)AdventurePanel.Instance.ChapterQuickScroll.ScrollListItemInstances[0];
 		Assert.Equal("EVENTS", Field<TMPro.TextMeshPro>(AdventurePanel.Instance, "_titleTextMesh").text);

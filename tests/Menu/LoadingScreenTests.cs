@@ -43,11 +43,11 @@ public class LoadingScreenTests : MenuTest
 		var user = Data("dataUser");
 		user["BattleTower"]["Season"] = 19000;
 		Server.SetAnswer("dataUser", user.ToString());
-		BootWithMap();
+		BootToMainMenu();
 		CloseBootPopups();
 		Server.SetAnswer("battleTowerCurStageGet", "not json"); // the server fails (HTTP 500)
 
-		Node(AdvMapNodeType.BattleTowerEnterPortal).UIItem.SimulateClick();
+		Press("TowerPortalNode");
 		RunUntil(() => LoadSpinnerDialogPanel.Reference != null && LoadSpinnerDialogPanel.Instance.IsShowing);
 		RunUntil(() => DialogPanel.Reference != null && DialogPanel.Instance.IsShowing);
 		Assert.Equal("Connection Error", DialogPanel.Instance.Title.text);

@@ -56,4 +56,22 @@ public class TutorialTests : MenuTest
 		Assert.False(panel.PointerSprite.gameObject.activeSelf);
 		Assert.DoesNotContain(Server.Requests, r => r.path == "/completeTutorial.php");
 	}
+
+	// A user who has not cleared the first stage: Bob points at world 0's portal (the other nodes hidden), then at
+	// the first chapter's node of world 1.
+	[Fact]
+	public void TheAdventureTutorialLeadsThroughThePortalToTheFirstChapter()
+	{
+		ChangeAnswer("dataUser", user => user["Progression"]["StagesCleared"] = new Newtonsoft.Json.Linq.JObject());
+		BootToMainMenu();
+		var panel = MainMenuTutorialPanel.Instance;
+		RunUntil(() => panel.ContentTextMesh.text.EndsWith("Reyn Peninsular!"));
+		Assert.Equal("ADVENTURE", panel.TitleTextMesh.text);
+		Assert.Null(Node(AdvMapNodeType.Arena));
+
+		Press("World1PortalNode");
+		RunUntil(() => panel.ContentTextMesh.text.EndsWith("Collie Town out!"));
+		Assert.Equal(1, AdventureMap.Instance.CurWorldId);
+		Assert.Same(Node(AdvMapNodeType.AdventureChapter, 1).transform, panel.PointerSprite.transform.parent);
+	}
 }

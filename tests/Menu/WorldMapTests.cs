@@ -6,18 +6,18 @@ public class WorldMapTests : MenuTest
 	[Fact]
 	public void TappingNodesTravelsBetweenWorldsAndOpensTheChapter()
 	{
-		BootWithMap();
+		BootToMainMenu();
 		CloseBootPopups();
 		Assert.Equal(0, AdventureMap.Instance.CurWorldId);
 
-		Node(AdvMapNodeType.WorldPortal).UIItem.SimulateClick();
+		Press("World1PortalNode");
 		RunUntil(() => AdventureMap.Instance.CurWorldId == 1);
 		Assert.True(Node(AdvMapNodeType.AdventureChapter, 1).gameObject.activeSelf);
 		Assert.Equal("Green Valley", Node(AdvMapNodeType.AdventureChapter, 1).TextMesh.text);
 		Assert.Equal(Node(AdvMapNodeType.AdventureChapter, 1).transform.localPosition.x, AdventureMap.Instance.PlayerSpriteRootTransform.localPosition.x);
 
 		PreparedAdventurePanel();
-		Node(AdvMapNodeType.AdventureChapter, 1).UIItem.SimulateClick();
+		Press("Chapter1Node");
 		RunUntil(() => AdventurePanel.Instance.IsShowing);
 		Assert.Equal("Green Valley", AdventurePanel.Instance.SelectedChapter.Name);
 		Assert.Equal(1, PersistentDataController.Instance.UserPref.LastVisitedWorld);
@@ -29,23 +29,23 @@ public class WorldMapTests : MenuTest
 		var user = Data("dataUser");
 		user["BattleTower"]["Season"] = 19000; // last season's tower: the portal pulls this season's
 		Server.SetAnswer("dataUser", user.ToString());
-		BootWithMap();
+		BootToMainMenu();
 		CloseBootPopups();
 
-		Node(AdvMapNodeType.Arena).UIItem.SimulateClick();
+		Press("ArenaNode");
 		RunUntil(() => DialogPanel.Instance.IsShowing);
 		Assert.Equal("You need to be level 6 before you can enter the Arena.", DialogPanel.Instance.DialogBoxText.text);
 		Assert.False(ArenaPanel.Instance.IsShowing);
 		DialogPanel.Instance.OkBtn.SimulateClick();
 		Run(1f);
 
-		Node(AdvMapNodeType.BattleTowerEnterPortal).UIItem.SimulateClick();
+		Press("TowerPortalNode");
 		RunUntil(() => AdventureMap.Instance.CurWorldId == GameGlobals.BATTLE_TOWER_WORLD_ID);
 		Assert.Equal(MongoId, LastRequest("/battleTowerCurStageGet.php")["user"].ToString());
 		Assert.Equal(19675, PersistentDataController.Instance.User.BattleTower.Season);
 		Assert.Equal(AdvMapNodeType.BattleTowerStage, PersistentDataController.Instance.UserPref.LastVisitedNodeType);
 
-		Node(AdvMapNodeType.BattleTowerExitPortal, GameGlobals.BATTLE_TOWER_WORLD_ID).UIItem.SimulateClick();
+		Press("TowerExitNode");
 		RunUntil(() => AdventureMap.Instance.CurWorldId == 0);
 		Assert.Equal(AdvMapNodeType.BattleTowerEnterPortal, PersistentDataController.Instance.UserPref.LastVisitedNodeType);
 	}

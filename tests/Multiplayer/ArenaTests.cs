@@ -148,7 +148,7 @@ public class ArenaTests : PvpTest
 	{
 		Boot();
 		Template<ArenaHallOfFamePanelScrollItem>(Field<tk2dUIQuickScrollableArea>(ArenaHallOfFamePanel.Instance, "_quickScroll"));
-		AdventureMapSpecialNodeBtn.SpecialNodeReaction(AdvMapNodeType.HallOfFame);
+		Press("HallOfFameNode");
 		RunUntil(() => ArenaHallOfFamePanel.Instance.IsShowing);
 
 		var items = Items<ArenaHallOfFamePanelScrollItem>(ArenaHallOfFamePanel.Instance, "_quickScroll");

@@ -1,5 +1,3 @@
-using System;
-using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -7,10 +5,6 @@ using Xunit;
 public class BattleTowerTests : PvpTest
 {
 	static BattleTowerStageTab Tab => BattleTowerPanel.Instance.StageTab;
-
-	// The server's tower summary, changed by the test.
-	void AnswerTowerSummary(Func<string, string> change) =>
-		Server.SetAnswer("battleTowerCurStageGet", change(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "data", "battleTowerCurStageGet.json"))));
 
 	// Stage tab: the current stage's boss and co-op count; Battle with an empty team is refused; with a unit picked in
 	// the inventory tab the server starts the stage and the battle is set up for the tower.
@@ -68,7 +62,7 @@ public class BattleTowerTests : PvpTest
 	[Fact]
 	public void AClearedStagesChestGivesItsReward()
 	{
-		AnswerTowerSummary(s => s.Replace("\"CurStageNum\": 1,", "\"CurStageNum\": 2,"));
+		ChangeAnswer("dataUser", user => user["BattleTower"]["CurStageNum"] = 2); // the user's tower state, as the boot pulls it
 		Boot();
 		OpenBattleTower(stage: 1);
 		Assert.False(Tab.BattleBtn.gameObject.activeSelf);
@@ -92,7 +86,7 @@ public class BattleTowerTests : PvpTest
 	[Fact]
 	public void AFatiguedUnitsFatigueIsRemovedForGems()
 	{
-		AnswerTowerSummary(s => s.Replace("\"UsedUnits\": {}", "\"UsedUnits\": {\"5f0a000000000000000000a1\": 1}"));
+		ChangeAnswer("dataUser", user => user["BattleTower"]["UsedUnits"] = new Newtonsoft.Json.Linq.JObject { ["5f0a000000000000000000a1"] = 1 });
 		Boot();
 		OpenBattleTower();
 		PickTowerUnit(0, 1);

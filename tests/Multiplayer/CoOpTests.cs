@@ -19,10 +19,7 @@ public class CoOpTests : PvpTest
 		PrepareCoOpPanel();
 		Template<AdventurePanelChapterScrollItem>(AdventurePanel.Instance.ChapterQuickScroll);
 		Template<AdventurePanelStageScrollItem>(AdventurePanel.Instance.StageQuickScroll);
-		var world = PersistentDataController.Instance.Worlds.First(w => w.Id == 1);
-		AdventurePanel.Instance.SelectedWorld = world;
-		AdventurePanel.Instance.SelectedChapter = world.Chapters.First(c => c.Id == 1);
-		AdventurePanel.Instance.AnimateIn();
+		OpenChapterFromMap(1);
 		((AdventurePanelStageScrollItem)AdventurePanel.Instance.StageQuickScroll.ScrollListItemInstances[0]).StartCoOpBtn.SimulateClick();
 		Assert.Equal(PreBattlePanel.State.SelectingHostTeam, PreBattlePanel.Instance.PanelState);
 		Press("_startBtn");
@@ -70,7 +67,8 @@ public class CoOpTests : PvpTest
 	{
 		Boot();
 		PrepareCoOpPanel();
-		Press("_coOpHotkey");
+		Press("_coOpHotkey"); // the player's piece goes to the map's co-op node, then the panel opens
+		RunUntil(() => CoOpPanel.Instance.IsShowing);
 		Press("_joinGameBtn");
 		CoOpPanel.Instance.HostNameInput.Text = host;
 		Press("_selectedTeamSearchGameBtn");

@@ -8,7 +8,7 @@ public class LiveDuelTests : PvpTest
 	void ChooseTeamAfter(string modeButton)
 	{
 		Boot();
-		AdventureMapSpecialNodeBtn.SpecialNodeReaction(AdvMapNodeType.LiveDuel);
+		Press("LiveDuelNode");
 		Press(modeButton);
 		Press("_selectedTeamSearchOrHostGameBtn");
 	}
@@ -49,7 +49,7 @@ public class LiveDuelTests : PvpTest
 	public void JoiningADuelNobodyHostsFails()
 	{
 		Boot();
-		AdventureMapSpecialNodeBtn.SpecialNodeReaction(AdvMapNodeType.LiveDuel);
+		Press("LiveDuelNode");
 		Press("_joinGameBtn");
 		LiveDuelPanel.Instance.HostNameInput.Text = "Nobody";
 		Press("_selectedTeamSearchOrHostGameBtn");

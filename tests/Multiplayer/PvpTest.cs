@@ -1,7 +1,7 @@
 using UnityEngine;
 
 // What the multiplayer tests share: the main menu reached as a returning player (optionally one of a higher level,
-// answered by the server), the battle tower opened as its map node opens it, and the loading screen's tap.
+// answered by the server), the battle tower opened from its map nodes, and the loading screen's tap.
 public abstract class PvpTest : GameTest
 {
 	// Boots into the main menu (the server's user with this much exp, if given) and closes the login calendar.
@@ -24,15 +24,13 @@ public abstract class PvpTest : GameTest
 		RunUntil(() => Application.loadedLevelName == scene);
 	}
 
-	// What the map's tower stage node does: the stage summary from the server, then the panel on that stage.
+	// The map's tower portal, then the tower world's node of this stage: the panel on that stage.
 	protected void OpenBattleTower(int stage = 1)
 	{
 		Template<UnitsSelectionGridScrollItemRow>(Field<UnitsSelectionGrid>(BattleTowerPanel.Instance.InventoryTab, "_unitsSelectionGrid").QuickScrollArea);
-		BattleTowerService.Instance.GetCurStageSummary(true, ok => {
-			BattleTowerPanel.Instance.StageNumToDisplay = stage;
-			BattleTowerPanel.Instance.AnimateIn(0f);
-			BattleTowerPanel.Instance.HandleSetTab(BattleTowerPanel.Tabs.Stage);
-		});
+		Press("TowerPortalNode");
+		RunUntil(() => AdventureMap.Instance.CurWorldId == GameGlobals.BATTLE_TOWER_WORLD_ID);
+		AdventureMap.Instance.FindNode(GameGlobals.BATTLE_TOWER_WORLD_ID, AdvMapNodeType.BattleTowerStage, stage).UIItem.SimulateClick();
 		RunUntil(() => BattleTowerPanel.Instance.IsShowing);
 	}
 
