@@ -8,22 +8,12 @@ public class AdventurePanelTests : MenuTest
 	static AdventurePanelStageScrollItem[] StageItems() =>
 		AdventurePanel.Instance.StageQuickScroll.ScrollListItemInstances.Cast<AdventurePanelStageScrollItem>().ToArray();
 
-	// The chapter node's reaction: the panel opens on the chapter's stages.
-	static void OpenChapter(int worldId, int chapterId)
-	{
-		var world = PersistentDataController.Instance.Worlds.First(w => w.Id == worldId);
-		var panel = AdventurePanel.Instance;
-		panel.SelectedWorld = world;
-		panel.SelectedChapter = world.Chapters.FirstOrDefault(c => c.Id == chapterId);
-		panel.AnimateIn();
-	}
-
 	[Fact]
 	public void StageListShowsTheChaptersStagesAndStartOpensTheHelperChoice()
 	{
 		BootToMainMenu();
 		CloseBootPopups();
-		OpenChapter(1, 1);
+		OpenChapterFromMap(1);
 
 		var items = StageItems();
 		Assert.Equal(AdventurePanel.SelectionStateEnum.Stage, AdventurePanel.Instance.SelectionState);
@@ -50,7 +40,7 @@ public class AdventurePanelTests : MenuTest
 		Server.SetAnswer("dataUser", user.ToString());
 		BootToMainMenu();
 		CloseBootPopups();
-		OpenChapter(1, 1);
+		OpenChapterFromMap(1);
 
 		StageItems()[0].StartSPBtn.SimulateClick();
 		Run(1f);
@@ -76,7 +66,7 @@ public class AdventurePanelTests : MenuTest
 		Server.SetAnswer("resetChapterLimitedDuration", "{\"GemsLeft\": 90, \"LimitedDurationChapterStartTime\": {}}");
 		BootToMainMenu();
 		CloseBootPopups();
-		Press("_eventsHotkey");
+		Press("EventsNode");
 		RunUntil(() => AdventurePanel.Instance.IsShowing);
 
 		var item = (AdventurePanelChapterScrollItem)AdventurePanel.Instance.ChapterQuickScroll.ScrollListItemInstances[0];

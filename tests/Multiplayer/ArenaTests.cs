@@ -137,7 +137,7 @@ public class ArenaTests : PvpTest
 	public void TheHallOfFameListsLastWeeksTopPlayers()
 	{
 		Boot();
-		AdventureMapSpecialNodeBtn.SpecialNodeReaction(AdvMapNodeType.HallOfFame);
+		Press("HallOfFameNode");
 		RunUntil(() => ArenaHallOfFamePanel.Instance.IsShowing);
 
 		var items = Items<ArenaHallOfFamePanelScrollItem>(ArenaHallOfFamePanel.Instance, "_quickScroll");
