@@ -1,6 +1,7 @@
 // The start: points the game's settings at this machine, starts the web server stand-in, registers the scenes and
-// runs Unity's player loop from PreLoadScene, pressing the buttons named on the command line when they show.
-//   dotnet run --project example -- [--seconds S] [--press ButtonName]... [--mongo-id ID] [--data DIR]
+// runs Unity's player loop from PreLoadScene, pressing the buttons named on the command line when they show and
+// typing the texts into the keyboards that open, in the order given.
+//   dotnet run --project example -- [--seconds S] [--press ButtonName | --type TEXT]... [--mongo-id ID] [--data DIR]
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -11,7 +12,7 @@ public static class Program
 	public static int Main(string[] args)
 	{
 		float seconds = 60f;
-		var presses = new Queue<string>();
+		var inputs = new Queue<(string arg, string value)>();
 		string mongoId = null;
 		string data = Path.Combine(Path.GetTempPath(), "game-example-" + Environment.ProcessId);
 		for (int i = 0; i + 1 < args.Length; i += 2)
@@ -19,7 +20,7 @@ public static class Program
 			switch (args[i])
 			{
 				case "--seconds": seconds = float.Parse(args[i + 1]); break;
-				case "--press": presses.Enqueue(args[i + 1]); break;
+				case "--press": case "--type": inputs.Enqueue((args[i], args[i + 1])); break;
 				case "--mongo-id": mongoId = args[i + 1]; break;
 				case "--data": data = args[i + 1]; break;
 			}
@@ -55,9 +56,10 @@ public static class Program
 					Debug.Log("[server] " + path);
 				}
 			}
-			if (presses.Count > 0 && Press(presses.Peek()))
+			if (inputs.Count > 0 && (inputs.Peek().arg == "--press" ? Press(inputs.Peek().value) : UnityHost.TypeText(inputs.Peek().value)))
 			{
-				Debug.Log("[host] pressed " + presses.Dequeue());
+				var done = inputs.Dequeue();
+				Debug.Log("[host] " + (done.arg == "--press" ? "pressed " : "typed ") + done.value);
 			}
 		}
 		Debug.Log("[host] " + seconds + " s played, in " + Application.loadedLevelName);
@@ -73,14 +75,15 @@ public static class Program
 		Scenes.Register();
 	}
 
-	// Clicks the active button whose object has this name, as a tap on it would.
+	// Taps the active button whose object (or the object it is part of, such as a text field) has this name and
+	// that is not held down already.
 	public static bool Press(string name)
 	{
 		foreach (tk2dUIItem item in UnityEngine.Object.FindObjectsOfType<tk2dUIItem>())
 		{
-			if (item.name == name && item.gameObject.activeInHierarchy)
+			if ((item.name == name || item.transform.parent?.name == name) && item.gameObject.activeInHierarchy && !item.IsPressed)
 			{
-				item.SimulateClick();
+				item.Tap();
 				return true;
 			}
 		}

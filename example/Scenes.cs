@@ -60,6 +60,18 @@ public static class Scenes
 			Root<UIUnitHighlightController>();
 			Root<UIInfoHintTextController>();
 		});
+
+		// The language panel's toggle buttons, one a language, in the order of its SelectedIndex.
+		UnityHost.RegisterPrefab("LanguagePanel", go => {
+			string[] languages = { "EnglishBtn", "ChineseSimplifiedBtn", "ChineseTraditionalBtn", "ThaiBtn", "VietnameseBtn" };
+			tk2dUIToggleButton[] toggles = go.GetComponent<LanguagePanel>().LanguageBtnGrp.ToggleBtns;
+			for (int i = 0; i < toggles.Length; i++) toggles[i].name = languages[i];
+		});
+		// The loading overlay's continue button lies on its "Tap to Continue" text, and shows with it.
+		UnityHost.RegisterPrefab("SceneTransitionTipsOverlay", go => {
+			var overlay = go.GetComponent<SceneTransitionTipsOverlay>();
+			((Component)Get(overlay, "_continueBtn")).transform.parent = ((Component)Get(overlay, "_readyText")).transform;
+		});
 	}
 
 	static T Root<T>() where T : Component

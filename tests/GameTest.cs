@@ -46,7 +46,19 @@ public abstract class GameTest : IDisposable
 
 	protected void Run(float seconds) => UnityHost.Run((int)(seconds / UnityHost.FrameDeltaTime));
 
-	protected void Press(string button) => RunUntil(() => Program.Press(button), 10f);
+	// A tap on the button once it shows: down, held a frame, then up.
+	protected void Press(string button)
+	{
+		RunUntil(() => Program.Press(button), 10f);
+		UnityHost.Run(2);
+	}
+
+	// Types into the keyboard that a tapped field opened; the field takes the text on its next frame.
+	protected void Type(string text)
+	{
+		RunUntil(() => UnityHost.TypeText(text), 10f);
+		UnityHost.Run(1);
+	}
 
 	// A returning player on this device: boots from PreLoadScene into MainMenuScene with the server's user.
 	protected void BootToMainMenu()

@@ -13,9 +13,10 @@ namespace TMPro
 		public Color topLeft, topRight, bottomLeft, bottomRight;
 	}
 
+	// A font asset comes with its material.
 	public class TextMeshProFont : ScriptableObject
 	{
-		public Material material;
+		public Material material = new Material();
 	}
 
 	public class TextMeshPro : MonoBehaviour

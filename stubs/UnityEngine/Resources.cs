@@ -45,7 +45,8 @@ namespace UnityEngine
 		// - a TextAsset (or an untyped load of an existing file): the file Resources/<path>.txt|json|bytes|csv under src/;
 		// - a name that is a MonoBehaviour type (panels/ShopPanel), or a Component type asked for: a prefab (an asset
 		//   GameObject that does not run) carrying that component, its serialized Component/GameObject fields pointing
-		//   at blank child objects of the field's type and its component arrays/Lists holding 5 blank elements;
+		//   at blank child objects of the field's type, its component arrays/Lists holding 5 blank elements and its
+		//   asset fields (an AudioClip, a Sprite...) blank assets;
 		// - a name that is a ScriptableObject type (SS/VenomSS), or a ScriptableObject type asked for: a new instance;
 		// - a GameObject asked for (or an untyped load): a blank prefab with the asked name;
 		// - any other asset type (Sprite, Texture2D, AudioClip, Material...): a blank object with the asked name.
@@ -178,10 +179,11 @@ namespace UnityEngine
 					f.SetValue(c, list);
 				}
 				else if (Blankable(t) && f.GetValue(c) == null) f.SetValue(c, Blank(c, f.Name, t, depth));
+				else if (BlankAsset(t) && f.GetValue(c) == null) f.SetValue(c, LoadPlaceholder(f.Name, t));
 			}
 		}
 
-		// Art a prefab holds in arrays (sounds, sprites...): blank assets.
+		// Art a prefab holds (sounds, sprites...), alone or in arrays: blank assets.
 		static bool BlankAsset(Type t) => typeof(Object).IsAssignableFrom(t) && !typeof(Component).IsAssignableFrom(t)
 			&& t != typeof(GameObject) && t != typeof(Object) && !t.IsAbstract && !typeof(ScriptableObject).IsAssignableFrom(t);
 

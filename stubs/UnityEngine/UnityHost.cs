@@ -127,6 +127,7 @@ namespace UnityEngine
 			Application.loadedLevelName = "";
 			Time.Reset();
 			Input.Reset();
+			TouchScreenKeyboard.opened = null;
 			Physics.contacts.Clear();
 			placeholders.Clear();
 			PlayerPrefs.loaded = null;

@@ -1,7 +1,7 @@
 // Stand-in for 2D Toolkit's UI controls (plug-in not rebuilt): tk2dUIItem (a button: pressed, held, released and
-// clicked by tk2dUIManager from the mouse, or by SimulateClick), tk2dUIToggleButton (an item that flips IsOn when
-// clicked), tk2dUIToggleButtonGroup, tk2dUIProgressBar, tk2dUIScrollableArea and tk2dUIMask. They keep their
-// values; nothing is drawn.
+// clicked by tk2dUIManager from the mouse or the host's Tap, or by SimulateClick), tk2dUIToggleButton (an item that
+// flips IsOn when clicked), tk2dUIToggleButtonGroup (its toggle buttons: the one turned on is selected),
+// tk2dUIProgressBar, tk2dUIScrollableArea and tk2dUIMask. They keep their values; nothing is drawn.
 using System;
 using UnityEngine;
 
@@ -26,6 +26,9 @@ public class tk2dUIItem : MonoBehaviour
 		Press();
 		Release(true);
 	}
+
+	// The host's tap (a finger's, not tk2d's): down now, held through the next frame, then let go over the item.
+	public void Tap() => tk2dUIManager.Instance.Tap(this);
 
 	internal void Press()
 	{
@@ -76,7 +79,35 @@ public class tk2dUIToggleButton : tk2dUIItem
 
 public class tk2dUIToggleButtonGroup : MonoBehaviour
 {
-	public int SelectedIndex;
+	[SerializeField] tk2dUIToggleButton[] toggleBtns;
+	[SerializeField] int selectedIndex;
+
+	public tk2dUIToggleButton[] ToggleBtns => toggleBtns;
+
+	// Turns on the button at this index and the others off.
+	public int SelectedIndex
+	{
+		get => selectedIndex;
+		set
+		{
+			selectedIndex = value;
+			for (int i = 0; i < toggleBtns.Length; i++) toggleBtns[i].IsOn = i == value;
+		}
+	}
+
+	void Awake()
+	{
+		foreach (tk2dUIToggleButton btn in toggleBtns) btn.OnToggle += ButtonToggle;
+		SelectedIndex = selectedIndex;
+	}
+
+	// A button turned on is selected; the selected one stays on.
+	void ButtonToggle(tk2dUIToggleButton btn)
+	{
+		int index = Array.IndexOf(toggleBtns, btn);
+		if (btn.IsOn) SelectedIndex = index;
+		else if (index == selectedIndex) btn.IsOn = true;
+	}
 }
 
 public class tk2dUIProgressBar : MonoBehaviour

@@ -1,8 +1,10 @@
 // Stand-in for 2D Toolkit's tk2dUIManager, tk2dUICamera, tk2dCamera, tk2dCameraAnchor and tk2dUIAudioManager
 // (plug-in not rebuilt). Each Instance finds the object in the scene or makes one. The UI manager reads the mouse
 // that the host sets (Input): a press on an item (the nearest one whose collider holds the point under the mouse)
-// presses it, holding holds it, letting go releases it, and clicks it when the mouse is still over it. The camera's
+// presses it, holding holds it, letting go releases it, and clicks it when the mouse is still over it; the host's
+// tap (tk2dUIItem.Tap) presses the item and lets go over it two frames later. The camera's
 // screen is Unity's Screen; the audio manager plays nothing but keeps what it was asked to play.
+using System.Collections.Generic;
 using UnityEngine;
 
 public struct tk2dUITouch
@@ -22,6 +24,7 @@ public class tk2dUIManager : MonoBehaviour
 	public tk2dUITouch ResultTouch;
 	public tk2dUIItem HitUIItem;
 	tk2dUIItem _pressed;
+	readonly List<(tk2dUIItem item, int upFrame)> _taps = new List<(tk2dUIItem, int)>();
 
 	public Camera GetUICameraForControl(GameObject control) => tk2dCamera.Instance.ScreenCamera;
 
@@ -32,8 +35,16 @@ public class tk2dUIManager : MonoBehaviour
 		return uiCamera != null ? uiCamera : cameraObject.AddComponent<tk2dUICamera>();
 	}
 
+	internal void Tap(tk2dUIItem item)
+	{
+		item.Press();
+		_taps.Add((item, Time.frameCount + 2));
+	}
+
 	void Update()
 	{
+		foreach (var tap in _taps.ToArray())
+			if (Time.frameCount >= tap.upFrame && _taps.Remove(tap) && tap.item != null) tap.item.Release(tap.item.gameObject.activeInHierarchy);
 		bool held = Input.GetMouseButton(0);
 		if (!held && _pressed == null) return;
 		ResultTouch.position = Input.mousePosition;

@@ -11,7 +11,7 @@ public class LanguageTests : AccountTest
 		Press("SettingsBtn");
 		Press("_languageBtn");
 		RunUntil(() => SolvaraMonoSingletonPanel<LanguagePanel>.Instance.IsShowing);
-		SolvaraMonoSingletonPanel<LanguagePanel>.Instance.LanguageBtnGrp.SelectedIndex = 3; // the Thai toggle
+		Press("ThaiBtn");
 		Press("ConfirmBtn");
 		RunUntil(() => Application.loadedLevelName == "PreLoadScene");
 

@@ -11,7 +11,8 @@ public class RenameTests : AccountTest
 		var panel = SolvaraMonoSingletonPanel<ChangeNamePanel>.Instance;
 		RunUntil(() => panel.IsShowing);
 		Assert.Equal("1st time FREE", panel.CostTextmesh.text);
-		panel.NameInput.Text = "NewName";
+		Press("NameInput");
+		Type("NewName");
 		Press("ConfirmBtn");
 		RunUntil(() => Dialog.IsShowing);
 
@@ -34,7 +35,8 @@ public class RenameTests : AccountTest
 		Press("NameChangeBtn");
 		var panel = SolvaraMonoSingletonPanel<ChangeNamePanel>.Instance;
 		RunUntil(() => panel.IsShowing);
-		panel.NameInput.Text = "NewName";
+		Press("NameInput");
+		Type("NewName");
 		Press("ConfirmBtn");
 		RunUntil(() => Dialog.IsShowing);
 

@@ -26,7 +26,8 @@ public class ServiceRulesTests : AccountTest
 		BootToMainMenu();
 		Press("NameChangeBtn");
 		RunUntil(() => SolvaraMonoSingletonPanel<ChangeNamePanel>.Instance.IsShowing);
-		SolvaraMonoSingletonPanel<ChangeNamePanel>.Instance.NameInput.Text = "NewName";
+		Press("NameInput");
+		Type("NewName");
 		int port = new Uri(Server.Url).Port;
 		Server.Dispose();
 		Press("ConfirmBtn");

@@ -13,7 +13,8 @@ public class SignupTests : AccountTest
 		Press("_unitSelectionBtns1");
 		Press("_okBtn");
 		RunUntil(() => SolvaraMonoSingletonPanel<LoginPanel>.Instance.IsShowing);
-		SolvaraMonoSingletonPanel<LoginPanel>.Instance.NameInput.Text = "Bobby";
+		Press("NameInput");
+		Type("Bobby");
 		Press("GuestLoginBtn");
 		RunUntil(() => Application.loadedLevelName == "MainMenuScene");
 

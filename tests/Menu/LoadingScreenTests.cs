@@ -12,8 +12,6 @@ public class LoadingScreenTests : MenuTest
 		var tips = Field<GameObject[]>(overlay, "_tipPrefabs");
 		for (int i = 0; i < tips.Length; i++)
 			tips[i] = (GameObject)Resources.Load("SceneTransitionCustomFromWeb");
-		var continueBtn = Field<tk2dUIItem>(overlay, "_continueBtn");
-		continueBtn.gameObject.AddComponent<BoxCollider>().size = new Vector3(1e6f, 1e6f, 1f);
 		var oldMap = AdventureMap.Instance;
 
 		overlay.AllowSceneChange = false; // as LeaveGame does, until the result is sent
@@ -30,9 +28,7 @@ public class LoadingScreenTests : MenuTest
 		Assert.Equal("Tap to Continue", Field<TMPro.TextMeshPro>(overlay, "_indicatorText").text);
 		Assert.True(oldMap != null); // the scene waits for the tap
 
-		UnityHost.SetMouse(Vector3.zero, true);
-		Run(0.1f);
-		UnityHost.SetMouse(Vector3.zero, false);
+		Press("_continueBtn");
 		RunUntil(() => oldMap == null, 5f);
 		Assert.Equal("MainMenuScene", Application.loadedLevelName);
 	}

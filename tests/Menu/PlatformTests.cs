@@ -66,7 +66,7 @@ public class PlatformTests : MenuTest
 		Run(1f);
 		Press("_languageBtn");
 		Run(1f);
-		LanguagePanel.Instance.LanguageBtnGrp.SelectedIndex = 4; // Tiếng Việt
+		Press("VietnameseBtn");
 		Press("ConfirmBtn");
 		RunUntil(() => Application.loadedLevelName == "PreLoadScene");
 

@@ -72,7 +72,8 @@ public class CoOpTests : PvpTest
 		PrepareCoOpPanel();
 		Press("_coOpHotkey");
 		Press("_joinGameBtn");
-		CoOpPanel.Instance.HostNameInput.Text = host;
+		Press("_hostNameInput");
+		Type(host);
 		Press("_selectedTeamSearchGameBtn");
 		Run(1f);
 

@@ -51,7 +51,8 @@ public class LiveDuelTests : PvpTest
 		Boot();
 		AdventureMapSpecialNodeBtn.SpecialNodeReaction(AdvMapNodeType.LiveDuel);
 		Press("_joinGameBtn");
-		LiveDuelPanel.Instance.HostNameInput.Text = "Nobody";
+		Press("_hostNameInput");
+		Type("Nobody");
 		Press("_selectedTeamSearchOrHostGameBtn");
 		Run(1f);
 

@@ -10,17 +10,13 @@ public abstract class PvpTest : GameTest
 		if (exp > 0)
 			ChangeAnswer("dataUser", user => user["Progression"]["Exp"] = exp);
 		BootAndCloseCalendar();
+		RunUntil(() => MainMenuManager.Instance.PopUpQueue.Count == 0); // the rest of the boot's popups run out
 	}
 
 	// Waits for the loading screen's "Tap to Continue" and taps it, then for the scene it loads.
 	protected void TapToContinue(string scene)
 	{
-		var btn = Field<tk2dUIItem>(SceneTransitionTipsOverlay.Instance, "_continueBtn");
-		if (btn.GetComponent<Collider>() == null) btn.gameObject.AddComponent<BoxCollider>().size = new Vector3(10000, 10000, 1);
-		RunUntil(() => Field<TMPro.TextMeshPro>(SceneTransitionTipsOverlay.Instance, "_readyText").gameObject.activeSelf);
-		UnityHost.SetMouse(btn.transform.position, true);
-		Run(0.1f);
-		UnityHost.SetMouse(btn.transform.position, false);
+		Press("_continueBtn");
 		RunUntil(() => Application.loadedLevelName == scene);
 	}
 

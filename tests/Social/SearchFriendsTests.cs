@@ -11,7 +11,8 @@ public class SearchFriendsTests : SocialTest
 		Press("FriendsBtn");
 		Child<tk2dUIItem>(SocialPanel.Instance, "_addFriendBtn").SimulateClick();
 		Run(1f);
-		Child<TextMeshProTextInput>(SearchFriendsPanel.Instance, "_searchField").Text = name;
+		Press("_searchField");
+		Type(name);
 		Press("_searchBtn");
 		Run(2f);
 	}

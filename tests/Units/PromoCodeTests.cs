@@ -4,14 +4,15 @@ using Xunit;
 
 public class PromoCodeTests : UnitsGameTest
 {
-	// SocialPanel's promo code button; the code is what the player types (the device keyboard has no stand-in).
+	// SocialPanel's promo code button; the code is typed in its field.
 	void SubmitCode(string code)
 	{
 		Tap(MainMenuBtmBar.Instance, "FriendsBtn");
 		Run(1f);
 		Tap(SocialPanel.Instance, "_promoCodeBtn");
 		Run(1f);
-		PromoCodePanel.Instance.GetComponentsInChildren<TextMeshProTextInput>().First().Text = code;
+		Press("_input");
+		Type(code);
 		Tap(PromoCodePanel.Instance, "_submitBtn");
 	}
 
