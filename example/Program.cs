@@ -76,7 +76,7 @@ public static class Program
 	}
 
 	// Taps the active button whose object (or the object it is part of, such as a text field) has this name and
-	// that is not held down already.
+	// that is not held down already, or the active UI input field of this name.
 	public static bool Press(string name)
 	{
 		foreach (tk2dUIItem item in UnityEngine.Object.FindObjectsOfType<tk2dUIItem>())
@@ -84,6 +84,14 @@ public static class Program
 			if ((item.name == name || item.transform.parent?.name == name) && item.gameObject.activeInHierarchy && !item.IsPressed)
 			{
 				item.Tap();
+				return true;
+			}
+		}
+		foreach (UnityEngine.UI.InputField field in UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.InputField>())
+		{
+			if (field.name == name)
+			{
+				field.ActivateInputField();
 				return true;
 			}
 		}

@@ -1,5 +1,6 @@
 // Stand-in for Unity's UI (UnityEngine.UI, UnityEngine.Events, UnityEngine.EventSystems; engine not rebuilt):
-// text and input fields keep their text, events call their listeners, sizes are plain estimates.
+// text and input fields keep their text (an input field activated by a tap takes it from the keyboard it opens),
+// events call their listeners, sizes are plain estimates.
 using System.Collections.Generic;
 
 namespace UnityEngine.Events
@@ -56,5 +57,17 @@ namespace UnityEngine.UI
 		public string text { get; set; } = "";
 		public SubmitEvent onEndEdit { get; set; } = new SubmitEvent();
 		public OnChangeEvent onValueChange { get; set; } = new OnChangeEvent();
+
+		public void ActivateInputField() => m_Keyboard = TouchScreenKeyboard.Open(text);
+
+		// What is typed changes the text; the keyboard's closing ends the edit.
+		void LateUpdate()
+		{
+			if (m_Keyboard == null) return;
+			if (m_Keyboard.text != text) onValueChange.Invoke(text = m_Keyboard.text);
+			if (!m_Keyboard.done) return;
+			m_Keyboard = null;
+			onEndEdit.Invoke(text);
+		}
 	}
 }

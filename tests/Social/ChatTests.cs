@@ -17,13 +17,16 @@ public class ChatTests : SocialTest
 		Press("_openChatBtn");
 	}
 
-	// Typing a message in the message field and ending the edit sends it.
-	static void Say(string text, string whisperTo = "")
+	// The name to whisper to typed in the target field, then the message typed in the message field, which sends it.
+	void Say(string text, string whisperTo = "")
 	{
-		Child<InputField>(ChatInterface.Instance, "_targetField").text = whisperTo;
-		var field = Child<SolvaraInputField>(ChatInterface.Instance, "_messageField");
-		field.text = text;
-		field.onEndEdit.Invoke(text);
+		if (whisperTo != "")
+		{
+			Press("_targetField");
+			Type(whisperTo);
+		}
+		Press("_messageField");
+		Type(text);
 	}
 
 	[Theory]
