@@ -21,5 +21,6 @@ public class LanguageTests : AccountTest
 		Assert.Equal(Language.Thai, User.PreferredLanguage);
 		Assert.Equal(Language.Thai, PersistentDataController.Instance.LanguagePack.CurrentLanguage);
 		Assert.Equal("ตกลง", PersistentDataController.Instance.LanguagePack.Translate("Ok"));
+		RunUntil(() => Application.loadedLevelName == "MainMenuScene"); // the boot loads the Thai font and goes on
 	}
 }

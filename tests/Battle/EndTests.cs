@@ -29,6 +29,15 @@ public class EndTests : BattleTest
 		Assert.Equal("5f0a0000000000000000c001", request["gameId"].ToString());
 		Assert.True(Field<GameObject>(StageEndPanel.Instance, "_victoryTitleGO").activeSelf);
 		Assert.False(Field<tk2dUIItem>(StageEndPanel.Instance, "_reviveBtn").gameObject.activeSelf);
+
+		// The rewards count up and the captured new unit shows; once it is closed, OK and "Tap to Continue" lead back
+		// to the main menu.
+		RunUntil(() => UnitDescriptionPanel.Reference != null && UnitDescriptionPanel.Instance.IsShowing);
+		UnitDescriptionPanel.Instance.BackBtn.SimulateClick();
+		RunUntil(() => !Field<bool>(StageEndPanel.Instance, "_disableOkBtn"));
+		Press("_okBtn");
+		TapContinue();
+		RunUntil(() => Application.loadedLevelName == "MainMenuScene");
 	}
 
 	[Fact]
