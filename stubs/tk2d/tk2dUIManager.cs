@@ -2,8 +2,8 @@
 // (plug-in not rebuilt). Each Instance finds the object in the scene or makes one. The UI manager reads the mouse
 // that the host sets (Input): a press on an item (the nearest one whose collider holds the point under the mouse)
 // presses it, holding holds it, letting go releases it, and clicks it when the mouse is still over it; the host's
-// tap (tk2dUIItem.Tap) presses the item and lets go over it two frames later. The camera's
-// screen is Unity's Screen; the audio manager plays nothing but keeps what it was asked to play.
+// tap (tk2dUIItem.Tap) presses the item and lets go over it two frames later. The camera's screen is Unity's
+// Screen; the audio manager plays nothing but keeps what it was asked to play.
 using System.Collections.Generic;
 using UnityEngine;
 
