@@ -86,12 +86,22 @@ public static class Scenes
 			foreach (LeftBarScrollItem item in (System.Collections.Generic.List<LeftBarScrollItem>)Get(go.GetComponent<MainMenuTopBar>(), "_instantiatedScrollItems"))
 				item.Btn = item.gameObject.AddComponent<tk2dUIItem>();
 		});
-		// The loading screen's tip variants.
-		UnityHost.RegisterPrefab("SceneTransitionTipsOverlay", go => Set(go.GetComponent<SceneTransitionTipsOverlay>(), "_tipPrefabs", new[] {
-			Resources.Load<ScreenTransitionMonsterFeatureWithTipText>("ScreenTransitionMonsterFeatureWithTipText").gameObject,
-			Resources.Load<SceneTransitionUnitDetails>("SceneTransitionUnitDetails").gameObject,
-			Resources.Load<SceneTransitionCustomFromWeb>("SceneTransitionCustomFromWeb").gameObject,
-			Resources.Load<ScreenTransitionSparks>("ScreenTransitionSparks").gameObject }));
+		// The loading screen's tip variants; its continue button lies on its "Tap to Continue" text, and shows with it.
+		UnityHost.RegisterPrefab("SceneTransitionTipsOverlay", go => {
+			var overlay = go.GetComponent<SceneTransitionTipsOverlay>();
+			Set(overlay, "_tipPrefabs", new[] {
+				Resources.Load<ScreenTransitionMonsterFeatureWithTipText>("ScreenTransitionMonsterFeatureWithTipText").gameObject,
+				Resources.Load<SceneTransitionUnitDetails>("SceneTransitionUnitDetails").gameObject,
+				Resources.Load<SceneTransitionCustomFromWeb>("SceneTransitionCustomFromWeb").gameObject,
+				Resources.Load<ScreenTransitionSparks>("ScreenTransitionSparks").gameObject });
+			((Component)Get(overlay, "_continueBtn")).transform.parent = ((Component)Get(overlay, "_readyText")).transform;
+		});
+		// The language panel's toggle buttons, one a language, in the order of its SelectedIndex.
+		UnityHost.RegisterPrefab("LanguagePanel", go => {
+			string[] languages = { "EnglishBtn", "ChineseSimplifiedBtn", "ChineseTraditionalBtn", "ThaiBtn", "VietnameseBtn" };
+			tk2dUIToggleButton[] toggles = go.GetComponent<LanguagePanel>().LanguageBtnGrp.ToggleBtns;
+			for (int i = 0; i < toggles.Length; i++) toggles[i].name = languages[i];
+		});
 	}
 
 	// The row each quick-scroll list of the panel prefabs holds: the list's owner, its field, the row.

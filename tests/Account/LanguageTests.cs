@@ -11,7 +11,7 @@ public class LanguageTests : AccountTest
 		Press("SettingsBtn");
 		Press("_languageBtn");
 		RunUntil(() => SolvaraMonoSingletonPanel<LanguagePanel>.Instance.IsShowing);
-		SolvaraMonoSingletonPanel<LanguagePanel>.Instance.LanguageBtnGrp.SelectedIndex = 3; // the Thai toggle
+		Press("ThaiBtn");
 		Press("ConfirmBtn");
 		RunUntil(() => Application.loadedLevelName == "PreLoadScene");
 
@@ -21,5 +21,6 @@ public class LanguageTests : AccountTest
 		Assert.Equal(Language.Thai, User.PreferredLanguage);
 		Assert.Equal(Language.Thai, PersistentDataController.Instance.LanguagePack.CurrentLanguage);
 		Assert.Equal("ตกลง", PersistentDataController.Instance.LanguagePack.Translate("Ok"));
+		RunUntil(() => Application.loadedLevelName == "MainMenuScene"); // the boot loads the Thai font and goes on
 	}
 }

@@ -63,7 +63,8 @@ public class CoOpTests : PvpTest
 		Press("_coOpHotkey"); // the player's piece goes to the map's co-op node, then the panel opens
 		RunUntil(() => CoOpPanel.Instance.IsShowing);
 		Press("_joinGameBtn");
-		CoOpPanel.Instance.HostNameInput.Text = host;
+		Press("_hostNameInput");
+		Type(host);
 		Press("_selectedTeamSearchGameBtn");
 		Run(1f);
 

@@ -51,7 +51,8 @@ public class LiveDuelTests : PvpTest
 		Boot();
 		Press("LiveDuelNode");
 		Press("_joinGameBtn");
-		LiveDuelPanel.Instance.HostNameInput.Text = "Nobody";
+		Press("_hostNameInput");
+		Type("Nobody");
 		Press("_selectedTeamSearchOrHostGameBtn");
 		Run(1f);
 
