@@ -39,6 +39,7 @@ public static class Program
 		Application.LoadLevel("PreLoadScene");
 		int frames = (int)(seconds / UnityHost.FrameDeltaTime);
 		string scene = null;
+		PanelBase shown = null;
 		int requests = 0;
 		for (int i = 0; i < frames; i++)
 		{
@@ -47,6 +48,13 @@ public static class Program
 			{
 				scene = Application.loadedLevelName;
 				Debug.Log("[host] scene " + scene);
+			}
+			// What the screen shows on top: the stacked panel (a dialog), else the panel.
+			PanelBase top = StackablePanelStacks.Stacks[0] ?? NonStackablePanelCurrentDisplay.CurrentDisplayedPanel;
+			if (top != shown)
+			{
+				shown = top;
+				Debug.Log("[host] panel " + (top == null ? "none" : top.GetType().Name));
 			}
 			for (; requests < server.Requests.Count; requests++)
 			{
@@ -76,12 +84,17 @@ public static class Program
 	}
 
 	// Taps the active button whose object (or the object it is part of, such as a text field) has this name and
-	// that is not held down already, or the active UI input field of this name.
+	// that is not held down already, or the active UI input field of this name, once the UI takes input.
+	// "Panel/Name" taps the button of that name inside the object whose name starts with Panel.
 	public static bool Press(string name)
 	{
+		if (!tk2dUIManager.Instance.InputEnabled) return false;
+		string within = name.Contains('/') ? name.Substring(0, name.IndexOf('/')) : null;
+		name = name.Substring(name.IndexOf('/') + 1);
 		foreach (tk2dUIItem item in UnityEngine.Object.FindObjectsOfType<tk2dUIItem>())
 		{
-			if ((item.name == name || item.transform.parent?.name == name) && item.gameObject.activeInHierarchy && !item.IsPressed)
+			if ((item.name == name || item.transform.parent?.name == name) && item.gameObject.activeInHierarchy && !item.IsPressed
+				&& (within == null || Within(item.transform, within)))
 			{
 				item.Tap();
 				return true;
@@ -95,6 +108,13 @@ public static class Program
 				return true;
 			}
 		}
+		return false;
+	}
+
+	static bool Within(Transform t, string prefix)
+	{
+		for (; t != null; t = t.parent)
+			if (t.name.StartsWith(prefix)) return true;
 		return false;
 	}
 }

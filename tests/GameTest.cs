@@ -74,8 +74,7 @@ public abstract class GameTest : IDisposable
 	protected void BootAndCloseCalendar()
 	{
 		BootToMainMenu();
-		RunUntil(() => Shown is CalendarPanel);
-		Shown.BackBtn.SimulateClick();
+		Press("CalendarPanel/_backBtn");
 		RunUntil(() => Shown == null);
 	}
 
