@@ -1,7 +1,7 @@
 // The start: points the game's settings at this machine, starts the web server stand-in, registers the scenes and
-// runs Unity's player loop from PreLoadScene, pressing the buttons named on the command line when they show and
-// typing the texts into the keyboards that open, in the order given.
-//   dotnet run --project example -- [--seconds S] [--press ButtonName | --type TEXT]... [--mongo-id ID] [--data DIR]
+// runs Unity's player loop from PreLoadScene, pressing the buttons named on the command line when they show,
+// typing the texts into the keyboards that open and waiting the seconds given, in the order given.
+//   dotnet run --project example -- [--seconds S] [--press ButtonName | --type TEXT | --wait S]... [--mongo-id ID] [--data DIR]
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -20,7 +20,7 @@ public static class Program
 			switch (args[i])
 			{
 				case "--seconds": seconds = float.Parse(args[i + 1]); break;
-				case "--press": case "--type": inputs.Enqueue((args[i], args[i + 1])); break;
+				case "--press": case "--type": case "--wait": inputs.Enqueue((args[i], args[i + 1])); break;
 				case "--mongo-id": mongoId = args[i + 1]; break;
 				case "--data": data = args[i + 1]; break;
 			}
@@ -40,6 +40,7 @@ public static class Program
 		int frames = (int)(seconds / UnityHost.FrameDeltaTime);
 		string scene = null;
 		PanelBase shown = null;
+		float waited = 0f;
 		int requests = 0;
 		for (int i = 0; i < frames; i++)
 		{
@@ -64,14 +65,26 @@ public static class Program
 					Debug.Log("[server] " + path);
 				}
 			}
-			if (inputs.Count > 0 && (inputs.Peek().arg == "--press" ? Press(inputs.Peek().value) : UnityHost.TypeText(inputs.Peek().value)))
+			if (inputs.Count > 0 && Do(inputs.Peek().arg, inputs.Peek().value, ref waited))
 			{
 				var done = inputs.Dequeue();
-				Debug.Log("[host] " + (done.arg == "--press" ? "pressed " : "typed ") + done.value);
+				Debug.Log("[host] " + (done.arg == "--press" ? "pressed " : done.arg == "--type" ? "typed " : "waited ") + done.value);
+				waited = 0f;
 			}
 		}
 		Debug.Log("[host] " + seconds + " s played, in " + Application.loadedLevelName);
 		return 0;
+	}
+
+	// One input of the user's: a press, a text typed, or a wait; true once done.
+	static bool Do(string arg, string value, ref float waited)
+	{
+		switch (arg)
+		{
+			case "--press": return Press(value);
+			case "--type": return UnityHost.TypeText(value);
+			default: return (waited += UnityHost.FrameDeltaTime) >= float.Parse(value);
+		}
 	}
 
 	// What Unity and the device give the game: the server address setting, the persistent data folder, the scenes.
