@@ -117,16 +117,13 @@ public class ShopTests : UnitsGameTest
 	public void StartingAStageWithoutStaminaOffersARestore()
 	{
 		BootWith(u => { u["Currencies"]["Stamina"] = 0; u["Currencies"]["LastStamRegen"] = 1700000000; });
-		// FriendListPanel's skip button, as the adventure flow reaches it.
-		var world = PersistentDataController.Instance.Worlds[0];
-		var panel = PreBattlePanel.Instance;
-		panel.PanelState = PreBattlePanel.State.SelectingSPTeam;
-		panel.WorldData = world;
-		panel.ChapterData = world.Chapters[0];
-		panel.StageData = world.Chapters[0].Stages[0];
-		panel.AnimateIn();
-		Run(1f);
-		Tap(panel, "_startBtn");
+		// The map's chapter node, the stage's Start and no helper: the stage's PreBattlePanel.
+		Press("CalendarPanel/_backBtn");
+		OpenChapterFromMap(1);
+		Press("_startSPBtn");
+		Press("_skipBtn");
+		RunUntil(() => PreBattlePanel.Instance.IsShowing);
+		Tap(PreBattlePanel.Instance, "_startBtn");
 		Assert.Equal("You do not have enough stamina. Use 10 gem to restore stamina?", DialogPanel.Instance.DialogBoxText.text);
 		TapDialogOk();
 		RunUntil(() => Count("/shopRestoreStam.php") > 0 && DialogPanel.Instance.IsShowing);
