@@ -18,10 +18,18 @@ public class EndTests : BattleTest
 		return stage;
 	}
 
+	// The second wave's creep is captured for sure (unit 2, one the player does not own yet).
+	static JObject CaptureStage()
+	{
+		var stage = StageAnswer();
+		stage["StageData"]["CreepWaves"][1]["Creeps"][0]["CaptureData"][0]["Chance"] = 1;
+		return stage;
+	}
+
 	[Fact]
 	public void VictoryUploadsTheResultAndShowsTheStageEnd()
 	{
-		StartStage();
+		StartStage(CaptureStage());
 		while (!StageEndPanel.Instance.IsShowing && Game.TurnNumber < 20) StrikeFirstCreep();
 
 		var request = LastRequest("/stageComplete.php");
@@ -38,6 +46,28 @@ public class EndTests : BattleTest
 		Press("_okBtn");
 		TapContinue();
 		RunUntil(() => Application.loadedLevelName == "MainMenuScene");
+	}
+
+	// A win that takes a level 9 player (6 exp short of level 10) up a level: the level-up dialog while the exp counts
+	// up, then, after OK, the review prompt; "No" stops it on the server.
+	[Fact]
+	public void AWinThatLevelsUpShowsItThenAsksForAReview()
+	{
+		ChangeAnswer("dataUser", user => user["Progression"]["Exp"] = 2450);
+		StartStage(CaptureStage());
+		while (!StageEndPanel.Instance.IsShowing && Game.TurnNumber < 20) StrikeFirstCreep();
+
+		RunUntil(() => UserLevelUpDialogPanel.Reference != null && UserLevelUpDialogPanel.Instance.IsShowing);
+		Assert.Equal("Level 10", Field<TMPro.TextMeshPro>(UserLevelUpDialogPanel.Instance, "_levelTextMesh").text);
+		Press("UserLevelUpDialogPanel/_backBtn");
+		RunUntil(() => UnitDescriptionPanel.Reference != null && UnitDescriptionPanel.Instance.IsShowing);
+		Press("UnitDescriptionPanel/_backBtn");
+		RunUntil(() => !Field<bool>(StageEndPanel.Instance, "_disableOkBtn"));
+		Press("StageEndPanel/_okBtn");
+		RunUntil(() => AskForReviewPanel.Reference != null && AskForReviewPanel.Instance.IsShowing);
+		Press("_noBtn");
+		RunUntil(() => Count("/stopAskForReview.php") > 0);
+		Assert.Equal(int.MaxValue, PersistentDataController.Instance.UserPref.AskForReviewHibernateTimestamp);
 	}
 
 	[Fact]
