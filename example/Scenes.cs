@@ -81,6 +81,10 @@ public static class Scenes
 			"SummonPanel", "SummonHighlightsPanel", "ShopPanel", "AdventurePanel", "UnitsInventoryPanel", "FusionPanel", "EvolvePanel",
 			"BattleTowerPanel", "CoOpPanel", "ArenaPanel", "ArenaHallOfFamePanel" })
 			UnityHost.RegisterPrefab(panel, Rows);
+		// The deposits' prefabs (Resources deposits/<name>) carry their own deposit type.
+		foreach (var (deposit, type) in new[] { ("Heal", typeof(HealDeposit)), ("Attack", typeof(AttackBonusDeposit)),
+			("Speed", typeof(SpeedBonusDeposit)), ("Defense", typeof(DefenseBonusDeposit)) })
+			UnityHost.RegisterPrefab(deposit, go => go.AddComponent(type));
 		// In the top bar's package strip an item's own object is its button.
 		UnityHost.RegisterPrefab("MainMenuTopBar", go => {
 			foreach (LeftBarScrollItem item in (System.Collections.Generic.List<LeftBarScrollItem>)Get(go.GetComponent<MainMenuTopBar>(), "_instantiatedScrollItems"))

@@ -154,7 +154,8 @@ namespace UnityEngine
 			return null;
 		}
 
-		// Blank children for a placeholder prefab's serialized component references (and, two levels down, theirs).
+		// Blank children for a placeholder prefab's serialized component references (and, two levels down, theirs); a
+		// reference to a type with a prefab hook (a panel prefab) is that prefab, as the hook completes it.
 		static void Fill(Component c, int depth)
 		{
 			foreach (FieldInfo f in DataFields(c.GetType()))
@@ -180,7 +181,7 @@ namespace UnityEngine
 					for (int i = 0; i < 5; i++) list.Add(Blank(c, f.Name + i, t.GetGenericArguments()[0], depth));
 					f.SetValue(c, list);
 				}
-				else if (Blankable(t) && f.GetValue(c) == null) f.SetValue(c, Blank(c, f.Name, t, depth));
+				else if (Blankable(t) && f.GetValue(c) == null) f.SetValue(c, prefabs.ContainsKey(t.Name) ? LoadPlaceholder(t.Name, t) : Blank(c, f.Name, t, depth));
 				else if (BlankAsset(t) && f.GetValue(c) == null) f.SetValue(c, LoadPlaceholder(f.Name, t));
 			}
 		}

@@ -39,13 +39,15 @@ public class EndTests : BattleTest
 		Assert.False(Field<tk2dUIItem>(StageEndPanel.Instance, "_reviveBtn").gameObject.activeSelf);
 
 		// The rewards count up and the captured new unit shows; once it is closed, OK and "Tap to Continue" lead back
-		// to the main menu.
+		// to the main menu, which pulls the mail again.
 		RunUntil(() => UnitDescriptionPanel.Reference != null && UnitDescriptionPanel.Instance.IsShowing);
 		UnitDescriptionPanel.Instance.BackBtn.SimulateClick();
 		RunUntil(() => !Field<bool>(StageEndPanel.Instance, "_disableOkBtn"));
+		Run(15f); // past a minute since the boot's mail pull: the menu pulls the mail again
 		Press("_okBtn");
 		TapContinue();
 		RunUntil(() => Application.loadedLevelName == "MainMenuScene");
+		RunUntil(() => Count("/mailGet.php") == 2);
 	}
 
 	// A win that takes a level 9 player (6 exp short of level 10) up a level: the level-up dialog while the exp counts
@@ -87,6 +89,25 @@ public class EndTests : BattleTest
 		Assert.Equal(1, CoreGameManager.Setup.ReviveCount.Value);
 		Assert.Equal("5f0a0000000000000000c001", LastRequest("/stageRevive.php")["gameId"].ToString());
 		Assert.False(StageEndPanel.Instance.IsShowing);
+	}
+
+	// With fewer gems than the revive costs, the dialog's OK opens the gem shop.
+	[Fact]
+	public void AReviveShortOfGemsOpensTheGemShop()
+	{
+		ChangeAnswer("dataUser", user => user["Currencies"]["Gems"] = 4);
+		ChangeAnswer("mailGet", mail => mail["Currencies"]["Gems"] = 4); // the mail pull's currencies too
+		StartStage(DeadlyStage());
+		Shoot(new Vector2(270, 0), 150f);
+		RunUntil(() => StageEndPanel.Instance.IsShowing);
+		Press("_reviveBtn");
+		RunUntil(() => DialogText == "You have insufficient gems. Do you wish to purchase some?");
+		Press("OkBtn");
+		RunUntil(() => ShopPanel.Reference != null && ShopPanel.Instance.IsShowing);
+
+		Assert.Equal(ShopPanel.SelectionStateEnum.Gems, Field<ShopPanel.SelectionStateEnum>(ShopPanel.Instance, "_selectionState"));
+		Assert.True(Field<tk2dUIQuickScrollableArea>(ShopPanel.Instance, "_quickScroll").ScrollListItemInstances.Length > 0);
+		Assert.Equal(0, CoreGameManager.Setup.ReviveCount.Value);
 	}
 
 	[Fact]

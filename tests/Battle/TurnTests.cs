@@ -36,4 +36,25 @@ public class TurnTests : BattleTest
 		Assert.True(Game.CreepUnits[0].IsBoss);
 		Assert.Equal(Game.CreepUnits[0].TotMing, Game.CreepUnits[0].CurHp);
 	}
+
+	// A deposit of the wave (there when the player's last turn dealt damage) heals the team of the unit that runs
+	// through it by the team's REC.
+	[Fact]
+	public void AHealDepositRunThroughHealsTheTeam()
+	{
+		var stage = StageAnswer();
+		stage["StageData"]["CreepWaves"][0]["Deposits"][0]["PercentChance"] = 100;
+		var creep = stage["StageData"]["CreepWaves"][0]["Creeps"][1]; // beside the units, it jabs on the creeps' first turn
+		creep["X"] = 810;
+		creep["Y"] = 700;
+		creep["FS"][0]["Cd"] = 1;
+		StartStage(stage);
+		StrikeFirstCreep();
+
+		var deposit = Game.Deposits.Single();
+		int hp = Game.Team1CurHP;
+		Shoot(deposit.transform.position);
+		RunUntil(() => deposit == null);
+		Assert.Equal(hp + Game.Team1PlayerUnits.Where(u => u != null).Sum(u => u.TotHuiFu), Game.Team1CurHP);
+	}
 }

@@ -49,8 +49,8 @@ public class AdventurePanelTests : MenuTest
 		Assert.False(FriendListPanel.Instance.IsShowing);
 	}
 
-	[Fact]
-	public void ATimedEventThatRanOutIsReopenedForGems()
+	// The events' daily chapter, whose 30 minutes are over, tapped in the events list: it offers a reopening for gems.
+	void TapTimedOutEvent(int resetCost)
 	{
 		ChangeAnswer("dataWorlds", worlds =>
 		{
@@ -58,12 +58,11 @@ public class AdventurePanelTests : MenuTest
 			chapter["CycleType"] = "Daily";
 			chapter["DeactivateTimeOffset"] = 86400;
 			chapter["LimitedDuration"] = 1800;
-			chapter["LimitedDurationResetCost"] = 10;
+			chapter["LimitedDurationResetCost"] = resetCost;
 		});
 		var user = Data("dataUser");
 		user["LimitedDurationChapterStartTime"] = new JObject { ["0-1"] = 1699990000 }; // started today, 30 min are over
 		Server.SetAnswer("dataUser", user.ToString());
-		Server.SetAnswer("resetChapterLimitedDuration", "{\"GemsLeft\": 90, \"LimitedDurationChapterStartTime\": {}}");
 		BootToMainMenu();
 		CloseBootPopups();
 		Press("EventsNode");
@@ -75,13 +74,26 @@ public class AdventurePanelTests : MenuTest
 		item.Btn.SimulateClick();
 		Run(1f);
 		Assert.StartsWith("This stage is closed. Would you like to unlock it for 30 mins", DialogPanel.Instance.DialogBoxText.text);
-
 		DialogPanel.Instance.OkBtn.SimulateClick();
+	}
+
+	[Fact]
+	public void ATimedEventThatRanOutIsReopenedForGems()
+	{
+		TapTimedOutEvent(10);
 		RunUntil(() => DialogPanel.Instance.IsShowing && DialogPanel.Instance.Title.text == "Duration reset!");
 		var request = LastRequest("/resetChapterLimitedDuration.php");
 		Assert.Equal(0, (int)request["worldId"]);
 		Assert.Equal(1, (int)request["chapterId"]);
 		Assert.Equal(90, PersistentDataController.Instance.User.Currencies.Gems);
 		Assert.Empty(PersistentDataController.Instance.User.LimitedDurationChapterStartTime);
+	}
+
+	[Fact]
+	public void AReopeningShortOfGemsOffersGems()
+	{
+		TapTimedOutEvent(200);
+		RunUntil(() => DialogPanel.Instance.IsShowing && DialogText == "You do not have sufficent gems. Would you like to buy some?");
+		Assert.Equal(0, Count("/resetChapterLimitedDuration.php"));
 	}
 }

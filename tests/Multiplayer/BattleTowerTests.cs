@@ -75,11 +75,20 @@ public class BattleTowerTests : PvpTest
 		Assert.Equal("Coin x 300", Field<TMPro.TextMeshPro>(RewardCollectionPanel.Instance, "DialogBoxText").text);
 		Assert.Equal(coins + 300, User.Currencies.Coins);
 
+		// A second chest of the stage is paid with gems; an arena ticket reward adds tickets.
+		RewardCollectionPanel.Instance.AnimateOut(true);
+		Server.SetAnswer("battleTowerOpenChest", "{\"IsRareChest\": false, \"Reward\": {\"Type\": \"ArenaTicket\", \"Qty\": 2}, \"GemsLeft\": 95}");
+		int tickets = User.Currencies.ArenaTickets;
+		Tab.ChestsUIItem[1].SimulateClick();
+		RunUntil(() => Count("/battleTowerOpenChest.php") == 2 && RewardCollectionPanel.Instance.IsShowing);
+		Assert.True((bool)LastRequest("/battleTowerOpenChest.php")["useGems"]);
+		Assert.Equal((tickets + 2, coins + 300), (User.Currencies.ArenaTickets, User.Currencies.Coins));
+
 		RewardCollectionPanel.Instance.AnimateOut(true);
 		Tab.RightBtn.SimulateClick();
 		Tab.ChestsUIItem[0].SimulateClick();
 		Assert.Equal("Defeat the enemies in this stage to open the treasure chests!", DialogText);
-		Assert.Equal(1, Count("/battleTowerOpenChest.php"));
+		Assert.Equal(2, Count("/battleTowerOpenChest.php"));
 	}
 
 	// A fatigued unit (used this season) is offered a fatigue reset for gems.

@@ -496,7 +496,7 @@ public class BattleTowerService : SolvaraMonoSingleton<BattleTowerService>
                 {
                     if (reward.Type == RewardData.RewardTypeEnum.ArenaTicket)
                     {
-                        SolvaraMonoSingleton<PersistentDataController>.Instance.User.Currencies.Coins += reward.Qty;
+                        SolvaraMonoSingleton<PersistentDataController>.Instance.User.Currencies.ArenaTickets += reward.Qty;
                         SolvaraMonoSingleton<PersistentDataController>.Instance.User.Records.ServerUpdated.TotalArenaTicketsGained += reward.Qty;
                         SolvaraMonoSingleton<PersistentDataController>.Instance.User.Records.ServerUpdated.ArenaTicketsBattleTower += reward.Qty;
                     }

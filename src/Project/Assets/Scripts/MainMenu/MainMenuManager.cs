@@ -53,7 +53,7 @@ public class MainMenuManager : SolvaraMonoSingleton<MainMenuManager> {
 				SolvaraMonoSingleton<UserDataService>.Instance.UpdateFriendList(null);
 			}
 
-			if (SolvaraMonoSingleton<MailService>.Instance.PullTimeSinceStartup - Time.realtimeSinceStartup > 60f) {
+			if (Time.realtimeSinceStartup - SolvaraMonoSingleton<MailService>.Instance.PullTimeSinceStartup > 60f) {
 				SolvaraMonoSingleton<MailService>.Instance.RequestMailData();
 			}
 		}

@@ -271,6 +271,7 @@ public class AdventurePanel : NonStackablePanel<AdventurePanel> {
 		SolvaraMonoSingletonPanel<DialogPanel>.Instance.OkBtn.OnClick -= HandleUnlockChapterUsingGemOkOnClick;
 		SolvaraMonoSingletonPanel<DialogPanel>.Instance.CancelBtn.OnClick -= HandleUnlockChapterUsingGemCancelOnClick;
 		if (SelectedChapter.LimitedDurationResetCost > SolvaraMonoSingleton<PersistentDataController>.Instance.User.Currencies.Gems) {
+			SolvaraMonoSingletonPanel<DialogPanel>.Instance.AnimateIn(0.0f);
 			SolvaraMonoSingletonPanel<DialogPanel>.Instance.UpdatePanel(null, "You do not have sufficent gems. Would you like to buy some?", "Ok", "Cancel", true, true);
 			SolvaraMonoSingletonPanel<DialogPanel>.Instance.OkBtn.OnClick += HandleBuyGemOkOnClick;
 			return;
