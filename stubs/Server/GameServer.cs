@@ -1,8 +1,9 @@
 // Stand-in for the game's PHP web server (not rebuilt): an HttpListener on 127.0.0.1 that answers each
 // /xxx.php call from its data folder: data/<xxx>.json is sent encrypted with the request's iv as
 // SolvaraAES.Decrypt expects (a JSON string is sent as its text), data/<xxx>.txt is sent as it is.
-// A request naming a stage gets data/<xxx>.<stage>.json where there is one; "{field}" in an answer is the
-// request's data field of that name (a rename answers the name sent).
+// A request naming a stage, or a language pack's file (dataPHP), gets data/<xxx>.<stage or file>.json where there
+// is one; "{field}" in an answer is the request's data field of that name, as a JSON string holds it (a rename
+// answers the name sent, a chat message sent is among the messages answered).
 // Bundle, news and other non-PHP URLs answer empty; unknown endpoints answer 404. It computes nothing.
 using System;
 using System.Collections.Generic;
@@ -11,6 +12,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Security.Cryptography;
 using System.Text;
+using System.Text.Encodings.Web;
 using System.Text.Json;
 using System.Threading;
 
@@ -125,8 +127,9 @@ public sealed class GameServer : IDisposable
 					foreach (var p in JsonDocument.Parse(data).RootElement.EnumerateObject())
 						fields[p.Name] = p.Value.ValueKind == JsonValueKind.String ? p.Value.GetString() : p.Value.GetRawText();
 				string name = Name(path), file = Path.Combine(_dataDir, name);
-				if (fields.TryGetValue("stage", out string stage) && File.Exists(file + "." + stage + ".json"))
-					file += "." + stage;
+				foreach (string key in new[] { "stage", "dataPHP" })
+					if (fields.TryGetValue(key, out string value) && File.Exists(file + "." + value + ".json"))
+						file += "." + value;
 				(string content, bool plain) answer;
 				bool found;
 				lock (_answers) found = _answers.TryGetValue(name, out answer);
@@ -138,11 +141,10 @@ public sealed class GameServer : IDisposable
 					status = 404;
 				if (status == 200)
 				{
-					bool encrypt = !answer.plain && iv != null;
-					body = encrypt ? Text(answer.content) : answer.content;
+					body = answer.content;
 					foreach (var field in fields)
-						body = body.Replace("{" + field.Key + "}", field.Value);
-					if (encrypt) body = Encrypt(body, iv);
+						body = body.Replace("{" + field.Key + "}", JsonEncodedText.Encode(field.Value, JavaScriptEncoder.UnsafeRelaxedJsonEscaping).ToString());
+					if (!answer.plain && iv != null) body = Encrypt(Text(body), iv);
 				}
 			}
 		}

@@ -7,7 +7,6 @@ public class LanguageTests : AccountTest
 	public void ChoosingThaiPullsItsLanguagePackAndReloadsTheGame()
 	{
 		BootToMainMenu();
-		Server.SetAnswer("dataLanguage", "{\"CurrentLanguage\": \"Thai\", \"Version\": 3, \"Dictionary\": {\"Ok\": \"ตกลง\"}}");
 		Press("SettingsBtn");
 		Press("_languageBtn");
 		RunUntil(() => SolvaraMonoSingletonPanel<LanguagePanel>.Instance.IsShowing);
@@ -20,7 +19,8 @@ public class LanguageTests : AccountTest
 		Assert.Equal(0, (int)pull["dataVersion"]);
 		Assert.Equal(Language.Thai, User.PreferredLanguage);
 		Assert.Equal(Language.Thai, PersistentDataController.Instance.LanguagePack.CurrentLanguage);
-		Assert.Equal("ตกลง", PersistentDataController.Instance.LanguagePack.Translate("Ok"));
 		RunUntil(() => Application.loadedLevelName == "MainMenuScene"); // the boot loads the Thai font and goes on
+		// The chat bar's channel placeholder shows in Thai.
+		RunUntil(() => Field<UnityEngine.UI.Text>(ChatInterface.Instance, "_channelFieldPlaceholderText").text == "ช่อง 1");
 	}
 }

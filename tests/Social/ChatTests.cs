@@ -95,7 +95,7 @@ public class ChatTests : SocialTest
 	{
 		Server.SetAnswer("chatSendNGet", "{\"Msgs\": [{\"Msg\": \"Hey\", \"Sender\": \"" + sender + "\", \"MicroTS\": 1, \"Type\": 1}], \"IsNewConn\": false}", true);
 		if (sender == "Stranger")
-			Server.SetAnswer("userSearchAsFriendData", System.IO.File.ReadAllText(System.IO.Path.Combine(System.AppContext.BaseDirectory, "data", "friendSearchAndAdd.json")));
+			Server.SetAnswer("userSearchAsFriendData", System.IO.File.ReadAllText(System.IO.Path.Combine(System.AppContext.BaseDirectory, "data", "friendSearchAndAdd.json")).Replace("{friendName}", "{userName}"));
 		OpenChat();
 		Say("Hi all");
 		RunUntil(() => Chat.Messages.Last().Msg == "Hey");
