@@ -1,7 +1,9 @@
 // The start: points the game's settings at this machine, starts the web server stand-in, registers the scenes and
 // runs Unity's player loop from PreLoadScene, pressing the buttons named on the command line when they show,
-// typing the texts into the keyboards that open and waiting the seconds given, in the order given.
-//   dotnet run --project example -- [--seconds S] [--press ButtonName | --type TEXT | --wait S]... [--mongo-id ID] [--data DIR]
+// typing the texts into the keyboards that open, tapping and dragging a finger on the screen and waiting the seconds
+// given, in the order given. When the run ends the user leaves the game: the device pauses it.
+//   dotnet run --project example -- [--seconds S] [--press ButtonName | --type TEXT | --tap X,Y | --drag X,Y,X2,Y2 | --wait S]...
+//     [--mongo-id ID] [--data DIR]
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -20,7 +22,7 @@ public static class Program
 			switch (args[i])
 			{
 				case "--seconds": seconds = float.Parse(args[i + 1]); break;
-				case "--press": case "--type": case "--wait": inputs.Enqueue((args[i], args[i + 1])); break;
+				case "--press": case "--type": case "--tap": case "--drag": case "--wait": inputs.Enqueue((args[i], args[i + 1])); break;
 				case "--mongo-id": mongoId = args[i + 1]; break;
 				case "--data": data = args[i + 1]; break;
 			}
@@ -68,23 +70,39 @@ public static class Program
 			if (inputs.Count > 0 && Do(inputs.Peek().arg, inputs.Peek().value, ref waited))
 			{
 				var done = inputs.Dequeue();
-				Debug.Log("[host] " + (done.arg == "--press" ? "pressed " : done.arg == "--type" ? "typed " : "waited ") + done.value);
+				Debug.Log("[host] " + done.arg switch { "--press" => "pressed ", "--type" => "typed ", "--tap" => "tapped ", "--drag" => "dragged ", _ => "waited " } + done.value);
 				waited = 0f;
 			}
 		}
 		Debug.Log("[host] " + seconds + " s played, in " + Application.loadedLevelName);
+		UnityHost.SendMessageToAll("OnApplicationPause", true);
 		return 0;
 	}
 
-	// One input of the user's: a press, a text typed, or a wait; true once done.
-	static bool Do(string arg, string value, ref float waited)
+	// One input of the user's, called once a frame until it is done: a press, a text typed, a finger's tap or drag, or
+	// a wait; true once done. "waited" is the time the input has taken so far.
+	public static bool Do(string arg, string value, ref float waited)
 	{
 		switch (arg)
 		{
 			case "--press": return Press(value);
 			case "--type": return UnityHost.TypeText(value);
+			case "--tap": return Finger(value + "," + value, 1, ref waited);
+			case "--drag": return Finger(value, 10, ref waited);
 			default: return (waited += UnityHost.FrameDeltaTime) >= float.Parse(value);
 		}
+	}
+
+	// A finger on the screen ("X,Y,X2,Y2", screen pixels): put down at the first point, moved to the second over the
+	// given frames, then lifted there.
+	static bool Finger(string points, int moveFrames, ref float waited)
+	{
+		float[] p = Array.ConvertAll(points.Split(','), float.Parse);
+		int frame = (int)Math.Round(waited / UnityHost.FrameDeltaTime);
+		waited += UnityHost.FrameDeltaTime;
+		float t = Math.Min(1f, (float)frame / moveFrames);
+		UnityHost.SetMouse(new Vector3(p[0] + (p[2] - p[0]) * t, p[1] + (p[3] - p[1]) * t, 0), frame <= moveFrames);
+		return frame > moveFrames;
 	}
 
 	// What Unity and the device give the game: the server address setting, the persistent data folder, the scenes.

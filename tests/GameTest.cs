@@ -46,11 +46,19 @@ public abstract class GameTest : IDisposable
 
 	protected void Run(float seconds) => UnityHost.Run((int)(seconds / UnityHost.FrameDeltaTime));
 
-	// A tap on the button once it shows: down, held a frame, then up.
+	// A tap on the button once it shows: down, held a frame, then up, and a frame with the finger lifted.
 	protected void Press(string button)
 	{
 		RunUntil(() => Program.Press(button), 10f);
-		UnityHost.Run(2);
+		UnityHost.Run(3);
+	}
+
+	// A finger on the screen, as the start's --tap X,Y or --drag X,Y,X2,Y2 puts it, then a frame with it lifted.
+	protected void Touch(string input, string points)
+	{
+		float waited = 0f;
+		RunUntil(() => Program.Do(input, points, ref waited), 10f);
+		UnityHost.Run(1);
 	}
 
 	// Types into the keyboard that a tapped field opened; the field takes the text on its next frame.

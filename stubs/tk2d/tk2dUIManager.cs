@@ -2,8 +2,8 @@
 // (plug-in not rebuilt). Each Instance finds the object in the scene or makes one. The UI manager reads the mouse
 // that the host sets (Input): a press on an item (the nearest one whose collider holds the point under the mouse)
 // presses it, holding holds it, letting go releases it, and clicks it when the mouse is still over it; the host's
-// tap (tk2dUIItem.Tap) presses the item and lets go over it two frames later. The camera's screen is Unity's
-// Screen; the audio manager plays nothing but keeps what it was asked to play.
+// tap (tk2dUIItem.Tap) is a finger on the item: the mouse is down at the item, which it presses, and lets go over it
+// two frames later. The camera's screen is Unity's Screen; the audio manager plays nothing but keeps what it was asked to play.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -38,13 +38,19 @@ public class tk2dUIManager : MonoBehaviour
 	internal void Tap(tk2dUIItem item)
 	{
 		item.Press();
+		UnityHost.SetMouse(item.transform.position, true);
 		_taps.Add((item, Time.frameCount + 2));
 	}
 
 	void Update()
 	{
 		foreach (var tap in _taps.ToArray())
-			if (Time.frameCount >= tap.upFrame && _taps.Remove(tap) && tap.item != null) tap.item.Release(tap.item.gameObject.activeInHierarchy);
+			if (Time.frameCount >= tap.upFrame && _taps.Remove(tap))
+			{
+				UnityHost.SetMouse(Input.mousePosition, false);
+				if (tap.item != null) tap.item.Release(tap.item.gameObject.activeInHierarchy);
+			}
+		if (_taps.Count > 0) return;
 		bool held = Input.GetMouseButton(0);
 		if (!held && _pressed == null) return;
 		ResultTouch.position = Input.mousePosition;

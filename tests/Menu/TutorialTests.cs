@@ -13,13 +13,7 @@ public class TutorialTests : MenuTest
 		return user;
 	}
 
-	void Tap()
-	{
-		UnityHost.SetMouse(Vector3.zero, true);
-		Run(0.1f);
-		UnityHost.SetMouse(Vector3.zero, false);
-		Run(0.1f);
-	}
+	void Tap() => Touch("--tap", "0,0");
 
 	[Fact]
 	public void AUserWithNothingLeftToLearnHasTheTutorialRecordedDone()

@@ -69,6 +69,7 @@ public class UserLevelUpDialogPanel : StackablePanel<UserLevelUpDialogPanel>
 		{
 			_animateTween.destroy();
 		}
+		gameObject.SetActive(true);
 		transform.parent = SolvaraMonoSingleton<CameraAnchor>.Instance.CenterAnchor.transform;
 		transform.localPosition = new Vector3(0f, 0f, newZPos - (float)((_stackId + 1) * 50) + offset);
 		_levelTextMesh.text = "Level " + NewLevel;
