@@ -11,4 +11,28 @@ public abstract class AccountTest : GameTest
 		Application.LoadLevel("PreLoadScene");
 		Press("ConfirmBtn");
 	}
+
+	// A new device's language, then the demo battle as a user plays it from the start (README): Ross's lines, the
+	// shots, the skills the hand points at, the capture and the stage end, each input given to the start's own input
+	// once a frame, as the start does.
+	protected void PlayDemo()
+	{
+		string line = " --wait 1 --press _fullscreenBtn", shot = " --wait 1 --drag 540,500,540,200";
+		string[] inputs = ("--press ConfirmBtn --press StartGameBtn --wait 3" + Repeat(line, 10) + Repeat(line + shot, 15) + Repeat(line, 3)
+			+ " --wait 2 --press UnitIcons0/UIItem --press OkBtn --wait 4 --press UnitIcons2/UIItem --press OkBtn"
+			+ Repeat(line + shot, 14) + Repeat(line, 11) + " --press UserLevelUpDialogPanel/_backBtn --wait 1"
+			+ " --press UserLevelUpDialogPanel/_backBtn --wait 3 --press UnitDescriptionPanel/_backBtn --wait 2"
+			+ " --press StageEndPanel/_okBtn").Split(' ');
+		for (int i = 0; i < inputs.Length; i += 2)
+		{
+			float waited = 0f;
+			for (int frames = 0; frames < 3000; frames++)
+			{
+				UnityHost.Step();
+				if (Program.Do(inputs[i], inputs[i + 1], ref waited)) break;
+			}
+		}
+	}
+
+	static string Repeat(string inputs, int times) => string.Concat(System.Linq.Enumerable.Repeat(inputs, times));
 }

@@ -4,12 +4,12 @@ using Xunit;
 public class SignupTests : AccountTest
 {
 	[Fact]
-	public void PickingAStarterAndPlayingAsGuestCreatesTheAccount()
+	public void AfterTheDemoBattlePickingAStarterAndPlayingAsGuestCreatesTheAccount()
 	{
 		Application.LoadLevel("PreLoadScene");
-		RunUntil(() => PersistentDataController.Instance.IsInitialised);
-		PersistentDataController.Instance.UserPref.WentThroughDemoGame = true; // this device has played the demo battle
-		Press("ConfirmBtn");
+		PlayDemo();
+		RunUntil(() => Application.loadedLevelName == "PreLoadScene");
+		Assert.True(PersistentDataController.Instance.UserPref.WentThroughDemoGame);
 		Press("_unitSelectionBtns1");
 		Press("_okBtn");
 		RunUntil(() => SolvaraMonoSingletonPanel<LoginPanel>.Instance.IsShowing);
