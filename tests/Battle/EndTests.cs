@@ -38,8 +38,9 @@ public class EndTests : BattleTest
 		Assert.True(Field<GameObject>(StageEndPanel.Instance, "_victoryTitleGO").activeSelf);
 		Assert.False(Field<tk2dUIItem>(StageEndPanel.Instance, "_reviveBtn").gameObject.activeSelf);
 
-		// The rewards count up and the captured new unit shows; once it is closed, OK and "Tap to Continue" lead back
-		// to the main menu, which pulls the mail again.
+		// The rewards count up (the player reaches level 6) and the captured new unit shows; once it is closed, OK and
+		// "Tap to Continue" lead back to the main menu, which pulls the mail again.
+		Press("UserLevelUpDialogPanel/_backBtn");
 		RunUntil(() => UnitDescriptionPanel.Reference != null && UnitDescriptionPanel.Instance.IsShowing);
 		UnitDescriptionPanel.Instance.BackBtn.SimulateClick();
 		RunUntil(() => !Field<bool>(StageEndPanel.Instance, "_disableOkBtn"));
@@ -55,7 +56,10 @@ public class EndTests : BattleTest
 	[Fact]
 	public void AWinThatLevelsUpShowsItThenAsksForAReview()
 	{
-		ChangeAnswer("dataUser", user => user["Progression"]["Exp"] = 2450);
+		ChangeAnswer("dataUser", user => {
+			user["Progression"]["Exp"] = 2450;
+			user["Records"]["ServerUpdated"]["ArenaStagesAttempted"] = 1; // past the arena's tutorial
+		});
 		StartStage(CaptureStage());
 		while (!StageEndPanel.Instance.IsShowing && Game.TurnNumber < 20) StrikeFirstCreep();
 

@@ -21,7 +21,7 @@ public class LiveDuelTests : PvpTest
 		RunUntil(() => PhotonNetwork.inRoom && !DialogPanel.Instance.IsShowing);
 
 		Assert.Equal(("Playerduel", 2), (PhotonNetwork.room.name, PhotonNetwork.room.maxPlayers));
-		Assert.Equal(("Player", 300), (PhotonNetwork.player.customProperties["name"], PhotonNetwork.player.customProperties["exp"]));
+		Assert.Equal(("Player", 520), (PhotonNetwork.player.customProperties["name"], PhotonNetwork.player.customProperties["exp"]));
 		var host = Field<TeamPanelScrollItem>(LiveDuelPanel.Instance, "_hostTeamDisplay");
 		Assert.Equal("Player", host.TeamTitleTextMesh.text);
 		Assert.True(Field<GameObject>(LiveDuelPanel.Instance, "_waitingForPlayerTitleGO").activeSelf);

@@ -4,11 +4,15 @@ using UnityEngine;
 // answered by the server), the battle tower opened from its map nodes, and the loading screen's tap.
 public abstract class PvpTest : GameTest
 {
-	// Boots into the main menu (the server's user with this much exp, if given) and closes the login calendar.
+	// Boots into the main menu (the server's user with this much exp, if given, one who has fought in the arena before)
+	// and closes the login calendar.
 	protected void Boot(int exp = 0)
 	{
 		if (exp > 0)
-			ChangeAnswer("dataUser", user => user["Progression"]["Exp"] = exp);
+			ChangeAnswer("dataUser", user => {
+				user["Progression"]["Exp"] = exp;
+				user["Records"]["ServerUpdated"]["ArenaStagesAttempted"] = 1;
+			});
 		BootAndCloseCalendar();
 		RunUntil(() => MainMenuManager.Instance.PopUpQueue.Count == 0); // the rest of the boot's popups run out
 	}
