@@ -66,19 +66,18 @@ public class BattleTowerTests : PvpTest
 		Boot();
 		OpenBattleTower(stage: 1);
 		Assert.False(Tab.BattleBtn.gameObject.activeSelf);
-		int coins = User.Currencies.Coins;
+		(int coins, int tickets) = (User.Currencies.Coins, User.Currencies.ArenaTickets);
 		Tab.ChestsUIItem[0].SimulateClick();
 		RunUntil(() => RewardCollectionPanel.Instance.IsShowing);
 
 		var request = LastRequest("/battleTowerOpenChest.php");
 		Assert.Equal((1, 0, false), ((int)request["stageNum"], (int)request["chestIdx"], (bool)request["useGems"]));
-		Assert.Equal("Coin x 300", Field<TMPro.TextMeshPro>(RewardCollectionPanel.Instance, "DialogBoxText").text);
-		Assert.Equal(coins + 300, User.Currencies.Coins);
+		Assert.Equal("Arena Ticket x 2", Field<TMPro.TextMeshPro>(RewardCollectionPanel.Instance, "DialogBoxText").text);
+		Assert.Equal((tickets + 2, coins), (User.Currencies.ArenaTickets, User.Currencies.Coins));
 
-		// A second chest of the stage is paid with gems; an arena ticket reward adds tickets.
+		// A second chest of the stage is paid with gems; a coin reward adds coins.
 		RewardCollectionPanel.Instance.AnimateOut(true);
-		Server.SetAnswer("battleTowerOpenChest", "{\"IsRareChest\": false, \"Reward\": {\"Type\": \"ArenaTicket\", \"Qty\": 2}, \"GemsLeft\": 95}");
-		int tickets = User.Currencies.ArenaTickets;
+		Server.SetAnswer("battleTowerOpenChest", "{\"IsRareChest\": false, \"Reward\": {\"Type\": \"Coin\", \"Qty\": 300}, \"GemsLeft\": 95}");
 		Tab.ChestsUIItem[1].SimulateClick();
 		RunUntil(() => Count("/battleTowerOpenChest.php") == 2 && RewardCollectionPanel.Instance.IsShowing);
 		Assert.True((bool)LastRequest("/battleTowerOpenChest.php")["useGems"]);
