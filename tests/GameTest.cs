@@ -53,11 +53,19 @@ public abstract class GameTest : IDisposable
 		UnityHost.Run(3);
 	}
 
+	// One of the start's inputs (--press, --type, --tap, --drag, --wait), given after each frame until it is done, as
+	// the start gives it.
+	protected void UserInput(string arg, string value)
+	{
+		float waited = 0f;
+		UnityHost.Step();
+		RunUntil(() => Program.Do(arg, value, ref waited), 60f);
+	}
+
 	// A finger on the screen, as the start's --tap X,Y or --drag X,Y,X2,Y2 puts it, then a frame with it lifted.
 	protected void Touch(string input, string points)
 	{
-		float waited = 0f;
-		RunUntil(() => Program.Do(input, points, ref waited), 10f);
+		UserInput(input, points);
 		UnityHost.Run(1);
 	}
 

@@ -13,8 +13,7 @@ public abstract class AccountTest : GameTest
 	}
 
 	// A new device's language, then the demo battle as a user plays it from the start (README): Ross's lines, the
-	// shots, the skills the hand points at, the capture and the stage end, each input given to the start's own input
-	// once a frame, as the start does.
+	// shots, the skills the hand points at, the capture and the stage end, each given as the start gives it.
 	protected void PlayDemo()
 	{
 		string line = " --wait 1 --press _fullscreenBtn", shot = " --wait 1 --drag 540,500,540,200";
@@ -24,14 +23,7 @@ public abstract class AccountTest : GameTest
 			+ " --press UserLevelUpDialogPanel/_backBtn --wait 3 --press UnitDescriptionPanel/_backBtn --wait 2"
 			+ " --press StageEndPanel/_okBtn").Split(' ');
 		for (int i = 0; i < inputs.Length; i += 2)
-		{
-			float waited = 0f;
-			for (int frames = 0; frames < 3000; frames++)
-			{
-				UnityHost.Step();
-				if (Program.Do(inputs[i], inputs[i + 1], ref waited)) break;
-			}
-		}
+			UserInput(inputs[i], inputs[i + 1]);
 	}
 
 	static string Repeat(string inputs, int times) => string.Concat(System.Linq.Enumerable.Repeat(inputs, times));
