@@ -83,7 +83,7 @@ public class ExplosiveOrbFS : FriendshipSkillBase
             Vector2 boundsPos = target.collider.ClosestPointOnBounds(_unitEntity.transform.position);
             GameObject go = ObjectPoolManager.InstantiateGO(ExplosivePrefab.gameObject, _unitEntity.transform.position, Quaternion.identity);
             var explosive = go.GetComponent<LobExplosionEntity>();
-            explosive.Init(_unitEntity, boundsPos, ModifierTypeHelper.CalculateDamageBasedOnModifier(DamageModifier, PercentageOfUnitAttack + PercentGainPerLvl * (_skillLvl - 1), _unitEntity), 1, Mathf.Clamp(boundsPos.magnitude / 6f, MinExplosionRadius, MaxExplosionRadius));
+            explosive.Init(_unitEntity, boundsPos, ModifierTypeHelper.CalculateDamageBasedOnModifier(DamageModifier, PercentageOfUnitAttack + PercentGainPerLvl * (_skillLvl - 1), _unitEntity), 1, Mathf.Clamp((boundsPos - (Vector2)_unitEntity.transform.position).magnitude / 6f, MinExplosionRadius, MaxExplosionRadius));
             if(ActivateSkillSfx != null)
             {
                 tk2dUIAudioManager.Instance.Play(ActivateSkillSfx);
