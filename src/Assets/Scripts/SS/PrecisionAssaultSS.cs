@@ -35,7 +35,7 @@ public class PrecisionAssaultSS : SpecialSkillBase
 		_affectedUnit.BeforeStrikeHit += HandleBeforeStrikeHit;
 		_speedMultPerEnemyHit = SolvaraMonoSingleton<CoreGameManager>.Instance.CurActivePlayerUnit.StatusControl.Parameters.SpeedMultPerEnemyHit;
 		_affectedUnit.StatusControl.Parameters.SpeedMultPerEnemyHit = 0f;
-		SolvaraMonoSingleton<CoreGameManager>.Instance.OnPlayerTurnEnd += base.Deactivate;
+		SolvaraMonoSingleton<CoreGameManager>.Instance.OnPlayerTurnEnd += Deactivate;
 	}
 
 	private void HandleBeforeStrikeHit(DamageObject dmgObj)
@@ -52,7 +52,7 @@ public class PrecisionAssaultSS : SpecialSkillBase
 
 	public override void Deactivate()
 	{
-		SolvaraMonoSingleton<CoreGameManager>.Instance.OnPlayerTurnEnd -= base.Deactivate;
+		SolvaraMonoSingleton<CoreGameManager>.Instance.OnPlayerTurnEnd -= Deactivate;
 		_affectedUnit.BeforeStrikeHit -= HandleBeforeStrikeHit;
 		_affectedUnit.StatusControl.Parameters.SpeedMultPerEnemyHit = _speedMultPerEnemyHit;
 		base.Deactivate();
