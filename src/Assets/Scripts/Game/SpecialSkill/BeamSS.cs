@@ -139,6 +139,9 @@ public class BeamSS : SpecialSkillBase
             if (_unitEntity == null) //unit was destroyed before this process finished
                 break;
 
+            if (Direct && (targets.Count <= 0 || targets[waveNum % targets.Count].Unit == null))
+                break; //no target, or it is gone: stop firing (to avoid neverending loops)
+
             if (ActivateSkillSfx != null)
                 tk2dUIAudioManager.Instance.Play(ActivateSkillSfx);
 
@@ -147,12 +150,7 @@ public class BeamSS : SpecialSkillBase
             {
                 if (Direct && bulletNum == 0)
                 {
-                    if (targets.Count <= 0)
-                        yield break; //no targets. We want to exit (to avoid neverending loops.
                     int idx = waveNum % targets.Count;
-                    if (targets[idx].Unit == null)
-                        yield break; //no unit found. again, exiting to avoid neverending loop
-
                     Vector2 targetDir = targets[idx].Unit.transform.position - _unitEntity.transform.position;
                     angle = Vector2.Angle(targetDir, Vector2.up);
                     if (targetDir.x > 0f)
