@@ -117,7 +117,7 @@ public class EnchantFS : FriendshipSkillBase
                     List<UnitEntity> userUnits = new List<UnitEntity>(5);
                     for(int i = 0; i < targets.Length; i++)
                     {
-                        if(targets != null)
+                        if(targets[i] != null)
                         {
                             if(targets[i] == _unitEntity)
                             {
@@ -131,6 +131,11 @@ public class EnchantFS : FriendshipSkillBase
                                 userUnits.Add(targets[i]);
                             }
                         }
+                    }
+
+                    if(userUnits.Count > 0)
+                    {
+                        enchantTarget = userUnits[_random.Range(0, userUnits.Count)];
                     }
                 }
             }
