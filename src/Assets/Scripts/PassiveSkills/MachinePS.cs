@@ -11,9 +11,12 @@ public class MachinePS : PassiveSkillBase
 
     public float HealPercentIncrease;
 
+    private UnityRandom _random;
+
     public override void Init(UnitEntity unitEntity, int skillLvl)
     {
         base.Init(unitEntity, skillLvl);
+        _random = new UnityRandom(unitEntity.UnitIdx + CoreGameManager.Setup.RandomSeed);
 
         unitEntity.StatusControl.Parameters.Machine = true;
 
@@ -24,11 +27,11 @@ public class MachinePS : PassiveSkillBase
     
     private void HandleAfterRecoverHp(SkillBase skill, int healAmt)
     {
-        if (skill as RepairSS != null)
+        if (skill as RepairSS != null && _random.Range(0f, 1f) < BasePercentChance + PercentGainPerLvl * (_skillLvl - 1))
         {
             CoreGameFixedUpdateController.Instance.AddFixedEnumerator(Utility.WaitForSecondsCallBackCoroutine(0.7f, delegate
             {
-                _unitEntity.RecoverHealth(_unitEntity, this, healAmt);
+                _unitEntity.RecoverHealth(_unitEntity, this, Utility.FloatToInt(healAmt * HealPercentIncrease));
             }));
         }
     }
