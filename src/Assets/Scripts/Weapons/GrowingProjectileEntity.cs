@@ -8,7 +8,6 @@ public class GrowingProjectileEntity : ProjectileEntity
     [System.NonSerialized]
     public float MaxRadiusDist = 400;
     private Vector3 _initPos;
-    private float _initColRadius = -1;
 
     public override void Init(UnitEntity originator, Vector2 initialDirection, float speed, int damage, bool rotateToFacing, float splashRadius, bool persist, float radius, DamageType dmgType = DamageType.FS)
     {
@@ -29,7 +28,7 @@ public class GrowingProjectileEntity : ProjectileEntity
         if (SphereCol != null)
         {
             float t = Mathf.Lerp(1, MaxRadius, (transform.position - _initPos).magnitude / MaxRadiusDist);
-            SphereCol.radius = t * _initColRadius;
+            SphereCol.radius = t * _initSphereColRadius;
             SpriteBtm.scale = t * _initSpriteBtmScale;
             SpriteTop.scale = t * _initSpriteTopScale;
         }
