@@ -12,6 +12,8 @@ public class PoisonDaggerSS : SpecialSkillBase
 
 	private int _count;
 
+	private WanJiaQiu _affectedUnit;
+
 	public override string GetDescription(int skillLvl, bool creepVersion = false)
 	{
 		string desc = "Active unit's first " + NumOfEnemyRicochets + " strike(s) will have a damage increase of " + (BaseAtkPercentBonus + PercentGainPerLvl * (float)(skillLvl - 1)).ToString("#0.#%") + " and also cause your target to become poisoned.";
@@ -30,13 +32,14 @@ public class PoisonDaggerSS : SpecialSkillBase
 			}));
 		}
 		_count = 0;
-		_unitEntity.BeforeDamageTarget += HandleBeforeDamageTarget;
+		_affectedUnit = SolvaraMonoSingleton<CoreGameManager>.Instance.CurActivePlayerUnit;
+		_affectedUnit.BeforeDamageTarget += HandleBeforeDamageTarget;
 		SolvaraMonoSingleton<CoreGameManager>.Instance.OnPlayerTurnEnd += Deactivate;
 	}
 
 	public override void Deactivate()
 	{
-		_unitEntity.BeforeDamageTarget -= HandleBeforeDamageTarget;
+		_affectedUnit.BeforeDamageTarget -= HandleBeforeDamageTarget;
 		SolvaraMonoSingleton<CoreGameManager>.Instance.OnPlayerTurnEnd -= Deactivate;
 		base.Deactivate();
 	}
