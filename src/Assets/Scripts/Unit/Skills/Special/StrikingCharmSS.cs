@@ -32,7 +32,7 @@ public class StrikingCharmSS : SpecialSkillBase
 			_auraEffect.TransferToUnitTween(CoreGameManager.Instance.CurActivePlayerUnit);
 		}
 		
-		_totalCriticalHits = BaseCriticalHits + Mathf.Min(BlessingIncreaseHitCount / BlessingIncreaseHitCount, MaxHitCount);
+		_totalCriticalHits = BaseCriticalHits + Mathf.Min(CalculateNumOfBlessing() / BlessingIncreaseHitCount, MaxHitCount);
 		_unitEntity.BeforeDamageTarget += HandleBeforeDamageTarget;
 	}
 
@@ -61,6 +61,28 @@ public class StrikingCharmSS : SpecialSkillBase
 		else
 		{
 			Deactivate();
+		}
+	}
+
+	int CalculateNumOfBlessing()
+	{
+		WanJiaQiu unit = _unitEntity as WanJiaQiu;
+		if(unit == null)
+		{
+			return 0;
+		}
+		switch(AttributeType)
+		{
+		case AttributeEnum.ATK:
+			return unit.AssignedUserUnitData.AtkBless;
+		case AttributeEnum.HP:
+			return unit.AssignedUserUnitData.HpBless;
+		case AttributeEnum.REC:
+			return unit.AssignedUserUnitData.RecBless;
+		case AttributeEnum.SPD:
+			return unit.AssignedUserUnitData.SpdBless;
+		default:
+			return 0;
 		}
 	}
 
