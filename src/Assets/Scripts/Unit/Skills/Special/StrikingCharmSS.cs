@@ -5,6 +5,7 @@ using UnityEngine;
 public class StrikingCharmSS : SpecialSkillBase 
 {
 	int _totalCriticalHits;
+	WanJiaQiu _affectedUnit;
 
 	public int BaseCriticalHits = 1;
 	public float BaseDamageIncrease = 25f;
@@ -33,12 +34,13 @@ public class StrikingCharmSS : SpecialSkillBase
 		}
 		
 		_totalCriticalHits = BaseCriticalHits + Mathf.Min(CalculateNumOfBlessing() / BlessingIncreaseHitCount, MaxHitCount);
-		_unitEntity.BeforeDamageTarget += HandleBeforeDamageTarget;
+		_affectedUnit = CoreGameManager.Instance.CurActivePlayerUnit;
+		_affectedUnit.BeforeDamageTarget += HandleBeforeDamageTarget;
 	}
 
 	public override void Deactivate ()
 	{
-		_unitEntity.BeforeDamageTarget -= HandleBeforeDamageTarget;
+		_affectedUnit.BeforeDamageTarget -= HandleBeforeDamageTarget;
 		base.Deactivate();
 	}
 	
