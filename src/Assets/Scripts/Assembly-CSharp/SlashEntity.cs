@@ -38,16 +38,16 @@ public class SlashEntity : FriendshipSkillEntity
 
         SlashBtmSprite.color = UIToastController.Instance.GetElementColor(originator.AssignedUnitData.Elem);
 
-        var v = BoxCollider.size;
-        v.x = HalfLength * 2f;
-        v.y = Width;
-        BoxCollider.size = v;
-        var v2 = SlashBtmSprite.dimensions;
-        v2.y = Width;
-        SlashBtmSprite.dimensions = v2;
-        v2 = SlashTopSprite.dimensions;
-        v2.y = Width;
-        SlashTopSprite.dimensions = v2;
+        var colliderSize = BoxCollider.size;
+        colliderSize.x = HalfLength * 2f;
+        colliderSize.y = Width;
+        BoxCollider.size = colliderSize;
+        var spriteDimensions = SlashBtmSprite.dimensions;
+        spriteDimensions.y = Width;
+        SlashBtmSprite.dimensions = spriteDimensions;
+        spriteDimensions = SlashTopSprite.dimensions;
+        spriteDimensions.y = Width;
+        SlashTopSprite.dimensions = spriteDimensions;
 
         CoreGameFixedUpdateController.Instance.AddFixedEnumerator(ActivateCoroutine());
     }
