@@ -136,12 +136,12 @@ public class RangeExplosionEntity : FriendshipSkillEntity
                     DamageObject dmgObj = _originator.CreateDamageObj(unit, boundsPos, _percentOfUnitAtk, DamageType.FS);
 
                     if (BeforeFSDamageTarget != null)
-                        BeforeFSDamageTarget(this, dmgObj, (j == NumberOfHits - 1) ? true : false);
+                        BeforeFSDamageTarget(this, dmgObj, j == NumberOfHits - 1);
 
                     _originator.DealDamageToTargetInDmgObj(dmgObj);
 
                     if (AfterFSDamageTarget != null)
-                        AfterFSDamageTarget(this, dmgObj, (j == NumberOfHits - 1) ? true : false);
+                        AfterFSDamageTarget(this, dmgObj, j == NumberOfHits - 1);
 
                     CreateHitEffect(dmgObj);
                 }

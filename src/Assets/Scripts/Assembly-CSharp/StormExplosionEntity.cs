@@ -131,12 +131,12 @@ public class StormExplosionEntity : FriendshipSkillEntity
                     DamageObject dmgObj = _originator.CreateDamageObj(unit, boundsPos, Damage, DamageType.FS);
 
                     if (BeforeFSDamageTarget != null)
-                        BeforeFSDamageTarget(this, dmgObj, (j == NumberOfHits - 1) ? true : false);
+                        BeforeFSDamageTarget(this, dmgObj, j == NumberOfHits - 1);
 
                     _originator.DealDamageToTargetInDmgObj(dmgObj);
 
                     if (AfterFSDamageTarget != null)
-                        AfterFSDamageTarget(this, dmgObj, (j == NumberOfHits - 1) ? true : false);
+                        AfterFSDamageTarget(this, dmgObj, j == NumberOfHits - 1);
 
                     CreateHitEffect(dmgObj);
                 }

@@ -16,8 +16,7 @@ public class PoisonDaggerSS : SpecialSkillBase
 
 	public override string GetDescription(int skillLvl, bool creepVersion = false)
 	{
-		string desc = "Active unit's first " + NumOfEnemyRicochets + " strike(s) will have a damage increase of " + (BaseAtkPercentBonus + PercentGainPerLvl * (float)(skillLvl - 1)).ToString("#0.#%") + " and also cause your target to become poisoned.";
-		return desc;
+		return "Active unit's first " + NumOfEnemyRicochets + " strike(s) will have a damage increase of " + (BaseAtkPercentBonus + PercentGainPerLvl * (skillLvl - 1)).ToString("#0.#%") + " and also cause your target to become poisoned.";
 	}
 
 	public override void Activate()
@@ -49,19 +48,19 @@ public class PoisonDaggerSS : SpecialSkillBase
 		if (_count < NumOfEnemyRicochets)
 		{
 			_count++;
-			dmgObj.AdditionalDmg += Utility.FloatToInt(dmgObj.OriginalDmg * (BaseAtkPercentBonus + PercentGainPerLvl * (float)(_skillLvl - 1)));
-			PoisonStatus poisonStatus = dmgObj.Target.StatusControl.Find<PoisonStatus>(base.name, _unitEntity);
+			dmgObj.AdditionalDmg += Utility.FloatToInt(dmgObj.OriginalDmg * (BaseAtkPercentBonus + PercentGainPerLvl * (_skillLvl - 1)));
+			PoisonStatus poisonStatus = dmgObj.Target.StatusControl.Find<PoisonStatus>(name, _unitEntity);
 			if (poisonStatus == null)
 			{
 				poisonStatus = new PoisonStatus();
-				poisonStatus.Name = base.name;
+				poisonStatus.Name = name;
 				poisonStatus.Duration = PoisonDuration;
 				poisonStatus.OriginatorElem = dmgObj.Target.AssignedUnitData.Elem;
 				dmgObj.Target.StatusControl.Add(poisonStatus, _unitEntity);
 			}
 			else
 			{
-				poisonStatus.Name = base.name;
+				poisonStatus.Name = name;
 				poisonStatus.Duration = PoisonDuration;
 				poisonStatus.Remaining = PoisonDuration;
 			}

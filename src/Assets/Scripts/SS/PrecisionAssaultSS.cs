@@ -16,8 +16,7 @@ public class PrecisionAssaultSS : SpecialSkillBase
 
 	public override string GetDescription(int skillLvl, bool creepVersion = false)
 	{
-		string desc = "Active unit's first strike inflicts " + (BasePercentBonus + PercentGainPerLvl * (float)(skillLvl - 1)).ToString("#0.#%") + " of the caster's ATK as damage but loses all its momentum thereafter.";
-		return desc;
+		return "Active unit's first strike inflicts " + (BasePercentBonus + PercentGainPerLvl * (skillLvl - 1)).ToString("#0.#%") + " of the caster's ATK as damage but loses all its momentum thereafter.";
 	}
 
 	public override void Activate()
@@ -40,7 +39,7 @@ public class PrecisionAssaultSS : SpecialSkillBase
 
 	private void HandleBeforeStrikeHit(DamageObject dmgObj)
 	{
-		dmgObj.AdditionalDmg += Utility.FloatToInt((float)_unitEntity.UGongJi * (BasePercentBonus + PercentGainPerLvl * (float)(_skillLvl - 1)));
+		dmgObj.AdditionalDmg += Utility.FloatToInt(_unitEntity.UGongJi * (BasePercentBonus + PercentGainPerLvl * (_skillLvl - 1)));
 		GameObject go = ObjectPoolManager.InstantiateGO(PrecisionAssaultPrefab.gameObject, dmgObj.WorldPos, Quaternion.identity);
 		PrecisionAssaultEffect skillHitEffect = go.GetComponent<PrecisionAssaultEffect>();
 		Color newColor = SolvaraMonoSingleton<UIToastController>.Instance.GetElementColor(_affectedUnit.AssignedUnitData.Elem);

@@ -15,8 +15,7 @@ public class ProtectSS : SpecialSkillBase
 
 	public override string GetDescription(int skillLvl, bool creepVersion = false)
 	{
-		string desc = "Protect all allies for " + (Duration + DurationGain * (skillLvl - 1)) + " turns, taking all incoming damage in their place.";
-		return desc;
+		return "Protect all allies for " + (Duration + DurationGain * (skillLvl - 1)) + " turns, taking all incoming damage in their place.";
 	}
 
 	public override void Activate()

@@ -22,8 +22,7 @@ public class PurgingSongSS : SpecialSkillBase
 
 	public override string GetDescription(int skillLvl, bool creepVersion = false)
 	{
-		string desc = "Fires " + (NumShots + ShotsGainPerLvl * (skillLvl - 1)) + " crescents of pure light that surge in random directions, damaging enemies based on 50% of this unit's REC.";
-		return desc;
+		return "Fires " + (NumShots + ShotsGainPerLvl * (skillLvl - 1)) + " crescents of pure light that surge in random directions, damaging enemies based on 50% of this unit's REC.";
 	}
 
 	public override void Init(UnitEntity unitEntity, int skillLvl)
@@ -51,7 +50,7 @@ public class PurgingSongSS : SpecialSkillBase
 		float[] angles = new float[totalShots];
 		for (int k = 0; k < totalShots; k++)
 		{
-			angles[k] = _random.Range((float)k * 360f / (float)totalShots, (float)(k + 1) * 360f / (float)totalShots);
+			angles[k] = _random.Range(k * 360f / totalShots, (k + 1) * 360f / totalShots);
 		}
 		URandom.ShuffleBagCollection<float> bag = UnityRandom.Instance.ShuffleBag(angles);
 		for (int i = 0; i < totalShots; i++)

@@ -18,8 +18,7 @@ public class PyreSlashSS : SpecialSkillBase
 
 	public override string GetDescription(int skillLvl, bool creepVersion = false)
 	{
-		string desc = "Fires " + (BaseFlameArcs + ArcsGainPerLvl * (skillLvl - 1)) + " crescents of flame that surge in random directions, damaging enemies for 50% of ATK.";
-		return desc;
+		return "Fires " + (BaseFlameArcs + ArcsGainPerLvl * (skillLvl - 1)) + " crescents of flame that surge in random directions, damaging enemies for 50% of ATK.";
 	}
 
 	public override void Init(UnitEntity unitEntity, int skillLvl)
@@ -42,7 +41,7 @@ public class PyreSlashSS : SpecialSkillBase
 		float[] angles = new float[totalFlameArcs];
 		for (int j = 0; j < totalFlameArcs; j++)
 		{
-			angles[j] = _random.Range((float)j * 360f / (float)totalFlameArcs, (float)(j + 1) * 360f / (float)totalFlameArcs);
+			angles[j] = _random.Range(j * 360f / totalFlameArcs, (j + 1) * 360f / totalFlameArcs);
 		}
 		URandom.ShuffleBagCollection<float> bag = UnityRandom.Instance.ShuffleBag(angles);
 		for (int i = 0; i < totalFlameArcs; i++)

@@ -16,8 +16,7 @@ public class QuillSpraySS : SpecialSkillBase
 
 	public override string GetDescription(int skillLvl, bool creepVersion = false)
 	{
-		string desc = "Triggers this unit's support skill " + ActivateTotalNumOfTimes[Mathf.Clamp(skillLvl - 1, 0, ActivateTotalNumOfTimes.Length - 1)] + " times. +" + DamagePerBlessing + " damage per " + AttributeType.ToString().ToUpper() + " blessing.";
-		return desc;
+		return "Triggers this unit's support skill " + ActivateTotalNumOfTimes[Mathf.Clamp(skillLvl - 1, 0, ActivateTotalNumOfTimes.Length - 1)] + " times. +" + DamagePerBlessing + " damage per " + AttributeType.ToString().ToUpper() + " blessing.";
 	}
 
 	public override bool IsActive
@@ -46,7 +45,7 @@ public class QuillSpraySS : SpecialSkillBase
 	{
 		SolvaraMonoSingleton<CoreGameInputController>.Instance.EnableUserInput = false;
 		WanJiaQiu unit = _unitEntity as WanJiaQiu;
-		float skillInterval = ActivationInterval / (float)(ActivateTotalNumOfTimes[Mathf.Clamp(_skillLvl - 1, 0, ActivateTotalNumOfTimes.Length - 1)] - 1);
+		float skillInterval = ActivationInterval / (ActivateTotalNumOfTimes[Mathf.Clamp(_skillLvl - 1, 0, ActivateTotalNumOfTimes.Length - 1)] - 1);
 		unit.FSSkill.OnInitialiseFSProjectile += HandleOnInitialiseFSProjectile;
 		for (int timesActivated = 0; timesActivated < ActivateTotalNumOfTimes[Mathf.Clamp(_skillLvl - 1, 0, ActivateTotalNumOfTimes.Length - 1)]; timesActivated++)
 		{
