@@ -7,6 +7,7 @@ public class IronWillPS : PassiveSkillBase
     public float PercentGain;
 
     private bool _isIronWillOn;
+    private int _timesActivated;
 
     public override string GetDescription(int skillLvl, bool creepVersion = false)
     {
@@ -39,9 +40,11 @@ public class IronWillPS : PassiveSkillBase
                     if ((float)userUnits[unitIdx].CurHp / (float)userUnits[unitIdx].TotMing < percentActivate
                         && (float)(userUnits[unitIdx].CurHp + obj.OriginalDmg + obj.AdditionalDmg) / (float)userUnits[unitIdx].TotMing > percentActivate
                         && userUnits[unitIdx].CurHp > 0
-                        && !_isIronWillOn)
+                        && !_isIronWillOn
+                        && _timesActivated < TimesPerStage)
                     {
                         _isIronWillOn = true;
+                        _timesActivated++;
                         for (int j = 0; j < userUnits.Length; j++)
                         {
                             if (userUnits[j] == null)
@@ -80,9 +83,11 @@ public class IronWillPS : PassiveSkillBase
                 if ((float)unitEntity.CurHp / (float)unitEntity.TotMing < percentActivate
                     && (float)(unitEntity.CurHp + obj.OriginalDmg + obj.AdditionalDmg) / (float)unitEntity.TotMing > percentActivate
                     && unitEntity.CurHp > 0
-                    && !_isIronWillOn)
+                    && !_isIronWillOn
+                    && _timesActivated < TimesPerStage)
                 {
                     _isIronWillOn = true;
+                    _timesActivated++;
 
                     unitEntity.StatusControl.Parameters.DmgImmuneStack++;
                     UIToastController.Instance.CreateTextToast(unitEntity.transform.position, "IRON WILL", SolvaraColor.GetElementColor1(unitEntity.AssignedUnitData.Elem), SolvaraColor.GetElementColor2(unitEntity.AssignedUnitData.Elem), 0.75f);
