@@ -13,12 +13,12 @@ public class ThievingPS : PassiveSkillBase {
 		base.Init(unitEntity, skillLvl);
 		unitEntity.OnRemoveFromGame += delegate(UnitEntity obj) {
 			if (obj.CurHp > 0) {
-				int num = -Mathf.FloorToInt((float)CoreGameManager.Earnings.CoinsEarned * (PercentToSteal + GainPerLvl * (skillLvl - 1)));
-				Vector3 position = SolvaraMonoSingleton<CoreGameBtmPanel>.Instance.CoinsGainedTextMesh.transform.parent.GetComponentInChildren<tk2dSprite>().transform.position;
-				GameObject gameObject = ObjectPoolManager.InstantiateGO(CurrencyPrefab.gameObject, position + new Vector3(0f, 15f, -21f), Quaternion.identity);
-				CurrencyDropEffect component = gameObject.GetComponent<CurrencyDropEffect>();
-				component.Activate(CurrencyDropEffect.CurrencyType.Coin, num, 12f);
-				SolvaraMonoSingleton<CoreGameManager>.Instance.AddCoins(num);
+				int coinsChange = -Mathf.FloorToInt((float)CoreGameManager.Earnings.CoinsEarned * (PercentToSteal + GainPerLvl * (skillLvl - 1)));
+				Vector3 coinsIconPos = SolvaraMonoSingleton<CoreGameBtmPanel>.Instance.CoinsGainedTextMesh.transform.parent.GetComponentInChildren<tk2dSprite>().transform.position;
+				GameObject go = ObjectPoolManager.InstantiateGO(CurrencyPrefab.gameObject, coinsIconPos + new Vector3(0f, 15f, -21f), Quaternion.identity);
+				CurrencyDropEffect currencyDrop = go.GetComponent<CurrencyDropEffect>();
+				currencyDrop.Activate(CurrencyDropEffect.CurrencyType.Coin, coinsChange, 12f);
+				SolvaraMonoSingleton<CoreGameManager>.Instance.AddCoins(coinsChange);
             }
         };
 	}
