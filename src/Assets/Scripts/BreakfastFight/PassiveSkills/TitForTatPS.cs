@@ -17,7 +17,7 @@ public class TitForTatPS : PassiveSkillBase {
 				continue;
 			}
 			CreepUnit creep = teamUnits[i] as CreepUnit;
-			if (creep == null || (creep != null && creep.IsBoss)) {
+			if (creep == null || creep.IsBoss) {
 				continue;
 			}
 			creep.OnDeath += HandleIfKilled;
@@ -63,9 +63,9 @@ public class TitForTatPS : PassiveSkillBase {
 		while (_unitEntity.IsActive) {
 			yield return null;
 		}
-		int _timesActivated = 0;
-		while (_timesActivated < ActivateTotalNumOfTimes) {
-			if (_timesActivated > 0) {
+		int timesActivated = 0;
+		while (timesActivated < ActivateTotalNumOfTimes) {
+			if (timesActivated > 0) {
 				float t = 0f;
 				while (t <= ActivationInterval) {
 					yield return null;
@@ -75,8 +75,7 @@ public class TitForTatPS : PassiveSkillBase {
 			CreepUnit creep = _unitEntity as CreepUnit;
 			if (creep != null) {
 				int shortestCDIdx = 0;
-				int i = 1;
-				for (; i < creep.AttackSkillsCooldown.Length; i++) {
+				for (int i = 1; i < creep.AttackSkillsCooldown.Length; i++) {
 					if (creep.FSSkills[i].name.Equals("Creep SS")) {
 						continue;
 					}
@@ -90,7 +89,7 @@ public class TitForTatPS : PassiveSkillBase {
 				SolvaraMonoSingleton<CoreGameInputController>.Instance.EnableUserInput = true;
 				yield break;
 			}
-			_timesActivated++;
+			timesActivated++;
 		}
         SolvaraMonoSingleton<UIToastController>.Instance.CreateTextToast(_unitEntity.transform.position, "TIT FOR TAT", SolvaraColor.ElementColor1[(int)_unitEntity.AssignedUnitData.Elem], SolvaraColor.ElementColor2[(int)_unitEntity.AssignedUnitData.Elem]);
 		SolvaraMonoSingleton<CoreGameInputController>.Instance.EnableUserInput = true;
