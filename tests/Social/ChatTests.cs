@@ -87,6 +87,20 @@ public class ChatTests : SocialTest
 		Assert.False(ChatInterface.Instance.gameObject.activeSelf);
 	}
 
+	// A poll that meets a server error is polled again: the chat connects once the server answers.
+	[Fact]
+	public void PollingGoesOnAfterAServerError()
+	{
+		Server.SetAnswer("chatGet", "not an answer"); // the server stand-in fails (500) on an answer it cannot send
+		BootToMainMenu();
+		RunUntil(() => Count("/chatGet.php") > 0);
+		Run(1f);
+		Assert.Equal(-1, Chat.Channel);
+
+		Server.SetAnswer("chatGet", "{\"Msgs\": [], \"IsNewConn\": false}", true);
+		RunUntil(() => Chat.Channel == 1, 10f);
+	}
+
 	// Tapping a sender's name shows their details; the friend request button then checks the friend list.
 	[Theory]
 	[InlineData("Friendly", "This player is already a friend of yours.", 0)]

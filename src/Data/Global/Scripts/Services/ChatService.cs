@@ -179,6 +179,7 @@ public class ChatService : SolvaraMonoSingleton<ChatService>
 	        if (www.error != null)
 	        {
 	            Debug.LogError("WWW call to [" + www.url + "] resulted in error [" + www.error + "]!");
+	            _isGetting = false;
                 return true;
 	        }
             if (www.text.StartsWith("error"))
