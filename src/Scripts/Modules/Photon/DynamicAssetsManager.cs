@@ -1255,9 +1255,10 @@ public class DynamicAssetsManager : SolvaraMonoSingleton<DynamicAssetsManager>
       }
 
 
-      catch
+      catch (Exception e)
       {
-        return true;
+        Debug.LogError("WWW call to [" + www.url + "] resulted in error [" + e.Message + "]!");
+        return false;
       }
     });
   }
