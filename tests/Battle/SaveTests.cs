@@ -47,4 +47,23 @@ public class SaveTests : BattleTest
 		Assert.Equal(Game.Team1PlayerUnits[1], Game.CurActivePlayerUnit);
 		Assert.Equal(1, PersistentDataController.Instance.SaveGame.ResumeCount);
 	}
+
+	// A won battle is saved as over: the player leaves the app mid-battle (the pause saves the battle), comes back and
+	// wins; when the app is then closed without a pause (it crashed), the next launch does not offer to resume it.
+	[Fact]
+	public void AWonBattleIsNotOfferedOnTheNextLaunch()
+	{
+		StartStage();
+		UnityHost.SendMessageToAll("OnApplicationPause", true);
+		UnityHost.SendMessageToAll("OnApplicationPause", false);
+		while (!StageEndPanel.Instance.IsShowing && Game.TurnNumber < 20) StrikeFirstCreep();
+		Run(1f);
+		UnityHost.Reset();
+		Program.Start(Server.Url, UnityHost.PersistentDataPath);
+
+		Application.LoadLevel("PreLoadScene");
+		RunUntil(() => Application.loadedLevelName == "MainMenuScene" || DialogPanel.Instance.IsShowing && DialogText.Contains("resume"));
+		Assert.Equal("MainMenuScene", Application.loadedLevelName);
+		Assert.Null(PersistentDataController.Instance.SaveGame);
+	}
 }

@@ -152,7 +152,9 @@ public class PersistentDataController : SolvaraMonoSingleton<PersistentDataContr
 			return;
 		}
 		
-		new Thread (SerialiseNSaveThread);
+		// Unity's API is for the main thread alone: the thread writes to the path that Start took from it
+		if (Debug.isDebugBuild) Debug.Log("Writing user data to path: " + _persistentDataPath);
+		new Thread (SerialiseNSaveThread).Start ();
 	}
 	
 	private void SerialiseNSaveThread ()
@@ -162,8 +164,7 @@ public class PersistentDataController : SolvaraMonoSingleton<PersistentDataContr
 		lock (_data)
 		{
 			string json = JsonConvert.SerializeObject (_data, Newtonsoft.Json.Formatting.None, jsonSettings);
-			if (Debug.isDebugBuild) Debug.Log("Writing user data to path: " + Application.persistentDataPath + SAVE_PATH);
-			EncryptedFileStream.Write(Application.persistentDataPath + SAVE_PATH, json);
+			EncryptedFileStream.Write(_persistentDataPath, json);
 		}
 	}
 	#endregion
