@@ -132,10 +132,10 @@ public class UserData
 		CalendarData result = null;
 		DateTime dateTime = Utility.UnixTimestampToDateTime(
 			GeneralService.Instance.TryGetServerTime);
-		string text = dateTime.Year + "-" + dateTime.Month;
+		string monthId = dateTime.Year + "-" + dateTime.Month;
 		for (int i = 0; i < this.CalendarRecords.CalendarRewards.Length; i++)
 		{
-			if (this.CalendarRecords.CalendarRewards[i].Id.Equals(text))
+			if (this.CalendarRecords.CalendarRewards[i].Id.Equals(monthId))
 			{
 				result = this.CalendarRecords.CalendarRewards[i];
 				break;
@@ -211,12 +211,12 @@ public class UserData
 
 	public UserUnitData[] GetTeam(int team)
 	{
-		UserUnitData[] array = new UserUnitData[4];
-		for (int i = 0; i < array.Length; i++)
+		UserUnitData[] units = new UserUnitData[4];
+		for (int i = 0; i < units.Length; i++)
 		{
-			array[i] = this.GetTeamSlot(team, i);
+			units[i] = this.GetTeamSlot(team, i);
 		}
-		return array;
+		return units;
 	}
 
 	public UserUnitData GetTeamSlot(int team, int slot)
@@ -307,131 +307,131 @@ public class UserData
 
 	private int SortUnitsByLvl(UserUnitData x, UserUnitData y)
 	{
-		UnitData localGameUnitData = UnitDataService.Instance.GetLocalGameUnitData(x.UnitNum);
-		int num = x.CalculateCurLvl(localGameUnitData.ExpCurve, localGameUnitData.MaxLvl);
-		UnitData localGameUnitData2 = UnitDataService.Instance.GetLocalGameUnitData(y.UnitNum);
-		int num2 = y.CalculateCurLvl(localGameUnitData2.ExpCurve, localGameUnitData2.MaxLvl);
-		int num3 = num2.CompareTo(num);
+		UnitData xUnitData = UnitDataService.Instance.GetLocalGameUnitData(x.UnitNum);
+		int xLvl = x.CalculateCurLvl(xUnitData.ExpCurve, xUnitData.MaxLvl);
+		UnitData yUnitData = UnitDataService.Instance.GetLocalGameUnitData(y.UnitNum);
+		int yLvl = y.CalculateCurLvl(yUnitData.ExpCurve, yUnitData.MaxLvl);
+		int ordering = yLvl.CompareTo(xLvl);
 		
-        if (num3 == 0)
+        if (ordering == 0)
         {
 		    return this.SortUnitsByTime(x, y);
         }
 		
-        return num3;
+        return ordering;
 	}
 
 	private int SortUnitsByHp(UserUnitData x, UserUnitData y)
 	{
-		UnitData localGameUnitData = UnitDataService.Instance.GetLocalGameUnitData(x.UnitNum);
-		int num = x.CalculateCurLvl(localGameUnitData.ExpCurve, localGameUnitData.MaxLvl);
-		int num2 = Mathf.FloorToInt((float)(localGameUnitData.HPBase + localGameUnitData.HPGain *
-			(num - 1)) * UserUnitData.GetAttrTypeMultiplier(AttributeEnum.HP, x.AttrType));
-		UnitData localGameUnitData2 =
+		UnitData xUnitData = UnitDataService.Instance.GetLocalGameUnitData(x.UnitNum);
+		int xLvl = x.CalculateCurLvl(xUnitData.ExpCurve, xUnitData.MaxLvl);
+		int xHp = Mathf.FloorToInt((float)(xUnitData.HPBase + xUnitData.HPGain *
+			(xLvl - 1)) * UserUnitData.GetAttrTypeMultiplier(AttributeEnum.HP, x.AttrType));
+		UnitData yUnitData =
 			UnitDataService.Instance.GetLocalGameUnitData(y.UnitNum);
-		int num3 = y.CalculateCurLvl(localGameUnitData2.ExpCurve, localGameUnitData2.MaxLvl);
-		int num4 = Mathf.FloorToInt((float)(localGameUnitData2.HPBase + localGameUnitData2.HPGain *
-			(num3 - 1)) * UserUnitData.GetAttrTypeMultiplier(AttributeEnum.HP, y.AttrType));
-		int num5 = num4.CompareTo(num2);
-		if (num5 == 0)
+		int yLvl = y.CalculateCurLvl(yUnitData.ExpCurve, yUnitData.MaxLvl);
+		int yHp = Mathf.FloorToInt((float)(yUnitData.HPBase + yUnitData.HPGain *
+			(yLvl - 1)) * UserUnitData.GetAttrTypeMultiplier(AttributeEnum.HP, y.AttrType));
+		int ordering = yHp.CompareTo(xHp);
+		if (ordering == 0)
 		{
 			return this.SortUnitsByTime(x, y);
 		}
-		return num5;
+		return ordering;
 	}
 
 	private int SortUnitsByAtk(UserUnitData x, UserUnitData y)
 	{
-		UnitData localGameUnitData = UnitDataService.Instance.GetLocalGameUnitData(x.UnitNum);
-		int num = x.CalculateCurLvl(localGameUnitData.ExpCurve, localGameUnitData.MaxLvl);
-		int num2 = Mathf.FloorToInt((float)(localGameUnitData.AtkBase + localGameUnitData.AtkGain *
-			(num - 1)) * UserUnitData.GetAttrTypeMultiplier(AttributeEnum.ATK, x.AttrType));
-		UnitData localGameUnitData2 =
+		UnitData xUnitData = UnitDataService.Instance.GetLocalGameUnitData(x.UnitNum);
+		int xLvl = x.CalculateCurLvl(xUnitData.ExpCurve, xUnitData.MaxLvl);
+		int xAtk = Mathf.FloorToInt((float)(xUnitData.AtkBase + xUnitData.AtkGain *
+			(xLvl - 1)) * UserUnitData.GetAttrTypeMultiplier(AttributeEnum.ATK, x.AttrType));
+		UnitData yUnitData =
 			UnitDataService.Instance.GetLocalGameUnitData(y.UnitNum);
-		int num3 = y.CalculateCurLvl(localGameUnitData2.ExpCurve, localGameUnitData2.MaxLvl);
-		int num4 = Mathf.FloorToInt((float)(localGameUnitData2.AtkBase + localGameUnitData2.AtkGain *
-			(num3 - 1)) * UserUnitData.GetAttrTypeMultiplier(AttributeEnum.ATK, y.AttrType));
-		int num5 = num4.CompareTo(num2);
-		if (num5 == 0)
+		int yLvl = y.CalculateCurLvl(yUnitData.ExpCurve, yUnitData.MaxLvl);
+		int yAtk = Mathf.FloorToInt((float)(yUnitData.AtkBase + yUnitData.AtkGain *
+			(yLvl - 1)) * UserUnitData.GetAttrTypeMultiplier(AttributeEnum.ATK, y.AttrType));
+		int ordering = yAtk.CompareTo(xAtk);
+		if (ordering == 0)
 		{
 			return SortUnitsByTime(x, y);
 		}
-		return num5;
+		return ordering;
 	}
 
 	private int SortUnitsBySpd(UserUnitData x, UserUnitData y)
 	{
-		UnitData localGameUnitData = UnitDataService.Instance.GetLocalGameUnitData(x.UnitNum);
-		int num = x.CalculateCurLvl(localGameUnitData.ExpCurve, localGameUnitData.MaxLvl);
-		int num2 = Mathf.FloorToInt((float)(localGameUnitData.SpdBase + localGameUnitData.SpdGain *
-			(num - 1)) * UserUnitData.GetAttrTypeMultiplier(AttributeEnum.SPD, x.AttrType));
-		UnitData localGameUnitData2 = UnitDataService.Instance.GetLocalGameUnitData(y.UnitNum);
-        int num3 = y.CalculateCurLvl(localGameUnitData2.ExpCurve, localGameUnitData2.MaxLvl);
-        int num4 = Mathf.FloorToInt((float)(localGameUnitData2.SpdBase + localGameUnitData2.SpdGain *
-			(num3 - 1)) * UserUnitData.GetAttrTypeMultiplier(AttributeEnum.SPD, y.AttrType));
-		int num5 = num4.CompareTo(num2);
-		if (num5 == 0)
+		UnitData xUnitData = UnitDataService.Instance.GetLocalGameUnitData(x.UnitNum);
+		int xLvl = x.CalculateCurLvl(xUnitData.ExpCurve, xUnitData.MaxLvl);
+		int xSpd = Mathf.FloorToInt((float)(xUnitData.SpdBase + xUnitData.SpdGain *
+			(xLvl - 1)) * UserUnitData.GetAttrTypeMultiplier(AttributeEnum.SPD, x.AttrType));
+		UnitData yUnitData = UnitDataService.Instance.GetLocalGameUnitData(y.UnitNum);
+        int yLvl = y.CalculateCurLvl(yUnitData.ExpCurve, yUnitData.MaxLvl);
+        int ySpd = Mathf.FloorToInt((float)(yUnitData.SpdBase + yUnitData.SpdGain *
+			(yLvl - 1)) * UserUnitData.GetAttrTypeMultiplier(AttributeEnum.SPD, y.AttrType));
+		int ordering = ySpd.CompareTo(xSpd);
+		if (ordering == 0)
 		{
 			return this.SortUnitsByTime(x, y);
 		}
-		return num5;
+		return ordering;
 	}
 
 	private int SortUnitsByRec(UserUnitData x, UserUnitData y)
 	{
-		UnitData localGameUnitData = UnitDataService.Instance.GetLocalGameUnitData(x.UnitNum);
-        int num = x.CalculateCurLvl(localGameUnitData.ExpCurve, localGameUnitData.MaxLvl);
-        int num2 = Mathf.FloorToInt((float)(localGameUnitData.RecBase + localGameUnitData.RecGain *
-			(num - 1)) * UserUnitData.GetAttrTypeMultiplier(AttributeEnum.REC, x.AttrType));
-        UnitData localGameUnitData2 =
+		UnitData xUnitData = UnitDataService.Instance.GetLocalGameUnitData(x.UnitNum);
+        int xLvl = x.CalculateCurLvl(xUnitData.ExpCurve, xUnitData.MaxLvl);
+        int xRec = Mathf.FloorToInt((float)(xUnitData.RecBase + xUnitData.RecGain *
+			(xLvl - 1)) * UserUnitData.GetAttrTypeMultiplier(AttributeEnum.REC, x.AttrType));
+        UnitData yUnitData =
             UnitDataService.Instance.GetLocalGameUnitData(y.UnitNum);
-		int num3 = y.CalculateCurLvl(localGameUnitData2.ExpCurve, localGameUnitData2.MaxLvl);
-        int num4 = Mathf.FloorToInt((float)(localGameUnitData2.RecBase + localGameUnitData2.RecGain *
-			(num3 - 1)) * UserUnitData.GetAttrTypeMultiplier(AttributeEnum.REC, y.AttrType));
-		int num5 = num4.CompareTo(num2);
-		if (num5 == 0)
+		int yLvl = y.CalculateCurLvl(yUnitData.ExpCurve, yUnitData.MaxLvl);
+        int yRec = Mathf.FloorToInt((float)(yUnitData.RecBase + yUnitData.RecGain *
+			(yLvl - 1)) * UserUnitData.GetAttrTypeMultiplier(AttributeEnum.REC, y.AttrType));
+		int ordering = yRec.CompareTo(xRec);
+		if (ordering == 0)
 		{
 			return this.SortUnitsByTime(x, y);
 		}
-		return num5;
+		return ordering;
 	}
 
 	private int SortUnitsByCost(UserUnitData x, UserUnitData y)
 	{
-		UnitData localGameUnitData = UnitDataService.Instance.GetLocalGameUnitData(x.UnitNum);
-        UnitData localGameUnitData2 =
+		UnitData xUnitData = UnitDataService.Instance.GetLocalGameUnitData(x.UnitNum);
+        UnitData yUnitData =
             UnitDataService.Instance.GetLocalGameUnitData(y.UnitNum);
-		int num = localGameUnitData2.Cost.CompareTo(localGameUnitData.Cost);
-		if (num == 0)
+		int ordering = yUnitData.Cost.CompareTo(xUnitData.Cost);
+		if (ordering == 0)
 		{
 			return this.SortUnitsByTime(x, y);
 		}
-		return num;
+		return ordering;
 	}
 
 	private int SortUnitsByRarity(UserUnitData x, UserUnitData y)
 	{
-		UnitData localGameUnitData = UnitDataService.Instance.GetLocalGameUnitData(x.UnitNum);
-        UnitData localGameUnitData2 =
+		UnitData xUnitData = UnitDataService.Instance.GetLocalGameUnitData(x.UnitNum);
+        UnitData yUnitData =
 			UnitDataService.Instance.GetLocalGameUnitData(y.UnitNum);
-		int num = localGameUnitData2.Rarity.CompareTo(localGameUnitData.Rarity);
-		if (num == 0)
+		int ordering = yUnitData.Rarity.CompareTo(xUnitData.Rarity);
+		if (ordering == 0)
 		{
 			return this.SortUnitsByTime(x, y);
 		}
-		return num;
+		return ordering;
 	}
 
 	private int SortUnitsByElement(UserUnitData x, UserUnitData y)
 	{
-		UnitData localGameUnitData = UnitDataService.Instance.GetLocalGameUnitData(x.UnitNum);
-        UnitData localGameUnitData2 = UnitDataService.Instance.GetLocalGameUnitData(y.UnitNum);
-		int num = localGameUnitData.Elem.CompareTo(localGameUnitData2.Elem);
-		if (num == 0)
+		UnitData xUnitData = UnitDataService.Instance.GetLocalGameUnitData(x.UnitNum);
+        UnitData yUnitData = UnitDataService.Instance.GetLocalGameUnitData(y.UnitNum);
+		int ordering = xUnitData.Elem.CompareTo(yUnitData.Elem);
+		if (ordering == 0)
 		{
 			return this.SortUnitsByTime(x, y);
 		}
-		return num;
+		return ordering;
 	}
 
 	public string GeneratePromoCode()
@@ -440,8 +440,8 @@ public class UserData
 		{
 			return this._promoCodeString;
 		}
-		ulong num = ulong.Parse(PersistentDataController.Instance.User.ReferralId);
-		this._promoCodeString = "A" + Base36Encoder.Base36Encode(num) + Base36Encoder.Hash(num);
+		ulong referralId = ulong.Parse(PersistentDataController.Instance.User.ReferralId);
+		this._promoCodeString = "A" + Base36Encoder.Base36Encode(referralId) + Base36Encoder.Hash(referralId);
 		return this._promoCodeString;
 	}
 }

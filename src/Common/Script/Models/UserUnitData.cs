@@ -183,34 +183,34 @@ public class UserUnitData
 
 	public float CalculateExpPercentageToReachNxtLvl(int expCurve, int maxLvl)
 	{
-		int num = 1;
-		int num2 = 0;
-		UserUnitData.CalculateCurLvlAndExp(this.Exp, expCurve, maxLvl, ref num, ref num2);
-		return (float)num2 / (float)UserUnitData.ExpRequiredToReachNextLevel(num, expCurve);
+		int lvl = 1;
+		int expAtLvl = 0;
+		UserUnitData.CalculateCurLvlAndExp(this.Exp, expCurve, maxLvl, ref lvl, ref expAtLvl);
+		return (float)expAtLvl / (float)UserUnitData.ExpRequiredToReachNextLevel(lvl, expCurve);
 	}
 
 	public int CalculateCurLvl(int expCurve, int maxLvl)
 	{
-		int result = 1;
-		int num = 0;
-		UserUnitData.CalculateCurLvlAndExp(this.Exp, expCurve, maxLvl, ref result, ref num);
-		return result;
+		int lvl = 1;
+		int expAtLvl = 0;
+		UserUnitData.CalculateCurLvlAndExp(this.Exp, expCurve, maxLvl, ref lvl, ref expAtLvl);
+		return lvl;
 	}
 
 	public int CalculateCurLvlExp(int expCurve, int maxLvl)
 	{
-		int num = 1;
-		int result = 0;
-		UserUnitData.CalculateCurLvlAndExp(this.Exp, expCurve, maxLvl, ref num, ref result);
-		return result;
+		int lvl = 1;
+		int expAtLvl = 0;
+		UserUnitData.CalculateCurLvlAndExp(this.Exp, expCurve, maxLvl, ref lvl, ref expAtLvl);
+		return expAtLvl;
 	}
 
 	public int CalculateCurExpRequiredToReachNextLevel(int expCurve, int maxLvl)
 	{
-		int num = 1;
-		int num2 = 0;
-		UserUnitData.CalculateCurLvlAndExp(this.Exp, expCurve, maxLvl, ref num, ref num2);
-		return UserUnitData.ExpRequiredToReachNextLevel(num, expCurve) - num2;
+		int lvl = 1;
+		int expAtLvl = 0;
+		UserUnitData.CalculateCurLvlAndExp(this.Exp, expCurve, maxLvl, ref lvl, ref expAtLvl);
+		return UserUnitData.ExpRequiredToReachNextLevel(lvl, expCurve) - expAtLvl;
 	}
 
 	public void SetExpToLvl(int lvl, int expCurve, int maxLvl)
@@ -230,15 +230,15 @@ public class UserUnitData
 		}
 		lvl = 1;
 		expAtLvl = totalExp;
-		int num;
-		while (expAtLvl >= (num = UserUnitData.ExpRequiredToReachNextLevel(lvl, expCurve)))
+		int curLvlExpRequired;
+		while (expAtLvl >= (curLvlExpRequired = UserUnitData.ExpRequiredToReachNextLevel(lvl, expCurve)))
 		{
 			if (lvl == maxLvl)
 			{
 				expAtLvl = 0;
 				return;
 			}
-			expAtLvl -= num;
+			expAtLvl -= curLvlExpRequired;
 			lvl++;
 		}
 	}
