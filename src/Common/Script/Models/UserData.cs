@@ -115,12 +115,7 @@ public class UserData
 			{
 				return this.Name;
 			}
-			return string.Concat(new string[]
-			{
-				"@",
-				this.Name,
-				"@"
-			});
+			return "@" + this.Name + "@";
 		}
 	}
 

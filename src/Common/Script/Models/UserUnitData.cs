@@ -168,17 +168,16 @@ public class UserUnitData
 		{
 			return this.PS2Lvl;
 		}
-		if (idx != 2)
+		if (idx == 2)
 		{
-			return 1;
+			return this.PS3Lvl;
 		}
-		return this.PS3Lvl;
+		return 1;
 	}
 
 	public UserUnitData Clone()
 	{
-		var clone = this.MemberwiseClone() as UserUnitData;
-		return clone;
+		return this.MemberwiseClone() as UserUnitData;
 	}
 
 	public float CalculateExpPercentageToReachNxtLvl(int expCurve, int maxLvl)
@@ -257,9 +256,6 @@ public class UserUnitData
 	public static float GetAttrTypeMultiplier(AttributeEnum attribute,
 		AttributeTypeEnum unitType)
 	{
-		var typeInt = (int)unitType;
-		var attrInt = (int)attribute;
-
-		return multipliers[typeInt, attrInt];
+		return multipliers[(int)unitType, (int)attribute];
 	}
 }
