@@ -331,12 +331,12 @@ public class ArenaService : SolvaraMonoSingleton<ArenaService>
             var mission = SolvaraMonoSingleton<PersistentDataController>.Instance.User.DailyMissions[i];
             if (mission.IsUpdatedOnClient)
             {
-                UpdatedMission x = new UpdatedMission();
-                x.Id = mission.Id;
-                x.CurValue = mission.CurValue;
+                UpdatedMission updatedMission = new UpdatedMission();
+                updatedMission.Id = mission.Id;
+                updatedMission.CurValue = mission.CurValue;
                 mission.IsUpdatedOnClient = false;
 
-                dailyUpdate.Add(x);
+                dailyUpdate.Add(updatedMission);
             }
         }
         
@@ -349,12 +349,12 @@ public class ArenaService : SolvaraMonoSingleton<ArenaService>
             var mission = SolvaraMonoSingleton<PersistentDataController>.Instance.User.EventMissions[i];
             if (mission.IsUpdatedOnClient)
             {
-                UpdatedMission x = new UpdatedMission();
-                x.Id = mission.Id;
-                x.CurValue = mission.CurValue;
+                UpdatedMission updatedMission = new UpdatedMission();
+                updatedMission.Id = mission.Id;
+                updatedMission.CurValue = mission.CurValue;
                 mission.IsUpdatedOnClient = false;
 
-                eventUpdate.Add(x);
+                eventUpdate.Add(updatedMission);
             }
         }
         
@@ -392,24 +392,24 @@ public class ArenaService : SolvaraMonoSingleton<ArenaService>
             
             if (Debug.isDebugBuild) Debug.Log(result);
             
-            var data2 = JsonConvert.DeserializeObject<EndGameReturnData>(result);
+            var returnData = JsonConvert.DeserializeObject<EndGameReturnData>(result);
             
-            SolvaraMonoSingleton<PersistentDataController>.Instance.User.ArenaVictoryAura = data2.ArenaVictoryAura;
-            SolvaraMonoSingleton<PersistentDataController>.Instance.User.ArenaVictoryAuraExpiry = data2.ArenaVictoryAuraExpiry;
+            SolvaraMonoSingleton<PersistentDataController>.Instance.User.ArenaVictoryAura = returnData.ArenaVictoryAura;
+            SolvaraMonoSingleton<PersistentDataController>.Instance.User.ArenaVictoryAuraExpiry = returnData.ArenaVictoryAuraExpiry;
 
-            List<ArenaOpponentData> l = new List<ArenaOpponentData>(data2.ArenaOpponents.Count);
-            foreach (var x in data2.ArenaOpponents)
+            List<ArenaOpponentData> opponents = new List<ArenaOpponentData>(returnData.ArenaOpponents.Count);
+            foreach (var opponent in returnData.ArenaOpponents)
             {
-                x.Value.MongoId = x.Key;
-                l.Add(x.Value);
+                opponent.Value.MongoId = opponent.Key;
+                opponents.Add(opponent.Value);
             }
             
-            _opponentList = l;
+            _opponentList = opponents;
             
-            _myRating += data2.RatingGained;
+            _myRating += returnData.RatingGained;
             
-            SolvaraMonoSingleton<PersistentDataController>.Instance.User.Currencies.Stamina = data2.Currencies.Stamina;
-            SolvaraMonoSingleton<PersistentDataController>.Instance.User.Currencies.LastStamRegen = data2.Currencies.LastStamRegen;
+            SolvaraMonoSingleton<PersistentDataController>.Instance.User.Currencies.Stamina = returnData.Currencies.Stamina;
+            SolvaraMonoSingleton<PersistentDataController>.Instance.User.Currencies.LastStamRegen = returnData.Currencies.LastStamRegen;
             SolvaraMonoSingleton<PersistentDataController>.Instance.User.Currencies.Coins += gameEarnings.CoinsEarned;
             SolvaraMonoSingleton<PersistentDataController>.Instance.User.Currencies.Gems += gameEarnings.GemsEarned;
             SolvaraMonoSingleton<PersistentDataController>.Instance.User.Currencies.Orbs += gameEarnings.OrbsEarned;
@@ -499,19 +499,19 @@ public class ArenaService : SolvaraMonoSingleton<ArenaService>
             
             try
             {
-                var data2 = JsonConvert.DeserializeObject<GetOpponentListReturnData>(result);
+                var returnData = JsonConvert.DeserializeObject<GetOpponentListReturnData>(result);
                 
-                SolvaraMonoSingleton<PersistentDataController>.Instance.User.Currencies.ArenaTickets = data2.ArenaTickets;
-                SolvaraMonoSingleton<PersistentDataController>.Instance.User.Currencies.LastArenaTicketsRefresh = data2.LastArenaTicketsRefresh;
+                SolvaraMonoSingleton<PersistentDataController>.Instance.User.Currencies.ArenaTickets = returnData.ArenaTickets;
+                SolvaraMonoSingleton<PersistentDataController>.Instance.User.Currencies.LastArenaTicketsRefresh = returnData.LastArenaTicketsRefresh;
 
-                List<ArenaOpponentData> l = new List<ArenaOpponentData>(data2.ArenaOpponents.Count);
-                foreach (var x in data2.ArenaOpponents)
+                List<ArenaOpponentData> opponents = new List<ArenaOpponentData>(returnData.ArenaOpponents.Count);
+                foreach (var opponent in returnData.ArenaOpponents)
                 {
-                    x.Value.MongoId = x.Key;
-                    l.Add(x.Value);
+                    opponent.Value.MongoId = opponent.Key;
+                    opponents.Add(opponent.Value);
                 }
                 
-                _opponentList = l;
+                _opponentList = opponents;
             }
             catch
             {
@@ -567,11 +567,11 @@ public class ArenaService : SolvaraMonoSingleton<ArenaService>
             
             if (Debug.isDebugBuild) Debug.Log(result);
             
-            UserUnitData[] l = null;
+            UserUnitData[] defenseTeam = null;
             
             try
             {
-                l = JsonConvert.DeserializeObject<UserUnitData[]>(result);
+                defenseTeam = JsonConvert.DeserializeObject<UserUnitData[]>(result);
             }
             catch (Exception e)
             {
@@ -580,7 +580,7 @@ public class ArenaService : SolvaraMonoSingleton<ArenaService>
             
             if (onComplete != null)
             {
-                onComplete(userId, l);
+                onComplete(userId, defenseTeam);
             }
             
             return true;
@@ -629,13 +629,13 @@ public class ArenaService : SolvaraMonoSingleton<ArenaService>
             
             try
             {
-                var data2 = JsonConvert.DeserializeObject<GetRankingListReturnData>(result);
+                var returnData = JsonConvert.DeserializeObject<GetRankingListReturnData>(result);
                 
-                _myWins = data2.ArenaWins;
-                _myRating = data2.Rating;
-                _myRank = data2.Rank;
+                _myWins = returnData.ArenaWins;
+                _myRating = returnData.Rating;
+                _myRank = returnData.Rank;
 
-                _arenaRankingTopList = new List<ArenaOpponentData>(data2.TopPlayers);
+                _arenaRankingTopList = new List<ArenaOpponentData>(returnData.TopPlayers);
                 _arenaRankingTopList.Sort((x, y) => x.Rank.CompareTo(y.Rank));       
             }
             catch (Exception e)
@@ -689,9 +689,9 @@ public class ArenaService : SolvaraMonoSingleton<ArenaService>
             
             try
             {
-                var data2 = JsonConvert.DeserializeObject<ArenaHallOfFamerData[]>(result);
+                var returnData = JsonConvert.DeserializeObject<ArenaHallOfFamerData[]>(result);
                 
-                _arenaPrevRankingTopList = new List<ArenaHallOfFamerData>(data2);
+                _arenaPrevRankingTopList = new List<ArenaHallOfFamerData>(returnData);
             }
             catch (Exception e)
             {

@@ -80,7 +80,7 @@ public class MailService : SolvaraMonoSingleton<MailService>
                     Debug.Log ("mail service: " + www.text);
                 }
 
-                GetMailReturnData           attackResult = null;
+                GetMailReturnData           mailResult = null;
 
                 try
                 {
@@ -89,7 +89,7 @@ public class MailService : SolvaraMonoSingleton<MailService>
                     if (Debug.isDebugBuild)
                         Debug.Log ("mail service: " + decrypted);
 
-                    attackResult = JsonConvert.DeserializeObject<GetMailReturnData> (decrypted);
+                    mailResult = JsonConvert.DeserializeObject<GetMailReturnData> (decrypted);
                 }
                 catch(Exception exc)
                 {
@@ -97,19 +97,19 @@ public class MailService : SolvaraMonoSingleton<MailService>
                     return false;
                 }
 
-                if (attackResult != null)
+                if (mailResult != null)
                 {
-                    if (attackResult.Mail != null && attackResult.Mail.Length > 0)
+                    if (mailResult.Mail != null && mailResult.Mail.Length > 0)
                     {
                         MailList.Clear ();
-                        MailList.AddRange (attackResult.Mail);
+                        MailList.AddRange (mailResult.Mail);
                     }
 
-                    if (attackResult.Currencies != null)
+                    if (mailResult.Currencies != null)
                     {
-                        SolvaraMonoSingleton<PersistentDataController>.Instance.User.Currencies.Stamina = attackResult.Currencies.Stamina;
-                        SolvaraMonoSingleton<PersistentDataController>.Instance.User.Currencies.LastStamRegen = attackResult.Currencies.LastStamRegen;
-                        SolvaraMonoSingleton<PersistentDataController>.Instance.User.Currencies.Gems = attackResult.Currencies.Gems;
+                        SolvaraMonoSingleton<PersistentDataController>.Instance.User.Currencies.Stamina = mailResult.Currencies.Stamina;
+                        SolvaraMonoSingleton<PersistentDataController>.Instance.User.Currencies.LastStamRegen = mailResult.Currencies.LastStamRegen;
+                        SolvaraMonoSingleton<PersistentDataController>.Instance.User.Currencies.Gems = mailResult.Currencies.Gems;
                     }
                 }
 
