@@ -168,49 +168,48 @@ public class UserUnitData
 		{
 			return this.PS2Lvl;
 		}
-		if (idx != 2)
+		if (idx == 2)
 		{
-			return 1;
+			return this.PS3Lvl;
 		}
-		return this.PS3Lvl;
+		return 1;
 	}
 
 	public UserUnitData Clone()
 	{
-		var clone = this.MemberwiseClone() as UserUnitData;
-		return clone;
+		return this.MemberwiseClone() as UserUnitData;
 	}
 
 	public float CalculateExpPercentageToReachNxtLvl(int expCurve, int maxLvl)
 	{
-		int num = 1;
-		int num2 = 0;
-		UserUnitData.CalculateCurLvlAndExp(this.Exp, expCurve, maxLvl, ref num, ref num2);
-		return (float)num2 / (float)UserUnitData.ExpRequiredToReachNextLevel(num, expCurve);
+		int lvl = 1;
+		int expAtLvl = 0;
+		UserUnitData.CalculateCurLvlAndExp(this.Exp, expCurve, maxLvl, ref lvl, ref expAtLvl);
+		return (float)expAtLvl / (float)UserUnitData.ExpRequiredToReachNextLevel(lvl, expCurve);
 	}
 
 	public int CalculateCurLvl(int expCurve, int maxLvl)
 	{
-		int result = 1;
-		int num = 0;
-		UserUnitData.CalculateCurLvlAndExp(this.Exp, expCurve, maxLvl, ref result, ref num);
-		return result;
+		int lvl = 1;
+		int expAtLvl = 0;
+		UserUnitData.CalculateCurLvlAndExp(this.Exp, expCurve, maxLvl, ref lvl, ref expAtLvl);
+		return lvl;
 	}
 
 	public int CalculateCurLvlExp(int expCurve, int maxLvl)
 	{
-		int num = 1;
-		int result = 0;
-		UserUnitData.CalculateCurLvlAndExp(this.Exp, expCurve, maxLvl, ref num, ref result);
-		return result;
+		int lvl = 1;
+		int expAtLvl = 0;
+		UserUnitData.CalculateCurLvlAndExp(this.Exp, expCurve, maxLvl, ref lvl, ref expAtLvl);
+		return expAtLvl;
 	}
 
 	public int CalculateCurExpRequiredToReachNextLevel(int expCurve, int maxLvl)
 	{
-		int num = 1;
-		int num2 = 0;
-		UserUnitData.CalculateCurLvlAndExp(this.Exp, expCurve, maxLvl, ref num, ref num2);
-		return UserUnitData.ExpRequiredToReachNextLevel(num, expCurve) - num2;
+		int lvl = 1;
+		int expAtLvl = 0;
+		UserUnitData.CalculateCurLvlAndExp(this.Exp, expCurve, maxLvl, ref lvl, ref expAtLvl);
+		return UserUnitData.ExpRequiredToReachNextLevel(lvl, expCurve) - expAtLvl;
 	}
 
 	public void SetExpToLvl(int lvl, int expCurve, int maxLvl)
@@ -230,15 +229,15 @@ public class UserUnitData
 		}
 		lvl = 1;
 		expAtLvl = totalExp;
-		int num;
-		while (expAtLvl >= (num = UserUnitData.ExpRequiredToReachNextLevel(lvl, expCurve)))
+		int curLvlExpRequired;
+		while (expAtLvl >= (curLvlExpRequired = UserUnitData.ExpRequiredToReachNextLevel(lvl, expCurve)))
 		{
 			if (lvl == maxLvl)
 			{
 				expAtLvl = 0;
 				return;
 			}
-			expAtLvl -= num;
+			expAtLvl -= curLvlExpRequired;
 			lvl++;
 		}
 	}
@@ -257,9 +256,6 @@ public class UserUnitData
 	public static float GetAttrTypeMultiplier(AttributeEnum attribute,
 		AttributeTypeEnum unitType)
 	{
-		var typeInt = (int)unitType;
-		var attrInt = (int)attribute;
-
-		return multipliers[typeInt, attrInt];
+		return multipliers[(int)unitType, (int)attribute];
 	}
 }
