@@ -1,4 +1,5 @@
 using System.Linq;
+using Newtonsoft.Json.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -39,6 +40,24 @@ public class SkillTests : BattleTest
 		WaitForPlayerTurn(1);
 
 		Assert.Equal(1, User.Records.ClientUpdated.OneStageMostFriendsActivated);
+	}
+
+	// Emberling's JabFS stabs the nearest enemy 7 times; when the wave's last creep falls and is gone before the
+	// last stab, the skill ends with the stabs already out and the next wave comes.
+	[Fact]
+	public void AFriendshipSkillWhoseTargetFallsLetsTheNextWaveCome()
+	{
+		var stage = StageAnswer();
+		var creeps = (JArray)stage["StageData"]["CreepWaves"][0]["Creeps"];
+		creeps.RemoveAt(0);
+		creeps[0]["X"] = 270; // above Emberling, within the stabs' reach once struck
+		creeps[0]["Y"] = 500;
+		StartStage(stage);
+		Shoot(Game.CreepUnits[0].transform.position);
+		WaitForPlayerTurn(1);
+		Shoot(Game.Team1PlayerUnits[0].transform.position);
+
+		RunUntil(() => Game.WaveNumber == 1);
 	}
 
 	// ToughPS (each stock unit's passive) hooks BeforeTakingDamage: a friendship-skill hit above a fifth of the unit's

@@ -107,7 +107,7 @@ public class JabFS : FriendshipSkillBase
 			
 			if (enemyTarget == null)
 			{
-				yield break;
+				break;
 			}
 			
 			Vector3 targetDir = enemyTarget.transform.position - _unitEntity.transform.position;
@@ -179,7 +179,7 @@ public class JabFS : FriendshipSkillBase
 			_curSlashes.Add(jabEntity);
 		}
 
-		bool hasActiveEntities = true;
+		bool hasActiveEntities = _curSlashes.Count > 0;
 		while (hasActiveEntities)
 		{
 			for (int i = 0; i < _curSlashes.Count; i ++)
