@@ -85,7 +85,7 @@ public class TendrilFS : FriendshipSkillBase
 
 			if(enemyTarget == null || enemyTarget.transform == null)
 			{
-				yield break;
+				break;
 			}
 
 			float angle = 0f;
@@ -126,7 +126,7 @@ public class TendrilFS : FriendshipSkillBase
 		}
 
 
-		bool hasActiveEntities = true;
+		bool hasActiveEntities = _curTendrils.Count > 0;
 		while(hasActiveEntities)
 		{
 			for (int i = 0; i < _curTendrils.Count; i++)
