@@ -97,7 +97,7 @@ public class SpinStrikeFS : FriendshipSkillBase
             }
             if (enemyTarget == null || enemyTarget.transform == null)
             {
-                yield break;
+                break;
             }
 
             var targetDir = (Vector2)(enemyTarget.transform.position - _unitEntity.transform.position);
@@ -120,6 +120,7 @@ public class SpinStrikeFS : FriendshipSkillBase
             projectile.Init(_unitEntity, facing, 700, 
                 ModifierTypeHelper.CalculateDamageBasedOnModifier(ModifierTypeEnum.ATK, PercentageOfUnitAttack + PercentGainPerLvl * (_skillLvl - 1), _unitEntity),
                 true, 100, true, 1f, DamageType.FS);
+            _curProjectiles.Add(projectile);
             if (OnInitialiseFSProjectile != null)
             {
                 OnInitialiseFSProjectile((FriendshipSkillEntity)projectile);
@@ -127,7 +128,7 @@ public class SpinStrikeFS : FriendshipSkillBase
         }
 
         // wait till all projectiles are gone
-        var _hasActiveProjectile = true;
+        var _hasActiveProjectile = _curProjectiles.Count > 0;
         while (_hasActiveProjectile)
         {
             for (int i = 0; i < _curProjectiles.Count; i++)
