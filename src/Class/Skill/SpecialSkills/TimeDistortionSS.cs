@@ -55,14 +55,14 @@ public class TimeDistortionSS : SpecialSkillBase
 			var creepTarget = dmgObj.Target as CreepUnit;
 			if (creepTarget != null) // we set CD for a specific skill on creep
 			{
-				creepTarget.IncreaseAtkCd (1, _random.Range (0, creepTarget.FSSkills.Length));
+				creepTarget.IncreaseAtkCd (NumOfTurnsCdIncreasesBy, _random.Range (0, creepTarget.FSSkills.Length));
 			}
 			else // we set a wanjiaqiu's specialskill remaining turns
 			{
 				var wanjiaqiuTarget = dmgObj.Target as WanJiaQiu;
 				if (wanjiaqiuTarget)
 				{
-					wanjiaqiuTarget.SpecialSkillTurnsBeforeUsable ++;
+					wanjiaqiuTarget.SpecialSkillTurnsBeforeUsable += NumOfTurnsCdIncreasesBy;
 				}
 			}
 		}
