@@ -77,6 +77,9 @@ public class CandyStormSS : SpecialSkillBase
                 }
             }
 
+            if (target == null)
+                break;
+
             var angle = 0f;
 
             var targetDir = target.transform.position - _unitEntity.transform.position;
