@@ -25,8 +25,16 @@ public class BeamProjectileEntity : FriendshipSkillEntity
 	protected float _radius;
 	private float _beamLength;
 
+	/// <summary>
+	/// A length of 0 or less (a BeamFS or BeamSS whose Length is unset: it aims at the nearest enemy at any range)
+	/// crosses the whole field.
+	/// </summary>
 	public virtual void Init(UnitEntity originator, float radius, DamageType dmgType, float length = 2000f)
 	{
+		if (length <= 0f)
+		{
+			length = 2000f;
+		}
 		_originator = originator;
 		_damageType = dmgType;
 		_radius = radius;
