@@ -17,8 +17,8 @@ public abstract class SkillBase : ScriptableObject
 
   public virtual void Init(UnitEntity unitEntity, int skillLvl)
   {
-    this._skillLvl = skillLvl;
-    this._unitEntity = unitEntity;
+    _skillLvl = skillLvl;
+    _unitEntity = unitEntity;
   }
 
   public abstract string GetDescription(int skillLvl, bool creepVersion = false);

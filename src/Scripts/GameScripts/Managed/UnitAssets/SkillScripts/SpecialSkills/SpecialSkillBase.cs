@@ -11,37 +11,36 @@ public abstract class SpecialSkillBase : ActivatedSkillBase
   {
     get
     {
-      return this._isActive;
+      return _isActive;
     }
   }
 
   public void ActivateAura()
   {
-    if ((UnityEngine.Object) this.AuraEffectPrefab == (UnityEngine.Object) null)
+    if (AuraEffectPrefab == null)
       return;
-    UnityEngine.GameObject go = ObjectPoolManager.InstantiateGO(this.AuraEffectPrefab.gameObject);
-    this._auraEffect = go.GetComponent<UnitEntitySSAuraAnimationEffect>();
-    this._auraEffect.CasterUnit = this._unitEntity;
-    this._auraEffect.Activate();
+    UnityEngine.GameObject go = ObjectPoolManager.InstantiateGO(AuraEffectPrefab.gameObject);
+    _auraEffect = go.GetComponent<UnitEntitySSAuraAnimationEffect>();
+    _auraEffect.CasterUnit = _unitEntity;
+    _auraEffect.Activate();
   }
 
   public override void Activate()
   {
-    if (this._isActive)
+    if (_isActive)
       return;
-    this._isActive = true;
+    _isActive = true;
   }
 
   public virtual void Deactivate()
   {
-    this._isActive = false;
-    if ((UnityEngine.Object) this._auraEffect != (UnityEngine.Object) null)
+    _isActive = false;
+    if (_auraEffect != null)
     {
-      this._auraEffect.Deactivate();
-      this._auraEffect = (UnitEntitySSAuraAnimationEffect) null;
+      _auraEffect.Deactivate();
+      _auraEffect = null;
     }
-    if (CoreGameManager.Setup.GameMode != GameModeEnum.Coop && CoreGameManager.Setup.GameMode != GameModeEnum.Duel)
-      return;
-    SolvaraMonoSingleton<CoreGameManager>.Instance.ResetCoOpTimers();
+    if (CoreGameManager.Setup.GameMode == GameModeEnum.Coop || CoreGameManager.Setup.GameMode == GameModeEnum.Duel)
+      SolvaraMonoSingleton<CoreGameManager>.Instance.ResetCoOpTimers();
   }
 }
