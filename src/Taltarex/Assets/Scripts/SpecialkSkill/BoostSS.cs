@@ -27,24 +27,24 @@ public class BoostSS : SpecialSkillBase
             if (CastBuffOnSelf)
                 return "This unit's " + ModifierTypeHelper.ToString(BuffModifiers) + " is increased by " + (BasePercentBonus + PercentGainPerLvl * (skillLvl - 1)).ToString("#0.#%")
                     + " for " + BuffDuration + (BuffDuration > 1 ? " turns." : " turn.")
-                + (Debuff ? ((CastDebuffOnSelf ? " This" : " An ally") + " unit's " + ModifierTypeHelper.ToString(BuffModifiers) + " is reduced by " + (MatchBuffNDebuffPercent ? (BasePercentBonus + PercentGainPerLvl * (skillLvl - 1)).ToString("#0.#%") : BasePercentDebuff.ToString("#0.#%"))
+                + (Debuff ? ((CastDebuffOnSelf ? " This" : " An ally") + " unit's " + ModifierTypeHelper.ToString(DebuffModifiers) + " is reduced by " + (MatchBuffNDebuffPercent ? (BasePercentBonus + PercentGainPerLvl * (skillLvl - 1)).ToString("#0.#%") : BasePercentDebuff.ToString("#0.#%"))
                             + " for " + DebuffDuration + (DebuffDuration > 1 ? " turns." : " turn.")) : string.Empty);
             else
                 return "An ally's " + ModifierTypeHelper.ToString(BuffModifiers) + " is increased by " + (BasePercentBonus + PercentGainPerLvl * (skillLvl - 1)).ToString("#0.#%")
                     + " for " + BuffDuration + (BuffDuration > 1 ? " turns." : " turn.")
-                + (Debuff ? ((CastDebuffOnSelf ? " This unit's" : " An ally's") + " " + ModifierTypeHelper.ToString(BuffModifiers) + " is reduced by " + (MatchBuffNDebuffPercent ? (BasePercentBonus + PercentGainPerLvl * (skillLvl - 1)).ToString("#0.#%") : BasePercentDebuff.ToString("#0.#%"))
+                + (Debuff ? ((CastDebuffOnSelf ? " This unit's" : " An ally's") + " " + ModifierTypeHelper.ToString(DebuffModifiers) + " is reduced by " + (MatchBuffNDebuffPercent ? (BasePercentBonus + PercentGainPerLvl * (skillLvl - 1)).ToString("#0.#%") : BasePercentDebuff.ToString("#0.#%"))
                             + " for " + DebuffDuration + (DebuffDuration > 1 ? " turns." : " turn.")) : string.Empty);
         }
 
         if (CastBuffOnSelf)
             return "This unit's " + ModifierTypeHelper.ToString(BuffModifiers) + " is increased by " + (BasePercentBonus + PercentGainPerLvl * (skillLvl - 1)).ToString("#0.#%")
                 + " for " + BuffDuration + (BuffDuration > 1 ? " turns." : " turn.")
-            + (Debuff ? ((CastDebuffOnSelf ? " This" : " Active") + " unit's " + ModifierTypeHelper.ToString(BuffModifiers) + " is reduced by " + (MatchBuffNDebuffPercent ? (BasePercentBonus + PercentGainPerLvl * (skillLvl - 1)).ToString("#0.#%") : BasePercentDebuff.ToString("#0.#%"))
+            + (Debuff ? ((CastDebuffOnSelf ? " This" : " Active") + " unit's " + ModifierTypeHelper.ToString(DebuffModifiers) + " is reduced by " + (MatchBuffNDebuffPercent ? (BasePercentBonus + PercentGainPerLvl * (skillLvl - 1)).ToString("#0.#%") : BasePercentDebuff.ToString("#0.#%"))
                         + " for " + DebuffDuration + (DebuffDuration > 1 ? " turns." : " turn.")) : string.Empty);
         else
             return "Active unit's " + ModifierTypeHelper.ToString(BuffModifiers) + " is increased by " + (BasePercentBonus + PercentGainPerLvl * (skillLvl - 1)).ToString("#0.#%")
                 + " for " + BuffDuration + (BuffDuration > 1 ? " turns." : " turn.")
-            + (Debuff ? ((CastDebuffOnSelf ? " This" : " Active") + " unit's " + ModifierTypeHelper.ToString(BuffModifiers) + " is reduced by " + (MatchBuffNDebuffPercent ? (BasePercentBonus + PercentGainPerLvl * (skillLvl - 1)).ToString("#0.#%") : BasePercentDebuff.ToString("#0.#%"))
+            + (Debuff ? ((CastDebuffOnSelf ? " This" : " Active") + " unit's " + ModifierTypeHelper.ToString(DebuffModifiers) + " is reduced by " + (MatchBuffNDebuffPercent ? (BasePercentBonus + PercentGainPerLvl * (skillLvl - 1)).ToString("#0.#%") : BasePercentDebuff.ToString("#0.#%"))
                         + " for " + DebuffDuration + (DebuffDuration > 1 ? " turns." : " turn.")) : string.Empty);
     }
 
