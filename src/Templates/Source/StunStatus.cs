@@ -9,7 +9,11 @@ public class StunStatus : StatusData
     {
         base.Initialise(affectedUnit, originator, reinitFromSave);
 
-        affectedUnit.StatusControl.Parameters.StunStack++;
+        // the stack was saved with the parameters
+        if (!reinitFromSave)
+        {
+            affectedUnit.StatusControl.Parameters.StunStack++;
+        }
     }
     
     public override void CleanUp()

@@ -31,7 +31,9 @@ public class FesterStatus : StatusData
 	{
 		base.Initialise (affectedUnit, originator, reinitFromSave);
 
-		affectedUnit.StatusControl.Parameters.FesterStack ++;
+		// the stack was saved with the parameters
+		if (!reinitFromSave)
+			affectedUnit.StatusControl.Parameters.FesterStack ++;
 	}
 
 	public override void CleanUp ()

@@ -27,7 +27,9 @@ public class ImmunityStatus : StatusData
 	public override void Initialise (UnitEntity affectedUnit, UnitEntity originator, bool reinitFromSave = false)
 	{
 		base.Initialise (affectedUnit, originator, reinitFromSave);
-		AffectedUnit.StatusControl.Parameters.StatusImmuneStack ++;
+		// the stack was saved with the parameters
+		if (!reinitFromSave)
+			AffectedUnit.StatusControl.Parameters.StatusImmuneStack ++;
 	}
 
 	public override void CleanUp ()
