@@ -12,14 +12,11 @@ public class VenomousStatus : StatusData
     {
         base.Initialise(affectedUnit, originator, reinitFromSave);
 
-        if (!reinitFromSave)
+        CreepUnit creepUnit = AffectedUnit as CreepUnit;
+        for (int i = 0; i < creepUnit.FSSkills.Length; i++)
         {
-            CreepUnit creepUnit = AffectedUnit as CreepUnit;
-            for (int i = 0; i < creepUnit.FSSkills.Length; i++)
-            {
-                creepUnit.FSSkills[i].OnInitialiseFSProjectile -= HandleFSInit;
-                creepUnit.FSSkills[i].OnInitialiseFSProjectile += HandleFSInit;
-            }
+            creepUnit.FSSkills[i].OnInitialiseFSProjectile -= HandleFSInit;
+            creepUnit.FSSkills[i].OnInitialiseFSProjectile += HandleFSInit;
         }
     }
 
