@@ -108,7 +108,7 @@ public class StabFS : FriendshipSkillBase
 
             if (enemyTarget == null)
             {
-                yield break;
+                break;
             }
 
             var destination = enemyTarget.transform.position;
@@ -149,7 +149,7 @@ public class StabFS : FriendshipSkillBase
             _curSlashes.Add(slash);
         }
 
-        var hasActiveEntities = true;
+        var hasActiveEntities = _curSlashes.Count > 0;
         while (hasActiveEntities)
         {
             for (int i = 0; i < _curSlashes.Count; i++)
