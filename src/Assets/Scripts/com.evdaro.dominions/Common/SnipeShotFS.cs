@@ -94,6 +94,10 @@ public class SnipeShotFS : FriendshipSkillBase
                     }
                 }
             }
+            if (enemyTarget == null)
+            {
+                break;
+            }
             if (ActivateSkillSfx != null)
             {
                 tk2dUIAudioManager.Instance.Play(ActivateSkillSfx);
@@ -125,7 +129,7 @@ public class SnipeShotFS : FriendshipSkillBase
         }
 
         // wait till all projectiles are gone
-        var _hasActiveProjectile = true;
+        var _hasActiveProjectile = _curProjectiles.Count > 0;
         while (_hasActiveProjectile)
         {
             for (int i = 0; i < _curProjectiles.Count; i++)
