@@ -22,6 +22,22 @@ public class CoreGameNetworkController : SolvaraMonoSingleton<CoreGameNetworkCon
         public int UnitIdx;
     }
 
+    /// <summary>
+    /// Binds the type names in a peer's game state to the game's own types only (the statuses), never to another assembly's.
+    /// </summary>
+    class GameTypesBinder : Newtonsoft.Json.Serialization.DefaultSerializationBinder
+    {
+        public override System.Type BindToType(string assemblyName, string typeName)
+        {
+            System.Type type = base.BindToType(assemblyName, typeName);
+            if (type.Assembly != typeof(SaveGameState).Assembly)
+            {
+                throw new JsonSerializationException("Type not allowed in a game state: " + typeName);
+            }
+            return type;
+        }
+    }
+
     [SerializeField]
     private PhotonView _photonView;
     private List<SaveGameState> RPCGameStateRecvQueue = new List<SaveGameState>(3);
@@ -135,7 +151,8 @@ public class CoreGameNetworkController : SolvaraMonoSingleton<CoreGameNetworkCon
         }
         var microsoftDateFormatSettings = new JsonSerializerSettings
         {
-            TypeNameHandling = TypeNameHandling.Auto
+            TypeNameHandling = TypeNameHandling.Auto,
+            SerializationBinder = new GameTypesBinder()
         };
         SaveGameState gameState = JsonConvert.DeserializeObject<SaveGameState>(SolvaraAES.Instance.Decrypt(gameStateJson), microsoftDateFormatSettings);
 
