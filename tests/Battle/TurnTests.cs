@@ -57,4 +57,29 @@ public class TurnTests : BattleTest
 		RunUntil(() => deposit == null);
 		Assert.Equal(hp + Game.Team1PlayerUnits.Where(u => u != null).Sum(u => u.TotHuiFu), Game.Team1CurHP);
 	}
+
+	// A Speed deposit speeds the unit that runs through it up by half its maximum speed, on top of its current speed,
+	// to at most the speed of MAX_SPD.
+	[Fact]
+	public void ASpeedDepositRunThroughAddsToTheSpeed()
+	{
+		var stage = StageAnswer();
+		stage["StageData"]["CreepWaves"][0]["Deposits"][0]["PrefabName"] = "Speed";
+		stage["StageData"]["CreepWaves"][0]["Deposits"][0]["PercentChance"] = 100;
+		var creep = stage["StageData"]["CreepWaves"][0]["Creeps"][1];
+		creep["X"] = 810;
+		creep["Y"] = 700;
+		creep["FS"][0]["Cd"] = 1;
+		StartStage(stage);
+		StrikeFirstCreep();
+
+		var deposit = Game.Deposits.Single();
+		var unit = Game.CurActivePlayerUnit;
+		float before = 0f;
+		Shoot(deposit.transform.position);
+		RunUntil(() => { if (deposit != null) before = unit.MovementControl.velocity.magnitude; return deposit == null; });
+		float added = Mathf.Clamp(unit.TotSuDu + WanJiaQiu.BASE_SPD_TO_VEL, WanJiaQiu.MIN_SPD, WanJiaQiu.MAX_SPD) * 0.5f * WanJiaQiu.ATTACK_MOVE_SPD_TO_VEL_MULTIPLER;
+		float expected = Mathf.Min(before + added, WanJiaQiu.MAX_SPD * WanJiaQiu.ATTACK_MOVE_SPD_TO_VEL_MULTIPLER);
+		Assert.InRange(unit.MovementControl.velocity.magnitude, expected * 0.97f, expected * 1.01f);
+	}
 }

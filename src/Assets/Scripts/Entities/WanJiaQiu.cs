@@ -995,7 +995,7 @@ public class WanJiaQiu : UnitEntity
 		}
 		else
 		{
-			_mvtControl.velocity += (_mvtControl.velocity/curMag)*Mathf.Min(curMag + velToAdd, MAX_SPD*ATTACK_MOVE_SPD_TO_VEL_MULTIPLER);
+			_mvtControl.velocity = (_mvtControl.velocity/curMag)*Mathf.Min(curMag + velToAdd, MAX_SPD*ATTACK_MOVE_SPD_TO_VEL_MULTIPLER);
 
 			float moveTimeToSet;
 			moveTimeToSet = (TotSuDu/SPD_TO_MOVE_TIME_SEC + BASE_MOVE_TIME)*mult01;
