@@ -462,7 +462,7 @@ public class CoreGameAIController : SolvaraMonoSingleton<CoreGameAIController> {
         int iter = (int)type;
         int result = 0;
         while (iter > 0) {
-            result++;
+            result += iter % 2;
             iter /= 2;
         }
         return result;
