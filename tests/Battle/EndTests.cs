@@ -76,6 +76,21 @@ public class EndTests : BattleTest
 		Assert.Equal(int.MaxValue, PersistentDataController.Instance.UserPref.AskForReviewHibernateTimestamp);
 	}
 
+	// Each creep's capture roll picks the entry it lands in: with two even entries, a roll in the first catches its unit.
+	[Fact]
+	public void ACaptureRollInTheFirstEntryCatchesItsUnit()
+	{
+		var stage = StageAnswer();
+		foreach (var wave in stage["StageData"]["CreepWaves"])
+			foreach (var creep in wave["Creeps"])
+				creep["CaptureData"] = JArray.Parse("[{'UnitNum': 9, 'Chance': 0.5}, {'UnitNum': 5, 'Chance': 0.5}]");
+		StartStage(stage);
+		while (!StageEndPanel.Instance.IsShowing && Game.TurnNumber < 20) StrikeFirstCreep();
+
+		Assert.Equal(3, CoreGameManager.Earnings.CapturedUnits.Count);
+		Assert.Contains(CoreGameManager.Earnings.CapturedUnits, u => u.UnitNum == 9);
+	}
+
 	[Fact]
 	public void DefeatOffersARevivePaidWithGems()
 	{

@@ -875,6 +875,7 @@ public class CreepUnit : UnitEntity
         if (chance < AssignedCreepUnitData.CaptureData[i].Chance)
         {
           capturedUnitNum = AssignedCreepUnitData.CaptureData[i].UnitNum;
+          break;
         }
         else chance -= AssignedCreepUnitData.CaptureData[i].Chance;
       }
