@@ -793,18 +793,18 @@ public class CreepUnit : UnitEntity
         if (!creeps[i])
           continue;
 
-        if (creeps[i].IsBoss && creeps[i] != this)
+        if (creeps[i].IsBoss && creeps[i] != this && !creeps[i]._processedDeath)
         {
           isLastBoss = true;
         }
       }
 
-      //and then kill other units;
+      //and then kill other units (not this one nor those already dying);
       if (!isLastBoss)
       {
         for (int i = 0; i < creeps.Count; ++i)
         {
-          if (creeps[i])
+          if (creeps[i] && !creeps[i]._processedDeath)
             creeps[i].KillWithoutReward();
         }
       }
