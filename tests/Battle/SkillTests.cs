@@ -30,6 +30,19 @@ public class SkillTests : BattleTest
 		Assert.Equal(1, User.Records.ClientUpdated.ActiveSkillActivations);
 	}
 
+	// A unit without a special skill (none named in its data) shows no skill: a tap on its icon opens nothing.
+	[Fact]
+	public void TappingTheIconOfAUnitWithoutASpecialSkillOpensNothing()
+	{
+		ChangeAnswer("dataUnits", units => units["Units"][0]["SS"] = "");
+		StartStage();
+		CoreGameBtmPanel.Instance.UnitIcons[0].UIItem.SimulateClick();
+		Run(0.5f);
+
+		Assert.Null(Game.Team1PlayerUnits[0].SSSkillBase);
+		Assert.False(DialogPanel.Instance.IsShowing);
+	}
+
 	// The striking unit bumps a teammate, whose friendship skill fires.
 	[Fact]
 	public void HittingATeammateFiresItsFriendshipSkill()

@@ -250,6 +250,7 @@ public class CoreGameBtmPanel : SolvaraMonoSingleton<CoreGameBtmPanel>
 
     private void HandleActivateSS(WanJiaQiu unit)
     {
+        if (unit.SSSkillBase == null) return;
         if (SolvaraMonoSingletonPanel<UnitDescriptionPanel>.Instance.IsShowing) return;
         if (SolvaraMonoSingletonPanel<StageEndPanel>.Instance.IsShowing) return;
 
