@@ -1174,7 +1174,7 @@ public class CoreGameManager : SolvaraMonoSingleton<CoreGameManager>
 				yield return null;
 			}
 
-			CreepUnit.TotalCapturesThisStage = 0;
+			CreepUnit.TotalCapturesThisTurn = 0;
 		}
 	}
 

@@ -91,6 +91,21 @@ public class EndTests : BattleTest
 		Assert.Contains(CoreGameManager.Earnings.CapturedUnits, u => u.UnitNum == 9);
 	}
 
+	// The record of captures in one stage counts them all, not those of one turn: three creeps caught for sure, the boss a
+	// wave after the others, make a stage of three.
+	[Fact]
+	public void CapturesCountForTheWholeStage()
+	{
+		var stage = StageAnswer();
+		foreach (var wave in stage["StageData"]["CreepWaves"])
+			foreach (var creep in wave["Creeps"])
+				creep["CaptureData"][0]["Chance"] = 1;
+		StartStage(stage);
+		while (!StageEndPanel.Instance.IsShowing && Game.TurnNumber < 20) StrikeFirstCreep();
+
+		Assert.Equal(3, User.Records.ClientUpdated.OneStageMostUnitsCaptured);
+	}
+
 	[Fact]
 	public void DefeatOffersARevivePaidWithGems()
 	{
