@@ -1601,7 +1601,7 @@ public class CoreGameManager : SolvaraMonoSingleton<CoreGameManager>
 		// Final extra deposits
 		for (int i = savedDeposits != null ? savedDeposits.Length : 0; i < _deposits.Count; ) {
 			if (_deposits[i] != null) {
-				Destroy(_deposits[i]);
+				Destroy(_deposits[i].gameObject);
 			}
 			_deposits.RemoveAt(i);
 		}
