@@ -76,14 +76,17 @@ public class EndTests : BattleTest
 		Assert.Equal(int.MaxValue, PersistentDataController.Instance.UserPref.AskForReviewHibernateTimestamp);
 	}
 
-	// Each creep's capture roll picks the entry it lands in: with two even entries, a roll in the first catches its unit.
+	// Each creep's capture roll picks the entry it lands in: with nine even entries for unit 9 before one for unit 5, a
+	// roll lands in one of unit 9's nine times in ten.
 	[Fact]
-	public void ACaptureRollInTheFirstEntryCatchesItsUnit()
+	public void ACaptureRollPicksTheEntryItLandsIn()
 	{
+		var entries = new JArray();
+		for (int i = 0; i < 10; i++) entries.Add(new JObject { ["UnitNum"] = i < 9 ? 9 : 5, ["Chance"] = 0.1 });
 		var stage = StageAnswer();
 		foreach (var wave in stage["StageData"]["CreepWaves"])
 			foreach (var creep in wave["Creeps"])
-				creep["CaptureData"] = JArray.Parse("[{'UnitNum': 9, 'Chance': 0.5}, {'UnitNum': 5, 'Chance': 0.5}]");
+				creep["CaptureData"] = entries;
 		StartStage(stage);
 		while (!StageEndPanel.Instance.IsShowing && Game.TurnNumber < 20) StrikeFirstCreep();
 
