@@ -7,7 +7,7 @@ public partial class CoreGameCutscenesManager : SolvaraMonoSingleton<CoreGameCut
 {
 	IEnumerator Cutscene2_4_1Coroutine ()
 	{
-		yield return StartCoroutine (this.WaitForGameFieldSetCoroutine ());
+		yield return StartCoroutine (WaitForGameFieldSetCoroutine ());
 		SolvaraMonoSingletonPanel<CutscenesPanel>.Instance.AnimateIn(0.0f);
 
 		SolvaraMonoSingletonPanel<CutscenesPanel>.Instance.CutsceneSprites [0].gameObject.SetActive(true);
@@ -50,7 +50,7 @@ public partial class CoreGameCutscenesManager : SolvaraMonoSingleton<CoreGameCut
 		SolvaraMonoSingletonPanel<CutscenesPanel>.Instance.AnimateOut(true);
 
 		//wait for a victory, then show outro
-		yield return StartCoroutine (this.WaitForVictoryCoroutine ());
+		yield return StartCoroutine (WaitForVictoryCoroutine ());
 
 		SolvaraMonoSingletonPanel<CutscenesPanel>.Instance.AnimateIn(0.0f);
 		SolvaraMonoSingletonPanel<CutscenesPanel>.Instance.CutsceneSprites [0].sprite = Resources.Load<Sprite>("cutscenes/rossHappy");
@@ -96,7 +96,7 @@ public partial class CoreGameCutscenesManager : SolvaraMonoSingleton<CoreGameCut
 	}
 
 	IEnumerator Cutscene2_4_6Coroutine() {
-		yield return StartCoroutine (this.WaitForGameFieldSetCoroutine ());
+		yield return StartCoroutine (WaitForGameFieldSetCoroutine ());
 		SolvaraMonoSingletonPanel<CutscenesPanel>.Instance.AnimateIn(0.0f);
 
 		SolvaraMonoSingletonPanel<CutscenesPanel>.Instance.CutsceneSprites [0].gameObject.SetActive(true);
@@ -154,7 +154,7 @@ public partial class CoreGameCutscenesManager : SolvaraMonoSingleton<CoreGameCut
 
 		SolvaraMonoSingletonPanel<CutscenesPanel>.Instance.AnimateOut(true);
 
-		yield return StartCoroutine (this.WaitForVictoryCoroutine ());
+		yield return StartCoroutine (WaitForVictoryCoroutine ());
 
 		SolvaraMonoSingletonPanel<CutscenesPanel>.Instance.AnimateIn(0.0f);
 
@@ -181,7 +181,7 @@ public partial class CoreGameCutscenesManager : SolvaraMonoSingleton<CoreGameCut
 	}
 
 	IEnumerator Cutscene2_5_1Coroutine() {
-		yield return StartCoroutine (this.WaitForGameFieldSetCoroutine ());
+		yield return StartCoroutine (WaitForGameFieldSetCoroutine ());
 		SolvaraMonoSingletonPanel<CutscenesPanel>.Instance.AnimateIn(0.0f);
 
 		SolvaraMonoSingletonPanel<CutscenesPanel>.Instance.CutsceneSprites [0].gameObject.SetActive(true);
@@ -234,7 +234,7 @@ public partial class CoreGameCutscenesManager : SolvaraMonoSingleton<CoreGameCut
 		SolvaraMonoSingletonPanel<CutscenesPanel>.Instance.AnimateOut(true);
 
 		//wait for a victory, then show outro
-		yield return StartCoroutine (this.WaitForVictoryCoroutine ());
+		yield return StartCoroutine (WaitForVictoryCoroutine ());
 
 		SolvaraMonoSingletonPanel<CutscenesPanel>.Instance.AnimateIn(0.0f);
 
