@@ -786,7 +786,7 @@ public class CreepUnit : UnitEntity
     {
       // if this is the last boss, kill all other units without reward
       // first test other bosses
-      bool isLastBoss = false;
+      bool otherBossRemains = false;
       List<CreepUnit> creeps = CoreGameManager.Instance.CreepUnits;
       for (int i = 0; i < creeps.Count; ++i)
       {
@@ -795,12 +795,12 @@ public class CreepUnit : UnitEntity
 
         if (creeps[i].IsBoss && creeps[i] != this && !creeps[i]._processedDeath)
         {
-          isLastBoss = true;
+          otherBossRemains = true;
         }
       }
 
       //and then kill other units (not this one nor those already dying);
-      if (!isLastBoss)
+      if (!otherBossRemains)
       {
         for (int i = 0; i < creeps.Count; ++i)
         {
