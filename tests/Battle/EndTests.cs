@@ -76,6 +76,39 @@ public class EndTests : BattleTest
 		Assert.Equal(int.MaxValue, PersistentDataController.Instance.UserPref.AskForReviewHibernateTimestamp);
 	}
 
+	// Each creep's capture roll picks the entry it lands in: with nine even entries for unit 9 before one for unit 5, a
+	// roll lands in one of unit 9's nine times in ten.
+	[Fact]
+	public void ACaptureRollPicksTheEntryItLandsIn()
+	{
+		var entries = new JArray();
+		for (int i = 0; i < 10; i++) entries.Add(new JObject { ["UnitNum"] = i < 9 ? 9 : 5, ["Chance"] = 0.1 });
+		var stage = StageAnswer();
+		foreach (var wave in stage["StageData"]["CreepWaves"])
+			foreach (var creep in wave["Creeps"])
+				creep["CaptureData"] = entries;
+		StartStage(stage);
+		while (!StageEndPanel.Instance.IsShowing && Game.TurnNumber < 20) StrikeFirstCreep();
+
+		Assert.Equal(3, CoreGameManager.Earnings.CapturedUnits.Count);
+		Assert.Contains(CoreGameManager.Earnings.CapturedUnits, u => u.UnitNum == 9);
+	}
+
+	// The record of captures in one stage counts them all, not those of one turn: three creeps caught for sure, the boss a
+	// wave after the others, make a stage of three.
+	[Fact]
+	public void CapturesCountForTheWholeStage()
+	{
+		var stage = StageAnswer();
+		foreach (var wave in stage["StageData"]["CreepWaves"])
+			foreach (var creep in wave["Creeps"])
+				creep["CaptureData"][0]["Chance"] = 1;
+		StartStage(stage);
+		while (!StageEndPanel.Instance.IsShowing && Game.TurnNumber < 20) StrikeFirstCreep();
+
+		Assert.Equal(3, User.Records.ClientUpdated.OneStageMostUnitsCaptured);
+	}
+
 	[Fact]
 	public void DefeatOffersARevivePaidWithGems()
 	{

@@ -786,25 +786,25 @@ public class CreepUnit : UnitEntity
     {
       // if this is the last boss, kill all other units without reward
       // first test other bosses
-      bool isLastBoss = false;
+      bool otherBossRemains = false;
       List<CreepUnit> creeps = CoreGameManager.Instance.CreepUnits;
       for (int i = 0; i < creeps.Count; ++i)
       {
         if (!creeps[i])
           continue;
 
-        if (creeps[i].IsBoss && creeps[i] != this)
+        if (creeps[i].IsBoss && creeps[i] != this && !creeps[i]._processedDeath)
         {
-          isLastBoss = true;
+          otherBossRemains = true;
         }
       }
 
-      //and then kill other units;
-      if (!isLastBoss)
+      //and then kill other units (not this one nor those already dying);
+      if (!otherBossRemains)
       {
         for (int i = 0; i < creeps.Count; ++i)
         {
-          if (creeps[i])
+          if (creeps[i] && !creeps[i]._processedDeath)
             creeps[i].KillWithoutReward();
         }
       }
@@ -875,6 +875,7 @@ public class CreepUnit : UnitEntity
         if (chance < AssignedCreepUnitData.CaptureData[i].Chance)
         {
           capturedUnitNum = AssignedCreepUnitData.CaptureData[i].UnitNum;
+          break;
         }
         else chance -= AssignedCreepUnitData.CaptureData[i].Chance;
       }
