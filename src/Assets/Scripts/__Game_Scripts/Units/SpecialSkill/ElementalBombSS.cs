@@ -32,5 +32,7 @@ public class ElementalBombSS : SpecialSkillBase
                 bomb.Init(_unitEntity, AnimationRadius, dmgObj);
             }
         }
+
+        Deactivate();
     }
 }
