@@ -15,7 +15,6 @@ public class CrippleFS : FriendshipSkillBase
 	/// Effect to play when the enemy is cripplled.
 	public ParticleAnimationEffect PowerNerfEffect;
 
-	private UnityRandom _random;
     private bool _isActive;
     
 
@@ -27,12 +26,6 @@ public class CrippleFS : FriendshipSkillBase
     public override bool IsActive
     {
         get { return _isActive; }
-    }
-
-    public override void Init(UnitEntity unitEntity, int skillLvl)
-    {
-        base.Init(unitEntity, skillLvl);
-        _random = new UnityRandom(unitEntity.UnitIdx + CoreGameManager.Setup.RandomSeed);
     }
 
     public override void Activate()
@@ -165,15 +158,5 @@ public class CrippleFS : FriendshipSkillBase
     private void SetStatusOnTarget(UnitEntity enemyTarget)
     {
         ModifierTypeHelper.SetStatusOnTarget(enemyTarget, Modifiers, _unitEntity, name, -PercentageDebuff - PercentGainPerLvl * (_skillLvl - 1), TurnDuration);
-
-        if(ModifierTypeHelper.Contains(Modifiers, ModifierTypeEnum.SPD))
-        {
-            var creep = enemyTarget as CreepUnit;
-
-            if (creep)
-            {
-                creep.IncreaseAtkCd(-1, _random.Range(0, creep.FSSkills.Length));
-            }
-        }
     }
 }
