@@ -125,7 +125,7 @@ public class CrippleFS : FriendshipSkillBase
                     t += Time.fixedDeltaTime;
                 }
 
-                if (enemyTarget != _unitEntity)
+                if (enemyTarget != _unitEntity && enemyTarget != null)
                 {
                     effect.TransferToUnitTween(enemyTarget);
                     t = 0;
