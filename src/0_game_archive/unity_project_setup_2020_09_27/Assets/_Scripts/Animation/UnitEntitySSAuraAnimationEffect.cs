@@ -79,6 +79,7 @@ public class UnitEntitySSAuraAnimationEffect : BaseAnimationEffect
 			if(_children[i] != null && _children[i].gameObject.activeSelf)
 				_children[i].Deactivate();
 		}
+		_children.Clear();
 		if(_particleSys)
 		{
 			StartCoroutine(Utility.WaitForSecondsCallBackCoroutine(_particleSys.startLifetime * 1.5f, delegate 
