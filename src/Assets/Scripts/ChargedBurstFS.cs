@@ -77,7 +77,7 @@ public class ChargedBurstFS : FriendshipSkillBase
 	{
 		CreepUnit creep = _unitEntity as CreepUnit;
 
-		int ss = -1;
+		int skillIdx = -1;
 		
 		if( !creep )
 		{
@@ -88,16 +88,16 @@ public class ChargedBurstFS : FriendshipSkillBase
 		{
 			if( creep.FSSkills[i].Equals( this ) )
 			{
-				ss = i;
+				skillIdx = i;
 				break;
 			}
 		}
 		
-		if( ss<0 ){
+		if( skillIdx<0 ){
 			return;
 		}
 		
-		if( creep.AttackSkillsCooldown[ss]!=1 ){
+		if( creep.AttackSkillsCooldown[skillIdx]!=1 ){
 			return;
 		}
 		

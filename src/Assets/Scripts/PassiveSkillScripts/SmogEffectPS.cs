@@ -52,7 +52,7 @@ public class SmogEffectPS : PassiveSkillBase
             userUnit.FSSkill.OnInitialiseFSProjectile += obj =>
                 {
                     _curEntities.Add(obj);
-                    obj.AfterFSDamageTarget += ChanceToWeakenAtk;
+                    obj.AfterFSDamageTarget += ChanceToInflictStatus;
                     obj.OnCleanUp += EntityCleanUp;
                 };
         }
@@ -64,14 +64,14 @@ public class SmogEffectPS : PassiveSkillBase
                 creepUnit.FSSkills[i].OnInitialiseFSProjectile += obj =>
                 {
                     _curEntities.Add(obj);
-                    obj.AfterFSDamageTarget += ChanceToWeakenAtk;
+                    obj.AfterFSDamageTarget += ChanceToInflictStatus;
                     obj.OnCleanUp += EntityCleanUp;
                 };
             }
         }
     }
 
-    void ChanceToWeakenAtk(FriendshipSkillEntity fsEntity, DamageObject dmgObj, bool lastHit)
+    void ChanceToInflictStatus(FriendshipSkillEntity fsEntity, DamageObject dmgObj, bool lastHit)
     {
         if (!lastHit) { return; }
 
@@ -88,7 +88,7 @@ public class SmogEffectPS : PassiveSkillBase
 
     void EntityCleanUp(FriendshipSkillEntity fsEntity)
     {
-        fsEntity.AfterFSDamageTarget -= ChanceToWeakenAtk;
+        fsEntity.AfterFSDamageTarget -= ChanceToInflictStatus;
         fsEntity.OnCleanUp -= EntityCleanUp;
     }
 }

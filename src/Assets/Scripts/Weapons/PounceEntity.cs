@@ -10,11 +10,11 @@ public class PounceEntity : ExplosionEntity
         
         // the particle systems do not scale by themselves, so we must do this manually
       
-        float t = Mathf.Clamp(radius - 280, 1f, 1000f) * 2;
+        float scale = Mathf.Clamp(radius - 280, 1f, 1000f) * 2;
         
         if ( ParticleSys != null )
         {
-            ParticleSys.transform.localScale = new Vector3( t, t, 1 );
+            ParticleSys.transform.localScale = new Vector3( scale, scale, 1 );
             ParticleSys.startSize = radius * 2;
         }
         
