@@ -16,7 +16,7 @@ public class EnergyManipulationSS : SpecialSkillBase
         base.Activate();
 
         int totalHealAmount = 0;
-        UnitEntity[] teammates = CoreGameManager.Instance.GetUnitsFromTeam((int)_unitEntity.TeamIndex);
+        UnitEntity[] teammates = CoreGameManager.Instance.GetUnitsFromTeam(_unitEntity.TeamIndex);
         for (int i = 0; i < teammates.Length; i++)
         {
             if (teammates[i] != null)

@@ -29,7 +29,6 @@ public class FungalArmorSS : SpecialSkillBase
         if (_unitEntity != CoreGameManager.Instance.CurActivePlayerUnit)
         {
             _auraEffect.TransferToUnitTween(CoreGameManager.Instance.CurActivePlayerUnit);
-            timePassed = 0;
             while (timePassed <= (UnitEntitySSAuraAnimationEffect.TransferTweenDuration * 1.5f))
             {
                 yield return null;
