@@ -51,6 +51,23 @@ public class EndTests : BattleTest
 		RunUntil(() => Count("/mailGet.php") == 2);
 	}
 
+	// A win whose upload the server refuses (the game instance expired) still leads back to the main menu.
+	[Fact]
+	public void AWinTheServerRefusesStillLeadsBackToTheMenu()
+	{
+		Server.SetAnswer("stageComplete", "error:expired", plain: true);
+		StartStage(CaptureStage());
+		while (!StageEndPanel.Instance.IsShowing && Game.TurnNumber < 20) StrikeFirstCreep();
+
+		Press("UserLevelUpDialogPanel/_backBtn");
+		RunUntil(() => UnitDescriptionPanel.Reference != null && UnitDescriptionPanel.Instance.IsShowing);
+		UnitDescriptionPanel.Instance.BackBtn.SimulateClick();
+		RunUntil(() => !Field<bool>(StageEndPanel.Instance, "_disableOkBtn"));
+		Press("_okBtn");
+		TapContinue();
+		RunUntil(() => Application.loadedLevelName == "MainMenuScene");
+	}
+
 	// A win that takes a level 9 player (6 exp short of level 10) up a level: the level-up dialog while the exp counts
 	// up, then, after OK, the review prompt; "No" stops it on the server.
 	[Fact]

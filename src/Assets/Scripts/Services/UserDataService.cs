@@ -909,6 +909,7 @@ public class UserDataService : SolvaraMonoSingleton<UserDataService>
 					SolvaraMonoSingleton<PersistentDataController>.Instance.SaveGame = null;
 					SolvaraMonoSingleton<PersistentDataController>.Instance.SaveLocalData();
 					Debug.LogError("WWW call to [" + www.url + "] resulted in error [" + www.text + "]!");
+					if(OnSubmitGameResultComplete != null) OnSubmitGameResultComplete();
 					return true;
 				}
 				
