@@ -177,8 +177,8 @@ public class BattleTowerService : SolvaraMonoSingleton<BattleTowerService>
                     Debug.Log(jsonString);
                 }
 
-                BattleTowerData data2 = Newtonsoft.Json.JsonConvert.DeserializeObject<BattleTowerData>(jsonString);
-                SolvaraMonoSingleton<PersistentDataController>.Instance.User.BattleTower = data2;
+                BattleTowerData returnData = Newtonsoft.Json.JsonConvert.DeserializeObject<BattleTowerData>(jsonString);
+                SolvaraMonoSingleton<PersistentDataController>.Instance.User.BattleTower = returnData;
 
                 if (onComplete != null)
                 {
@@ -255,9 +255,9 @@ public class BattleTowerService : SolvaraMonoSingleton<BattleTowerService>
                     Debug.Log(jsonString);
                 }
 
-                StartStageReturnData data2 = Newtonsoft.Json.JsonConvert.DeserializeObject<StartStageReturnData>(jsonString);
+                StartStageReturnData returnData = Newtonsoft.Json.JsonConvert.DeserializeObject<StartStageReturnData>(jsonString);
 
-                SolvaraMonoSingleton<PersistentDataController>.Instance.User.BattleTower.CoOpLeft = data2.CoOpLeft;
+                SolvaraMonoSingleton<PersistentDataController>.Instance.User.BattleTower.CoOpLeft = returnData.CoOpLeft;
 
                 if (GameGlobals.ActivateAnalytics && friendId == null)
                 {
@@ -280,7 +280,7 @@ public class BattleTowerService : SolvaraMonoSingleton<BattleTowerService>
 
                 if (onComplete != null)
                 {
-                    onComplete(data2);
+                    onComplete(returnData);
                 }
                 return true;
             }
@@ -360,14 +360,14 @@ public class BattleTowerService : SolvaraMonoSingleton<BattleTowerService>
                     Debug.Log(jsonString);
                 }
 
-                SubmitGameReturnData data2 = Newtonsoft.Json.JsonConvert.DeserializeObject<SubmitGameReturnData>(jsonString);
+                SubmitGameReturnData returnData = Newtonsoft.Json.JsonConvert.DeserializeObject<SubmitGameReturnData>(jsonString);
 
-                SolvaraMonoSingleton<PersistentDataController>.Instance.User.BattleTower = data2.BattleTowerData;
+                SolvaraMonoSingleton<PersistentDataController>.Instance.User.BattleTower = returnData.BattleTowerData;
 
-                SolvaraMonoSingleton<PersistentDataController>.Instance.User.Currencies.Stamina = data2.StaminaLeft;
-                SolvaraMonoSingleton<PersistentDataController>.Instance.User.Currencies.LastStamRegen = data2.LastStamRegen;
+                SolvaraMonoSingleton<PersistentDataController>.Instance.User.Currencies.Stamina = returnData.StaminaLeft;
+                SolvaraMonoSingleton<PersistentDataController>.Instance.User.Currencies.LastStamRegen = returnData.LastStamRegen;
 
-                SolvaraMonoSingleton<PersistentDataController>.Instance.User.Units.AddRange(data2.UnitsCaptured);
+                SolvaraMonoSingleton<PersistentDataController>.Instance.User.Units.AddRange(returnData.UnitsCaptured);
                 SolvaraMonoSingleton<PersistentDataController>.Instance.User.Currencies.Coins += gameEarnings.CoinsEarned;
                 SolvaraMonoSingleton<PersistentDataController>.Instance.User.Currencies.Gems += gameEarnings.GemsEarned;
                 SolvaraMonoSingleton<PersistentDataController>.Instance.User.Currencies.Orbs += gameEarnings.OrbsEarned;
@@ -482,11 +482,11 @@ public class BattleTowerService : SolvaraMonoSingleton<BattleTowerService>
                     SolvaraMonoSingleton<PersistentDataController>.Instance.User.BattleTower.OpenedChests[stageKey] = opened;
                 }
 
-                OpenChestReturnData data2 = Newtonsoft.Json.JsonConvert.DeserializeObject<OpenChestReturnData>(jsonString);
-                RewardData reward = data2.Reward;
+                OpenChestReturnData returnData = Newtonsoft.Json.JsonConvert.DeserializeObject<OpenChestReturnData>(jsonString);
+                RewardData reward = returnData.Reward;
 
-                SolvaraMonoSingleton<PersistentDataController>.Instance.User.Currencies.Gems = data2.GemsLeft;
-                if (data2.IsRareChest)
+                SolvaraMonoSingleton<PersistentDataController>.Instance.User.Currencies.Gems = returnData.GemsLeft;
+                if (returnData.IsRareChest)
                 {
                     Array.Resize(ref SolvaraMonoSingleton<PersistentDataController>.Instance.User.BattleTower.OpenedRareChests, SolvaraMonoSingleton<PersistentDataController>.Instance.User.BattleTower.OpenedRareChests.Length + 1);
                     SolvaraMonoSingleton<PersistentDataController>.Instance.User.BattleTower.OpenedRareChests[SolvaraMonoSingleton<PersistentDataController>.Instance.User.BattleTower.OpenedRareChests.Length - 1] = stageNum;
@@ -555,7 +555,7 @@ public class BattleTowerService : SolvaraMonoSingleton<BattleTowerService>
 
                 if (onComplete != null)
                 {
-                    onComplete(data2);
+                    onComplete(returnData);
                 }
 
                 if (GameGlobals.ActivateAnalytics)
@@ -632,10 +632,10 @@ public class BattleTowerService : SolvaraMonoSingleton<BattleTowerService>
                     Debug.Log(jsonString);
                 }
 
-                ResetFatigueReturnData data2 = Newtonsoft.Json.JsonConvert.DeserializeObject<ResetFatigueReturnData>(jsonString);
-                if (data2 != null)
+                ResetFatigueReturnData returnData = Newtonsoft.Json.JsonConvert.DeserializeObject<ResetFatigueReturnData>(jsonString);
+                if (returnData != null)
                 {
-                    SolvaraMonoSingleton<PersistentDataController>.Instance.User.Currencies.Gems = data2.GemsLeft;
+                    SolvaraMonoSingleton<PersistentDataController>.Instance.User.Currencies.Gems = returnData.GemsLeft;
                     SolvaraMonoSingleton<PersistentDataController>.Instance.User.BattleTower.UsedUnits.Remove(unitId);
 
                     if (onComplete != null)
@@ -704,12 +704,12 @@ public class BattleTowerService : SolvaraMonoSingleton<BattleTowerService>
                     Debug.Log(jsonString);
                 }
 
-                GetRankingListReturnData data2 = Newtonsoft.Json.JsonConvert.DeserializeObject<GetRankingListReturnData>(jsonString);
+                GetRankingListReturnData returnData = Newtonsoft.Json.JsonConvert.DeserializeObject<GetRankingListReturnData>(jsonString);
 
-                _rankingList = data2.RankingList;
-                _myRank = data2.Rank;
-                _myTurnsTaken = data2.TurnsTaken;
-                _myFurthestStage = data2.StageNum;
+                _rankingList = returnData.RankingList;
+                _myRank = returnData.Rank;
+                _myTurnsTaken = returnData.TurnsTaken;
+                _myFurthestStage = returnData.StageNum;
 
                 _rankingList.Sort((x, y) => {
                     return x.Rank.CompareTo(y.Rank);
