@@ -130,10 +130,10 @@ public class NotificationService : SolvaraMonoSingleton<NotificationService>
                     Debug.Log("notificationRegistration.php: " + www.text);
 
                 // decrypt data
-                string data1 = SolvaraAES.Instance.Decrypt(www.text, iv);
+                string decryptedText = SolvaraAES.Instance.Decrypt(www.text, iv);
 
                 if (Debug.isDebugBuild)
-                    Debug.Log("notificationRegistration.php: " + data1);
+                    Debug.Log("notificationRegistration.php: " + decryptedText);
 
                 PersistentDataController.Instance.UserPref.DeviceToken = deviceToken;
 
