@@ -35,6 +35,27 @@ public class LoadingScreenTests : MenuTest
 		Assert.Equal("MainMenuScene", Application.loadedLevelName);
 	}
 
+	// The sparks tip shows the portraits of its four units.
+	[Fact]
+	public void SparksTipShowsItsUnitsPortraits()
+	{
+		BootToMainMenu();
+		CloseBootPopups();
+		var overlay = SceneTransitionTipsOverlay.Instance;
+		overlay.AllowSceneChange = false;
+		overlay.SceneToLoad = "MainMenuScene";
+		for (int i = 0; i < 4 && overlay.GetComponentInChildren<ScreenTransitionSparks>() == null; i++)
+		{
+			overlay.AnimateOut();
+			overlay.AnimateIn();
+			Run(3f);
+		}
+		var sparks = overlay.GetComponentInChildren<ScreenTransitionSparks>();
+		int[] units = { 146, 149, 152, 158 };
+		for (int i = 0; i < units.Length; i++)
+			Assert.Same(DynamicAssetsManager.Instance.GetPortraitSpriteByUnit(units[i]), sparks.UnitSprites[i].sprite);
+	}
+
 	[Fact]
 	public void AFailedCallShowsTheSpinnerThenARetryDialogThatSendsAgain()
 	{

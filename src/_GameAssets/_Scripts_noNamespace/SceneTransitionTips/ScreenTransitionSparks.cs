@@ -12,12 +12,10 @@ public class ScreenTransitionSparks : SceneTransitionTipsBase
 			146, 149, 152, 158
 		};
 
-		tk2dSpriteCollectionData refCollectionDataspr = null;
-
-		Sprite newSprite = SolvaraMonoSingleton<DynamicAssetsManager>.Instance.GetPortraitSpriteByUnit(units[0]);
 		for (int i = 0; i < units.Length; i++)
 		{
-			if (refCollectionDataspr != null)
+			Sprite newSprite = SolvaraMonoSingleton<DynamicAssetsManager>.Instance.GetPortraitSpriteByUnit(units[i]);
+			if (newSprite != null)
 				UnitSprites[i].sprite = newSprite;
 		}
 	}
