@@ -20,4 +20,21 @@ public class StageTests : BattleTest
 		Assert.Equal(0, Game.WaveNumber);
 		Assert.Equal(Game.Team1PlayerUnits[0], Game.CurActivePlayerUnit);
 	}
+
+	// The server refuses the start: the loading screen closes on the stage's team choice, not on the arena.
+	[Fact]
+	public void RefusedStartStaysOnTheTeamChoice()
+	{
+		Server.SetAnswer("stageStartSinglePlayer", "error:insufficient stamina", true);
+		OpenPreBattle();
+		RunUntil(() => MainMenuManager.Instance.PopUpQueue.Count == 0); // the menu's popups are done
+		Press("_startBtn");
+		RunUntil(() => Count("/stageStartSinglePlayer.php") == 1);
+		Run(3f);
+
+		Assert.False(SceneTransitionTipsOverlay.Instance.IsShowing);
+		Assert.Null(ArenaPanel.Reference);
+		Assert.Same(PreBattlePanel.Instance, Shown);
+		Assert.Equal("MainMenuScene", Application.loadedLevelName);
+	}
 }

@@ -281,8 +281,6 @@ public class PreBattlePanel : NonStackablePanel<PreBattlePanel>
     {
         if (!success)
         {
-            SolvaraMonoSingleton<ArenaService>.Instance.Reset();
-            SolvaraMonoSingletonPanel<ArenaPanel>.Instance.AnimateIn();
             SolvaraMonoSingletonPanel<SceneTransitionTipsOverlay>.Instance.AnimateOut(true);
         }
         else
