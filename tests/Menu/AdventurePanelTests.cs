@@ -49,6 +49,29 @@ public class AdventurePanelTests : MenuTest
 		Assert.False(FriendListPanel.Instance.IsShowing);
 	}
 
+	// Back from the stages: an event's stages go back to the events' chapters; a map chapter's stages close the panel.
+	[Fact]
+	public void BackFromTheStagesGoesBackToTheChaptersOrTheMap()
+	{
+		BootToMainMenu();
+		CloseBootPopups();
+		Press("EventsNode");
+		RunUntil(() => AdventurePanel.Instance.IsShowing);
+		((AdventurePanelChapterScrollItem)AdventurePanel.Instance.ChapterQuickScroll.ScrollListItemInstances[0]).Btn.SimulateClick();
+		Run(1f);
+		Assert.Equal(AdventurePanel.SelectionStateEnum.Stage, AdventurePanel.Instance.SelectionState);
+		Press("AdventurePanel/_backBtn");
+		Run(1f);
+		Assert.True(AdventurePanel.Instance.IsShowing);
+		Assert.Equal(AdventurePanel.SelectionStateEnum.Chapter, AdventurePanel.Instance.SelectionState);
+		Press("AdventurePanel/_backBtn");
+		RunUntil(() => Shown == null);
+
+		OpenChapterFromMap(1);
+		Press("AdventurePanel/_backBtn");
+		RunUntil(() => Shown == null, 3f);
+	}
+
 	// The events' daily chapter, whose 30 minutes are over, tapped in the events list: it offers a reopening for gems.
 	void TapTimedOutEvent(int resetCost)
 	{

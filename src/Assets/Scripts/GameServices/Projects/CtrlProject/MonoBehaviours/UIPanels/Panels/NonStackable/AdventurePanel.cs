@@ -344,9 +344,9 @@ public class AdventurePanel : NonStackablePanel<AdventurePanel> {
 			AnimateOut(true);
 		} else if (_selectionState == SelectionStateEnum.Stage) {
 			if (SelectedWorld.Type == WorldTypeEnum.Event) {
-				AnimateOut(true);
-			} else {
 				UpdateSelectionStateScroller(SelectionStateEnum.Chapter);
+			} else {
+				AnimateOut(true);
 			}
 		}		
 	}	
