@@ -49,6 +49,21 @@ public class CalendarTests : SocialTest
 		Assert.Equal(claims == 1, Shown is CalendarPanel);
 	}
 
+	// No calendar for this month: the calendar closes at once, and the menu's popups go on.
+	[Fact]
+	public void NoCalendarThisMonthShowsAndClaimsNothing()
+	{
+		ChangeAnswer("dataUser", user => user["CalendarRecords"]["CalendarRewards"] = new Newtonsoft.Json.Linq.JArray());
+		bool popupsDone = false;
+		MainMenuManager.ACTION_ON_LOADSCENE = () => popupsDone = true;
+		BootToMainMenu();
+		Run(5f);
+
+		Assert.False(Shown is CalendarPanel);
+		Assert.Equal(0, Count("/calendarClaim.php"));
+		Assert.True(popupsDone);
+	}
+
 	[Fact]
 	public void RefusedClaimRecordsNothing()
 	{

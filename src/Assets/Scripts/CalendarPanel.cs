@@ -86,13 +86,14 @@ public class CalendarPanel : NonStackablePanel<CalendarPanel>
 
 		if(_isInitialised == false || newMonth == true)
 		{
-			_isInitialised = true;
-
 			// Safe check to make sure we don't have anymore dates to collect
 			if(_calendarData == null || SolvaraMonoSingleton<PersistentDataController>.Instance.User.CalendarRecords.NumOfCalendarCollectionThisMonth >= 28)
 			{
 				AnimateOut(true);
+				return;
 			}
+
+			_isInitialised = true;
 
 			// Only add these event handlers and generate the calendar cells once.
 			if(newMonth == false)
