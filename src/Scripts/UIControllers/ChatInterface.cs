@@ -210,11 +210,7 @@ public class ChatInterface : SolvaraMonoSingleton<ChatInterface>
             this._userDetailGO.SetActive(false);
         };
         
-        SolvaraMonoSingleton<ChatService>.Instance.OnChatBan += delegate
-        {
-            base.StartCoroutine(this.AnnounceBanAndDisableChatCoroutine());
-        };
-        
+        SolvaraMonoSingleton<ChatService>.Instance.OnChatBan += new Action(this.HandleChatBan);
         SolvaraMonoSingleton<ChatService>.Instance.OnChannelUpdate += new Action(this.HandleChatUpdate);
         SolvaraMonoSingleton<ChatService>.Instance.OnSystemBroadcast += new Action<ChatService.ChatMessage>(this.HandleAnnouncement);
         this._messageField.onEndEdit.AddListener(new UnityAction<string>(this.OnInputTextEditComplete));
@@ -270,6 +266,8 @@ public class ChatInterface : SolvaraMonoSingleton<ChatInterface>
         if (SolvaraMonoSingleton<ChatService>.Reference != null)
         {
             SolvaraMonoSingleton<ChatService>.Instance.OnChannelUpdate -= new Action(this.HandleChatUpdate);
+            SolvaraMonoSingleton<ChatService>.Instance.OnSystemBroadcast -= new Action<ChatService.ChatMessage>(this.HandleAnnouncement);
+            SolvaraMonoSingleton<ChatService>.Instance.OnChatBan -= new Action(this.HandleChatBan);
         }
         base.OnDestroy();
     }
@@ -340,6 +338,11 @@ public class ChatInterface : SolvaraMonoSingleton<ChatInterface>
             return;
         }
         this._closeAnnounmcenemtTime = Time.timeSinceLevelLoad + 5f;
+    }
+    
+    private void HandleChatBan()
+    {
+        base.StartCoroutine(this.AnnounceBanAndDisableChatCoroutine());
     }
     
     private IEnumerator AnnounceBanAndDisableChatCoroutine()
