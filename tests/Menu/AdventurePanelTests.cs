@@ -32,6 +32,20 @@ public class AdventurePanelTests : MenuTest
 		Assert.Equal(FriendListPanel.DisplayTypeEnum.SelectFriendForBattle, FriendListPanel.Instance.Mode);
 	}
 
+	// A chapter with a quarter off the stamina: the rows show three quarters of the cost, as their "75% STAMINA" says.
+	[Fact]
+	public void StaminaDiscountLowersTheCostShown()
+	{
+		ChangeAnswer("dataWorlds", worlds => worlds["Worlds"].Single(w => (int)w["_id"] == 1)["Chapters"][0]["StaminaDiscount"] = 0.25);
+		BootToMainMenu();
+		CloseBootPopups();
+		OpenChapterFromMap(1);
+
+		var item = StageItems()[1];
+		Assert.Equal("75% STAMINA", Field<TMPro.TextMeshPro>(item, "_bonusTestMesh").text);
+		Assert.Equal("2", Field<TMPro.TextMeshPro>(item, "_staminaTextMesh").text);
+	}
+
 	[Fact]
 	public void AFullUnitBoxStopsTheStart()
 	{

@@ -59,7 +59,7 @@ public class AdventurePanelStageScrollItem : SolvaraMonoBehaviour
         
         if (chapterData.StaminaDiscount > 0f)
         {
-            num2 = Mathf.FloorToInt( ( (float)num2 * chapterData.StaminaDiscount ) );
+            num2 = Mathf.FloorToInt( ( (float)num2 * ( 1f - chapterData.StaminaDiscount ) ) );
         }
         
         this._staminaTextMesh.text = num2.ToString();
