@@ -92,6 +92,9 @@ public class InviteFriendsPanel : NonStackablePanel<InviteFriendsPanel> {
 
 	private void HandleSelectAllOnClick() {
 		for (int i = 0; i < 50 && i < this._filteredList.Count; i++) {
+			if (this._selectedFriendsNames.Contains(this._filteredList[i].name))
+				continue;
+
 			this._selectedFriends.Add(this._filteredList[i]);
 			this._selectedFriendsNames.Add(this._filteredList[i].name);
 		}
