@@ -3,15 +3,6 @@ using System.Text;
 using System.Text.RegularExpressions;
 using UnityEngine;
 
-public class PanelRewardCollectionIcon : SolvaraMonoBehaviour
-{
-    public tk2dSprite Icon;
-    public tk2dSprite IconOverlay;
-    public TMPro.TextMeshPro QtyTextMesh;
-}
-
-
-
 public class RewardCollectionPanel : StackablePanel<RewardCollectionPanel>
 {
 	[SerializeField]
