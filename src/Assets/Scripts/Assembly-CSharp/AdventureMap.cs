@@ -102,7 +102,6 @@ public class AdventureMap : SolvaraMonoSingleton<AdventureMap>
 				break;
 			}
 		}
-		AdventureMapNode adventureMapNode = null;
 		if (adventureMapWorld != null)
 		{
 			for (int j = 0; j < adventureMapWorld.Nodes.Length; j++)
@@ -113,7 +112,7 @@ public class AdventureMap : SolvaraMonoSingleton<AdventureMap>
 				}
 			}
 		}
-		return adventureMapNode;
+		return null;
 	}
 
 	public AdventureMapNode FindNodeAnyType(int worldId, int nodeIdx = 0)
@@ -205,7 +204,7 @@ public class AdventureMap : SolvaraMonoSingleton<AdventureMap>
 				break;
 			}
 		}
-		if (!(adventureMapWorld == null))
+		if (adventureMapWorld != null)
 		{
 			adventureMapWorld.Initialise();
 			for (int j = 0; j < _worlds.Length; j++)
@@ -222,8 +221,7 @@ public class AdventureMap : SolvaraMonoSingleton<AdventureMap>
 			SolvaraMonoSingleton<CameraPinchZoom>.Instance.SetBounds(adventureMapWorld.CameraXBounds, adventureMapWorld.CameraYBounds);
 			SolvaraMonoSingleton<CameraPinchZoom>.Instance.SetZoom(adventureMapWorld.ZoomMinBounds, adventureMapWorld.ZoomMaxBounds);
 			_playerSprite.transform.localScale = new Vector3(adventureMapWorld.PlayerSpriteSize, adventureMapWorld.PlayerSpriteSize, 1f);
-			AdventureMapNode adventureMapNode = null;
-			adventureMapNode = ((goToNodeType != AdvMapNodeType.WorldPortal) ? FindNode(worldId, goToNodeType, idx) : FindWorldPortalNode(worldId, _playerMarkerCurrentWorldId));
+			AdventureMapNode adventureMapNode = (goToNodeType != AdvMapNodeType.WorldPortal) ? FindNode(worldId, goToNodeType, idx) : FindWorldPortalNode(worldId, _playerMarkerCurrentWorldId);
 			if (adventureMapNode == null)
 			{
 				adventureMapNode = FindNodeAnyType(worldId);
@@ -259,7 +257,7 @@ public class AdventureMap : SolvaraMonoSingleton<AdventureMap>
 	{
 		for (int i = 0; i < _worlds[_playerMarkerCurrentWorldId].Nodes.Length; i++)
 		{
-			if (_worlds[_playerMarkerCurrentWorldId].Nodes[i].NodeType != default(AdvMapNodeType))
+			if (_worlds[_playerMarkerCurrentWorldId].Nodes[i].NodeType != AdvMapNodeType.AdventureChapter)
 			{
 				_worlds[_playerMarkerCurrentWorldId].Nodes[i].gameObject.SetActive(false);
 			}
@@ -292,14 +290,14 @@ public class AdventureMap : SolvaraMonoSingleton<AdventureMap>
 			tk2dUIAudioManager.Instance.Play(_playerSpriteTravelSfx);
 			float upHeight = magnitude / 3f;
 			Go.to(_playerSprite.transform, duration * 0.3f, new TweenConfig().addTweenProperty(new SolvaraGoKitMoveAddTransformTweenProperty(new Vector3(0f, upHeight, 0f))).setEaseType(EaseType.QuadOut));
-			Go.to(_playerSprite.transform, duration * 0.3f, new TweenConfig().addTweenProperty(new SolvaraGoKitMoveAddTransformTweenProperty(new Vector3(0f, 0f - upHeight, 0f))).setEaseType(EaseType.QuadIn).setDelay(duration * 0.3f));
+			Go.to(_playerSprite.transform, duration * 0.3f, new TweenConfig().addTweenProperty(new SolvaraGoKitMoveAddTransformTweenProperty(new Vector3(0f, -upHeight, 0f))).setEaseType(EaseType.QuadIn).setDelay(duration * 0.3f));
 			upHeight *= 0.5f;
 			Tween tween = Go.to(_playerSprite.transform, duration * 0.2f, new TweenConfig().addTweenProperty(new SolvaraGoKitMoveAddTransformTweenProperty(new Vector3(0f, upHeight, 0f))).setEaseType(EaseType.QuadOut).setDelay(duration * 0.6f));
 			tween.setOnStartHandler(delegate
 			{
 				tk2dUIAudioManager.Instance.Play(_playerSpriteTravelSfx);
 			});
-			Go.to(_playerSprite.transform, duration * 0.2f, new TweenConfig().addTweenProperty(new SolvaraGoKitMoveAddTransformTweenProperty(new Vector3(0f, 0f - upHeight, 0f))).setEaseType(EaseType.QuadIn).setDelay(duration * 0.8f));
+			Go.to(_playerSprite.transform, duration * 0.2f, new TweenConfig().addTweenProperty(new SolvaraGoKitMoveAddTransformTweenProperty(new Vector3(0f, -upHeight, 0f))).setEaseType(EaseType.QuadIn).setDelay(duration * 0.8f));
 			_playerSpriteTrail.gameObject.SetActive(true);
 		}
 		else
