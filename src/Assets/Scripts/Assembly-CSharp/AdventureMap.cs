@@ -168,9 +168,9 @@ public class AdventureMap : SolvaraMonoSingleton<AdventureMap>
 			Vector3 localPosition = node.transform.localPosition;
 			if (immediate)
 			{
-				Vector3 localPosition2 = localPosition;
-				localPosition2.z = _playerSpriteRootTransform.localPosition.z;
-				_playerSpriteRootTransform.localPosition = localPosition2;
+				Vector3 playerPosition = localPosition;
+				playerPosition.z = _playerSpriteRootTransform.localPosition.z;
+				_playerSpriteRootTransform.localPosition = playerPosition;
 				SolvaraMonoSingleton<CameraPinchZoom>.Instance.PanTo(localPosition, true);
 				if (onComplete != null)
 				{
@@ -229,9 +229,9 @@ public class AdventureMap : SolvaraMonoSingleton<AdventureMap>
 			if (adventureMapNode != null)
 			{
 				Vector3 localPosition = adventureMapNode.transform.localPosition;
-				Vector3 localPosition2 = localPosition;
-				localPosition2.z = _playerSpriteRootTransform.localPosition.z;
-				_playerSpriteRootTransform.localPosition = localPosition2;
+				Vector3 playerPosition = localPosition;
+				playerPosition.z = _playerSpriteRootTransform.localPosition.z;
+				_playerSpriteRootTransform.localPosition = playerPosition;
 				_playerMarkerCurNode = adventureMapNode;
 				SolvaraMonoSingleton<CameraPinchZoom>.Instance.PanTo(localPosition, true);
 			}
@@ -346,8 +346,8 @@ public class AdventureMap : SolvaraMonoSingleton<AdventureMap>
 		_playerMarkerCurrentWorldId = SolvaraMonoSingleton<PersistentDataController>.Instance.UserPref.LastVisitedWorld;
 		for (int i = 0; i < _worlds.Length; i++)
 		{
-			bool flag = _worlds[i].WorldId == SolvaraMonoSingleton<PersistentDataController>.Instance.UserPref.LastVisitedWorld;
-			if (flag)
+			bool isLastVisitedWorld = _worlds[i].WorldId == SolvaraMonoSingleton<PersistentDataController>.Instance.UserPref.LastVisitedWorld;
+			if (isLastVisitedWorld)
 			{
 				_worlds[i].Initialise();
 				SolvaraMonoSingleton<CameraPinchZoom>.Instance.SetBounds(_worlds[i].CameraXBounds, _worlds[i].CameraYBounds);
@@ -355,7 +355,7 @@ public class AdventureMap : SolvaraMonoSingleton<AdventureMap>
 				_playerSprite.transform.localScale = new Vector3(_worlds[i].PlayerSpriteSize, _worlds[i].PlayerSpriteSize, 1f);
 				_cloudSystem.ResetNStart(_worlds[i].CameraXBounds, _worlds[i].CameraYBounds);
 			}
-			_worlds[i].Node.SetActive(flag);
+			_worlds[i].Node.SetActive(isLastVisitedWorld);
 		}
 		AdventureMapNode lastVisitedNode = FindNode(SolvaraMonoSingleton<PersistentDataController>.Instance.UserPref.LastVisitedWorld, SolvaraMonoSingleton<PersistentDataController>.Instance.UserPref.LastVisitedNodeType, SolvaraMonoSingleton<PersistentDataController>.Instance.UserPref.LastVisitedNodeIdx);
 		if (lastVisitedNode == null)
