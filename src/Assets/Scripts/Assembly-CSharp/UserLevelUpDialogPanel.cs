@@ -44,15 +44,15 @@ public class UserLevelUpDialogPanel : StackablePanel<UserLevelUpDialogPanel>
 		}
 		_isShowing = true;
 		float newZPos = 0f;
-		for (int num = StackablePanelStacks.Stacks.Length - 1; num >= 0; num--)
+		for (int i = StackablePanelStacks.Stacks.Length - 1; i >= 0; i--)
 		{
-			if (StackablePanelStacks.Stacks[num] == null && (num == 0 || StackablePanelStacks.Stacks[num - 1] != null))
+			if (StackablePanelStacks.Stacks[i] == null && (i == 0 || StackablePanelStacks.Stacks[i - 1] != null))
 			{
-				_stackId = num;
-				StackablePanelStacks.Stacks[num] = this;
-				if (num - 1 >= 0)
+				_stackId = i;
+				StackablePanelStacks.Stacks[i] = this;
+				if (i - 1 >= 0)
 				{
-					newZPos = StackablePanelStacks.Stacks[num - 1].transform.localPosition.z;
+					newZPos = StackablePanelStacks.Stacks[i - 1].transform.localPosition.z;
 				}
 				break;
 			}
@@ -73,22 +73,22 @@ public class UserLevelUpDialogPanel : StackablePanel<UserLevelUpDialogPanel>
 		transform.parent = SolvaraMonoSingleton<CameraAnchor>.Instance.CenterAnchor.transform;
 		transform.localPosition = new Vector3(0f, 0f, newZPos - (float)((_stackId + 1) * 50) + offset);
 		_levelTextMesh.text = "Level " + NewLevel;
-		int maxStaminaAtLvl = UserCurrencies.GetMaxStaminaAtLvl(NewLevel - 1);
-		int maxStaminaAtLvl2 = UserCurrencies.GetMaxStaminaAtLvl(NewLevel);
-		if (maxStaminaAtLvl2 - maxStaminaAtLvl > 0)
+		int prevMaxStamina = UserCurrencies.GetMaxStaminaAtLvl(NewLevel - 1);
+		int newMaxStamina = UserCurrencies.GetMaxStaminaAtLvl(NewLevel);
+		if (newMaxStamina - prevMaxStamina > 0)
 		{
-			_energyTextMesh.text = maxStaminaAtLvl + " To " + maxStaminaAtLvl2;
+			_energyTextMesh.text = prevMaxStamina + " To " + newMaxStamina;
 		}
 		else
 		{
 			_energyTextMesh.text = "REFILLED";
 		}
-		int num2 = UserData.CalculateTeamCost(NewLevel - 1);
-		int num3 = UserData.CalculateTeamCost(NewLevel);
-		if (num3 - num2 > 0)
+		int prevTeamCost = UserData.CalculateTeamCost(NewLevel - 1);
+		int newTeamCost = UserData.CalculateTeamCost(NewLevel);
+		if (newTeamCost - prevTeamCost > 0)
 		{
 			_teamCostGO.SetActive(true);
-			_teamCostTextMesh.text = "TEAM COST +" + (num3 - num2);
+			_teamCostTextMesh.text = "TEAM COST +" + (newTeamCost - prevTeamCost);
 		}
 		else
 		{
