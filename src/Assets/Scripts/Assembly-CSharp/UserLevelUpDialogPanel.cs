@@ -71,7 +71,7 @@ public class UserLevelUpDialogPanel : StackablePanel<UserLevelUpDialogPanel>
 		}
 		gameObject.SetActive(true);
 		transform.parent = SolvaraMonoSingleton<CameraAnchor>.Instance.CenterAnchor.transform;
-		transform.localPosition = new Vector3(0f, 0f, newZPos - (float)((_stackId + 1) * 50) + offset);
+		transform.localPosition = new Vector3(0f, 0f, newZPos - (_stackId + 1) * 50f + offset);
 		_levelTextMesh.text = "Level " + NewLevel;
 		int prevMaxStamina = UserCurrencies.GetMaxStaminaAtLvl(NewLevel - 1);
 		int newMaxStamina = UserCurrencies.GetMaxStaminaAtLvl(NewLevel);
