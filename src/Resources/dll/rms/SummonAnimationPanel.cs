@@ -149,10 +149,10 @@ public class SummonAnimationPanel : StackablePanel<SummonAnimationPanel>
 				}
 			}
 		}
-		base.transform.parent = SolvaraMonoSingleton<CameraAnchor>.Instance.CenterAnchor.transform;
-		base.transform.localPosition = new Vector3(0f, 0f, -500f - (float)_stackId * 50f);
-		_visibleNodeGO.SetActive(value: false);
-		_backgroundFader.gameObject.SetActive(value: true);
+		transform.parent = SolvaraMonoSingleton<CameraAnchor>.Instance.CenterAnchor.transform;
+		transform.localPosition = new Vector3(0f, 0f, -500f - _stackId * 50f);
+		_visibleNodeGO.SetActive(false);
+		_backgroundFader.gameObject.SetActive(true);
 		_backgroundFader.color = Color.clear;
 		Go.to(_backgroundFader, 0.7f, new TweenConfig().addTweenProperty(new SolvaraGoKitTk2dBaseSpriteColorTweenProperty(Color.black)));
 		if (!_isInitialised)
@@ -173,15 +173,15 @@ public class SummonAnimationPanel : StackablePanel<SummonAnimationPanel>
 			_isShowing = false;
 			StackablePanelStacks.Stacks[_stackId] = null;
 			_stackId = -1;
-			base.transform.parent = null;
+			transform.parent = null;
 			Tween tween = Go.to(_backgroundFader, 0.7f, new TweenConfig().addTweenProperty(new SolvaraGoKitTk2dBaseSpriteColorTweenProperty(Color.black)));
 			tween.setOnCompleteHandler(delegate
 			{
-				_visibleNodeGO.SetActive(value: false);
+				_visibleNodeGO.SetActive(false);
 				Tween tween2 = Go.to(_backgroundFader, 0.7f, new TweenConfig().addTweenProperty(new SolvaraGoKitTk2dBaseSpriteColorTweenProperty(Color.clear)));
 				tween2.setOnCompleteHandler(delegate
 				{
-					base.transform.localPosition = new Vector3(-2000f, -2000f, 0f);
+					transform.localPosition = new Vector3(-2000f, -2000f, 0f);
 				});
 			});
 			SummonedUnits = null;
@@ -243,7 +243,7 @@ public class SummonAnimationPanel : StackablePanel<SummonAnimationPanel>
 			_rarityTextMesh.enableVertexGradient = true;
 			_rarityTextMesh.colorGradient = vertexColor3;
 		}
-		_rarityTextMesh.gameObject.SetActive(value: false);
+		_rarityTextMesh.gameObject.SetActive(false);
 		Sprite portraitSpriteByUnit = SolvaraMonoSingleton<DynamicAssetsManager>.Instance.GetPortraitSpriteByUnit(strongestSummon.UnitNum);
 		if (portraitSpriteByUnit != null)
 		{
@@ -253,18 +253,18 @@ public class SummonAnimationPanel : StackablePanel<SummonAnimationPanel>
 			_unitSprite.transform.localPosition = localPosition;
 		}
 		_slowRotations = false;
-		_handNode.SetActive(value: false);
+		_handNode.SetActive(false);
 		_motifGlowSprite.color = SolvaraColor.Transparent;
 		_portalSprite.scale = Vector3.zero;
 		_portalTransform.localRotation = Quaternion.identity;
 		_motifTransform.localRotation = Quaternion.identity;
-		_unitNode.SetActive(value: false);
-		_floorCrackGO.SetActive(value: false);
-		_diskSprite.gameObject.SetActive(value: true);
+		_unitNode.SetActive(false);
+		_floorCrackGO.SetActive(false);
+		_diskSprite.gameObject.SetActive(true);
 		_diskSprite.transform.localScale = new Vector3(0f, 0f, 1f);
 		yield return new WaitForSeconds(0.7f);
 		Go.to(_backgroundFader, 0.5f, new TweenConfig().addTweenProperty(new SolvaraGoKitTk2dBaseSpriteColorTweenProperty(Color.clear)));
-		_visibleNodeGO.SetActive(value: true);
+		_visibleNodeGO.SetActive(true);
 		if (unitGameData.Rarity >= 4)
 		{
 			_lightningStormParticle.Play();
@@ -323,7 +323,7 @@ public class SummonAnimationPanel : StackablePanel<SummonAnimationPanel>
 		_starParticle.Play();
 		if (showRareTitle)
 		{
-			_rarityTextMesh.gameObject.SetActive(value: true);
+			_rarityTextMesh.gameObject.SetActive(true);
 			_rarityTextMesh.transform.localScale = new Vector3(0.3f, 0.3f, 0.3f);
 			Go.to(_rarityTextMesh.transform, 0.5f, new TweenConfig().scale(Vector3.one, false).setEaseType(EaseType.ElasticOut));
 		}
@@ -352,11 +352,10 @@ public class SummonAnimationPanel : StackablePanel<SummonAnimationPanel>
 		_floorSmashParticle.Play();
 		_diskSpriteElectricParticle.Play();
 		yield return new WaitForSeconds(0.05f);
-		_floorCrackGO.SetActive(value: true);
+		_floorCrackGO.SetActive(true);
 		_floorCrackRockSprite.color = SolvaraColor.GetElementColor1(unitGameData.Elem);
 		_floorCrackSprite.color = SolvaraColor.GetElementColor2(unitGameData.Elem);
 		Go.from(_floorCrackTransform, 0.15f, new TweenConfig().scale(new Vector3(0f, 0f, 1f), false));
-		float realtimeSinceStartup = Time.realtimeSinceStartup;
 		while (!_skip)
 		{
 			yield return null;
@@ -368,15 +367,15 @@ public class SummonAnimationPanel : StackablePanel<SummonAnimationPanel>
 		_diskSpriteExplosionParticle.Play();
 		_diskSpriteElectricParticle.Stop();
 		yield return new WaitForSeconds(0.2f);
-		_unitNode.SetActive(value: true);
-		_diskSprite.gameObject.SetActive(value: false);
-		_floorCrackGO.SetActive(value: false);
+		_unitNode.SetActive(true);
+		_diskSprite.gameObject.SetActive(false);
+		_floorCrackGO.SetActive(false);
 		_diskSpriteTrailParticle.Stop();
 		Tween unitSpriteTween = Go.to(_unitSprite.transform, 10f, new TweenConfig().localPosition(new Vector3(0f, 200f, 0f), true));
 		_sunraysParticle.Play();
 		_glowParticle.Play();
 		_skip = false;
-		realtimeSinceStartup = Time.realtimeSinceStartup;
+		float realtimeSinceStartup = Time.realtimeSinceStartup;
 		while (!_skip && Time.realtimeSinceStartup - realtimeSinceStartup < 3f)
 		{
 			yield return null;
@@ -389,7 +388,7 @@ public class SummonAnimationPanel : StackablePanel<SummonAnimationPanel>
 			yield return new WaitForSeconds(0.5f);
 			SolvaraMonoSingletonPanel<SummonMultiResultPanel>.Instance.SummonedUnits = SummonedUnits;
 			SolvaraMonoSingletonPanel<SummonMultiResultPanel>.Instance.AnimateIn(0f);
-			AnimateOut(setInactive: true);
+			AnimateOut(true);
 		}
 		else
 		{
@@ -402,7 +401,7 @@ public class SummonAnimationPanel : StackablePanel<SummonAnimationPanel>
 			SolvaraMonoSingletonPanel<UnitDescriptionPanel>.Instance.AnimateIn(0f);
 			SolvaraMonoSingletonPanel<UnitDescriptionPanel>.Instance.ShowShareBtn = true;
 			SolvaraMonoSingleton<PersistentDataController>.Instance.User.Records.ServerUpdated.AddUnitsOwnBeforeIfNotExist(strongestSummon.UnitNum);
-			AnimateOut(setInactive: true);
+			AnimateOut(true);
 		}
 	}
 
