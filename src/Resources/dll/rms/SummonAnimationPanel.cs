@@ -137,14 +137,14 @@ public class SummonAnimationPanel : StackablePanel<SummonAnimationPanel>
 			return;
 		}
 		_isShowing = true;
-		for (int num = StackablePanelStacks.Stacks.Length - 1; num >= 0; num--)
+		for (int i = StackablePanelStacks.Stacks.Length - 1; i >= 0; i--)
 		{
-			if (StackablePanelStacks.Stacks[num] == null)
+			if (StackablePanelStacks.Stacks[i] == null)
 			{
-				if (num == 0 || StackablePanelStacks.Stacks[num - 1] != null)
+				if (i == 0 || StackablePanelStacks.Stacks[i - 1] != null)
 				{
-					_stackId = num;
-					StackablePanelStacks.Stacks[num] = this;
+					_stackId = i;
+					StackablePanelStacks.Stacks[i] = this;
 					break;
 				}
 			}
@@ -223,25 +223,25 @@ public class SummonAnimationPanel : StackablePanel<SummonAnimationPanel>
 		{
 			_rarityTextMesh.text = "SUPER RARE!";
 			showRareTitle = true;
-			VertexGradient vertexColor2 = default(VertexGradient);
-			vertexColor2.topLeft = rare4Color1;
-			vertexColor2.topRight = rare4Color1;
-			vertexColor2.bottomLeft = rare4Color2;
-			vertexColor2.bottomRight = rare4Color2;
+			VertexGradient vertexColor = default(VertexGradient);
+			vertexColor.topLeft = rare4Color1;
+			vertexColor.topRight = rare4Color1;
+			vertexColor.bottomLeft = rare4Color2;
+			vertexColor.bottomRight = rare4Color2;
 			_rarityTextMesh.enableVertexGradient = true;
-			_rarityTextMesh.colorGradient = vertexColor2;
+			_rarityTextMesh.colorGradient = vertexColor;
 		}
 		else if (unitGameData.Rarity >= 3)
 		{
 			_rarityTextMesh.text = "RARE!";
 			showRareTitle = true;
-			VertexGradient vertexColor3 = default(VertexGradient);
-			vertexColor3.topLeft = rare3Color1;
-			vertexColor3.topRight = rare3Color1;
-			vertexColor3.bottomLeft = rare3Color2;
-			vertexColor3.bottomRight = rare3Color2;
+			VertexGradient vertexColor = default(VertexGradient);
+			vertexColor.topLeft = rare3Color1;
+			vertexColor.topRight = rare3Color1;
+			vertexColor.bottomLeft = rare3Color2;
+			vertexColor.bottomRight = rare3Color2;
 			_rarityTextMesh.enableVertexGradient = true;
-			_rarityTextMesh.colorGradient = vertexColor3;
+			_rarityTextMesh.colorGradient = vertexColor;
 		}
 		_rarityTextMesh.gameObject.SetActive(false);
 		Sprite portraitSpriteByUnit = SolvaraMonoSingleton<DynamicAssetsManager>.Instance.GetPortraitSpriteByUnit(strongestSummon.UnitNum);
