@@ -453,9 +453,9 @@ public class FriendListPanel : NonStackablePanel<FriendListPanel> {
     _sortedAllyList.AddRange(SolvaraMonoSingleton<PersistentDataController>.Instance.User.Friends.Active);
     _sortedAllyList.AddRange(SolvaraMonoSingleton<PersistentDataController>.Instance.User.Strangers);
     _sortedAllyList.Sort(delegate(FriendData x, FriendData y) {
-      bool xReady = x.LastUsedTime + GameGlobals.BringFriendToBattleInterval - SolvaraMonoSingleton<GeneralService>.Instance.ServerTimestamp > 0;
-      bool yReady = y.LastUsedTime + GameGlobals.BringFriendToBattleInterval - SolvaraMonoSingleton<GeneralService>.Instance.ServerTimestamp > 0;
-      int compare = xReady.CompareTo(yReady);
+      bool xResting = x.LastUsedTime + GameGlobals.BringFriendToBattleInterval - SolvaraMonoSingleton<GeneralService>.Instance.ServerTimestamp > 0;
+      bool yResting = y.LastUsedTime + GameGlobals.BringFriendToBattleInterval - SolvaraMonoSingleton<GeneralService>.Instance.ServerTimestamp > 0;
+      int compare = xResting.CompareTo(yResting);
 
       if (compare != 0) {
         return compare;
