@@ -53,16 +53,16 @@ public class AdventurePanelStageScrollItem : SolvaraMonoBehaviour
         }
         
         this._iconUnitySprite.sprite = SolvaraMonoSingleton<DynamicAssetsManager>.Instance.GetPortraitSpriteByUnit(stageBossUnitId);
-        float num = Mathf.Min( (140f / this._iconUnitySprite.sprite.rect.width ), (145f / this._iconUnitySprite.sprite.rect.height));
-        this._iconUnitySprite.transform.localScale = new Vector3(num, num, 1f);
-        int num2 = stageData.StaminaReq;
+        float iconScale = Mathf.Min( (140f / this._iconUnitySprite.sprite.rect.width ), (145f / this._iconUnitySprite.sprite.rect.height));
+        this._iconUnitySprite.transform.localScale = new Vector3(iconScale, iconScale, 1f);
+        int staminaCost = stageData.StaminaReq;
         
         if (chapterData.StaminaDiscount > 0f)
         {
-            num2 = Mathf.FloorToInt( ( (float)num2 * ( 1f - chapterData.StaminaDiscount ) ) );
+            staminaCost = Mathf.FloorToInt( ( (float)staminaCost * ( 1f - chapterData.StaminaDiscount ) ) );
         }
         
-        this._staminaTextMesh.text = num2.ToString();
+        this._staminaTextMesh.text = staminaCost.ToString();
         this._wavesTextMesh.text = stageData.NumWaves.ToString();
         
         if (StageDataUtility.IsStageCleared(stageData, chapterData.CreationTimestamp, difficulty))
