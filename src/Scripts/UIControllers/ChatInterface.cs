@@ -124,7 +124,7 @@ public class ChatInterface : SolvaraMonoSingleton<ChatInterface>
             base.gameObject.SetActive(false);
         }
         
-        this._openChatBtn.OnClick += new Action(this.OpenFullFrame);
+        this._openChatBtn.OnClick += this.OpenFullFrame;
         this._backBtn.OnClick += delegate
         {
             this._fullDisplayGO.SetActive(false);
@@ -184,7 +184,7 @@ public class ChatInterface : SolvaraMonoSingleton<ChatInterface>
             });
         };
         
-        if ((UnityEngine.Object)this._copyNameBtn)
+        if (this._copyNameBtn)
         {
             this._copyNameBtn.OnClick += delegate
             {
@@ -210,14 +210,14 @@ public class ChatInterface : SolvaraMonoSingleton<ChatInterface>
             this._userDetailGO.SetActive(false);
         };
         
-        SolvaraMonoSingleton<ChatService>.Instance.OnChatBan += new Action(this.HandleChatBan);
-        SolvaraMonoSingleton<ChatService>.Instance.OnChannelUpdate += new Action(this.HandleChatUpdate);
-        SolvaraMonoSingleton<ChatService>.Instance.OnSystemBroadcast += new Action<ChatService.ChatMessage>(this.HandleAnnouncement);
-        this._messageField.onEndEdit.AddListener(new UnityAction<string>(this.OnInputTextEditComplete));
-        this._targetField.onEndEdit.AddListener(new UnityAction<string>(this.OnTargetTextEditComplete));
-        this._channelField.onEndEdit.AddListener(new UnityAction<string>(this.OnChannelTextEditComplete));
-		this._messageField.onValueChange.AddListener(new UnityAction<string>(this.OnMessageTextValueChange));
-        this._channelField.onValueChange.AddListener(new UnityAction<string>(this.OnChannelTextValueChange));
+        SolvaraMonoSingleton<ChatService>.Instance.OnChatBan += this.HandleChatBan;
+        SolvaraMonoSingleton<ChatService>.Instance.OnChannelUpdate += this.HandleChatUpdate;
+        SolvaraMonoSingleton<ChatService>.Instance.OnSystemBroadcast += this.HandleAnnouncement;
+        this._messageField.onEndEdit.AddListener(this.OnInputTextEditComplete);
+        this._targetField.onEndEdit.AddListener(this.OnTargetTextEditComplete);
+        this._channelField.onEndEdit.AddListener(this.OnChannelTextEditComplete);
+		this._messageField.onValueChange.AddListener(this.OnMessageTextValueChange);
+        this._channelField.onValueChange.AddListener(this.OnChannelTextValueChange);
         this._targetFieldPlaceholderText.text = SolvaraMonoSingleton<PersistentDataController>.Instance.LanguagePack.Translate(this._targetFieldPlaceholderText.text);
         this._messageFieldlaceholderText.text = SolvaraMonoSingleton<PersistentDataController>.Instance.LanguagePack.Translate(this._messageFieldlaceholderText.text);
         this.HandleChatUpdate();
@@ -248,7 +248,7 @@ public class ChatInterface : SolvaraMonoSingleton<ChatInterface>
         {
             this._scrollItemTemplate.gameObject.SetActive(false);
             Vector3 position = this._scrollItemTemplate.transform.position;
-            ChatPanelScrollItem chatPanelScrollItem = UnityEngine.Object.Instantiate(this._scrollItemTemplate, position, Quaternion.identity) as ChatPanelScrollItem;
+            ChatPanelScrollItem chatPanelScrollItem = Instantiate(this._scrollItemTemplate, position, Quaternion.identity) as ChatPanelScrollItem;
             chatPanelScrollItem.transform.parent = this._scrollerContentTransform;
             this._scrollItems.Add(chatPanelScrollItem);
         }
@@ -265,9 +265,9 @@ public class ChatInterface : SolvaraMonoSingleton<ChatInterface>
     {
         if (SolvaraMonoSingleton<ChatService>.Reference != null)
         {
-            SolvaraMonoSingleton<ChatService>.Instance.OnChannelUpdate -= new Action(this.HandleChatUpdate);
-            SolvaraMonoSingleton<ChatService>.Instance.OnSystemBroadcast -= new Action<ChatService.ChatMessage>(this.HandleAnnouncement);
-            SolvaraMonoSingleton<ChatService>.Instance.OnChatBan -= new Action(this.HandleChatBan);
+            SolvaraMonoSingleton<ChatService>.Instance.OnChannelUpdate -= this.HandleChatUpdate;
+            SolvaraMonoSingleton<ChatService>.Instance.OnSystemBroadcast -= this.HandleAnnouncement;
+            SolvaraMonoSingleton<ChatService>.Instance.OnChatBan -= this.HandleChatBan;
         }
         base.OnDestroy();
     }
