@@ -235,30 +235,30 @@ public class ChatInterface : SolvaraMonoSingleton<ChatInterface>
     
     private void UpdateScrollItem(int rowIdx)
     {
-        int num = (rowIdx + SolvaraMonoSingleton<ChatService>.Instance.HeadMsgIdx) % SolvaraMonoSingleton<ChatService>.Instance.MaxMsgStored;
-        if (num >= SolvaraMonoSingleton<ChatService>.Instance.Messages.Count)
+        int itemIdx = (rowIdx + SolvaraMonoSingleton<ChatService>.Instance.HeadMsgIdx) % SolvaraMonoSingleton<ChatService>.Instance.MaxMsgStored;
+        if (itemIdx >= SolvaraMonoSingleton<ChatService>.Instance.Messages.Count)
         {
-            if (num < this._scrollItems.Count)
+            if (itemIdx < this._scrollItems.Count)
             {
-                this._scrollItems[num].gameObject.SetActive(false);
+                this._scrollItems[itemIdx].gameObject.SetActive(false);
             }
             return;
         }
-        while (this._scrollItems.Count <= num)
+        while (this._scrollItems.Count <= itemIdx)
         {
             this._scrollItemTemplate.gameObject.SetActive(false);
             Vector3 position = this._scrollItemTemplate.transform.position;
-            ChatPanelScrollItem chatPanelScrollItem = Instantiate(this._scrollItemTemplate, position, Quaternion.identity) as ChatPanelScrollItem;
-            chatPanelScrollItem.transform.parent = this._scrollerContentTransform;
-            this._scrollItems.Add(chatPanelScrollItem);
+            ChatPanelScrollItem newScrollItem = Instantiate(this._scrollItemTemplate, position, Quaternion.identity) as ChatPanelScrollItem;
+            newScrollItem.transform.parent = this._scrollerContentTransform;
+            this._scrollItems.Add(newScrollItem);
         }
-        ChatPanelScrollItem chatPanelScrollItem2 = this._scrollItems[num];
-        chatPanelScrollItem2.gameObject.SetActive(true);
-        chatPanelScrollItem2.UpdateUI(SolvaraMonoSingleton<ChatService>.Instance.Messages[rowIdx], -1);
-        Vector3 localPosition = chatPanelScrollItem2.transform.localPosition;
+        ChatPanelScrollItem scrollItem = this._scrollItems[itemIdx];
+        scrollItem.gameObject.SetActive(true);
+        scrollItem.UpdateUI(SolvaraMonoSingleton<ChatService>.Instance.Messages[rowIdx], -1);
+        Vector3 localPosition = scrollItem.transform.localPosition;
         localPosition.y = -this._nxtScrollItemSpacing;
-        chatPanelScrollItem2.transform.localPosition = localPosition;
-        this._nxtScrollItemSpacing += chatPanelScrollItem2.BodyText.preferredHeight + 9f;
+        scrollItem.transform.localPosition = localPosition;
+        this._nxtScrollItemSpacing += scrollItem.BodyText.preferredHeight + 9f;
     }
     
     protected override void OnDestroy()
@@ -312,9 +312,9 @@ public class ChatInterface : SolvaraMonoSingleton<ChatInterface>
 		
         if (this._fullDisplayGO.activeSelf)
         {
-            bool flag = this._scroller.Value > 0.95f;
+            bool wasScrolledToEnd = this._scroller.Value > 0.95f;
             this.UpdateBody();
-            if (flag)
+            if (wasScrolledToEnd)
             {
                 this._scroller.SetScrollPercentWithoutEvent(1f);
             }
@@ -456,26 +456,26 @@ public class ChatInterface : SolvaraMonoSingleton<ChatInterface>
             text = this._keyboard.text;
             this._keyboard = null;
         }
-        int num = 0;
-        if (!int.TryParse(text, out num))
+        int channel = 0;
+        if (!int.TryParse(text, out channel))
         {
             this._channelField.text = string.Empty;
             return;
         }
-        if (num == SolvaraMonoSingleton<ChatService>.Instance.Channel)
+        if (channel == SolvaraMonoSingleton<ChatService>.Instance.Channel)
         {
             this._channelField.text = string.Empty;
             return;
         }
-        if (num > SolvaraMonoSingleton<PersistentDataController>.Instance.User.MaxChatChannel || num < 1)
+        if (channel > SolvaraMonoSingleton<PersistentDataController>.Instance.User.MaxChatChannel || channel < 1)
         {
             SolvaraMonoSingleton<ChatService>.Instance.InsertMsg("System", "Only channels 1 to " + SolvaraMonoSingleton<PersistentDataController>.Instance.User.MaxChatChannel + " is allowed.", ChatService.ChatMessageTypeEnum.System);
             this._channelField.text = string.Empty;
             return;
         }
         this._channelField.text = string.Empty;
-        SolvaraMonoSingleton<ChatService>.Instance.Get(num);
-        SolvaraMonoSingleton<PersistentDataController>.Instance.UserPref.LastChatChannel = num;
+        SolvaraMonoSingleton<ChatService>.Instance.Get(channel);
+        SolvaraMonoSingleton<PersistentDataController>.Instance.UserPref.LastChatChannel = channel;
     }
 
     private void OnChannelTextValueChange(string text)
