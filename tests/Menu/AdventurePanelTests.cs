@@ -32,6 +32,20 @@ public class AdventurePanelTests : MenuTest
 		Assert.Equal(FriendListPanel.DisplayTypeEnum.SelectFriendForBattle, FriendListPanel.Instance.Mode);
 	}
 
+	// A chapter with a quarter off the stamina: the rows show three quarters of the cost, as their "75% STAMINA" says.
+	[Fact]
+	public void StaminaDiscountLowersTheCostShown()
+	{
+		ChangeAnswer("dataWorlds", worlds => worlds["Worlds"].Single(w => (int)w["_id"] == 1)["Chapters"][0]["StaminaDiscount"] = 0.25);
+		BootToMainMenu();
+		CloseBootPopups();
+		OpenChapterFromMap(1);
+
+		var item = StageItems()[1];
+		Assert.Equal("75% STAMINA", Field<TMPro.TextMeshPro>(item, "_bonusTestMesh").text);
+		Assert.Equal("2", Field<TMPro.TextMeshPro>(item, "_staminaTextMesh").text);
+	}
+
 	[Fact]
 	public void AFullUnitBoxStopsTheStart()
 	{
@@ -47,6 +61,29 @@ public class AdventurePanelTests : MenuTest
 		Assert.Equal("Inventory full", DialogPanel.Instance.Title.text);
 		Assert.Null(AdventurePanel.Instance.SelectedStage);
 		Assert.False(FriendListPanel.Instance.IsShowing);
+	}
+
+	// Back from the stages: an event's stages go back to the events' chapters; a map chapter's stages close the panel.
+	[Fact]
+	public void BackFromTheStagesGoesBackToTheChaptersOrTheMap()
+	{
+		BootToMainMenu();
+		CloseBootPopups();
+		Press("EventsNode");
+		RunUntil(() => AdventurePanel.Instance.IsShowing);
+		((AdventurePanelChapterScrollItem)AdventurePanel.Instance.ChapterQuickScroll.ScrollListItemInstances[0]).Btn.SimulateClick();
+		Run(1f);
+		Assert.Equal(AdventurePanel.SelectionStateEnum.Stage, AdventurePanel.Instance.SelectionState);
+		Press("AdventurePanel/_backBtn");
+		Run(1f);
+		Assert.True(AdventurePanel.Instance.IsShowing);
+		Assert.Equal(AdventurePanel.SelectionStateEnum.Chapter, AdventurePanel.Instance.SelectionState);
+		Press("AdventurePanel/_backBtn");
+		RunUntil(() => Shown == null);
+
+		OpenChapterFromMap(1);
+		Press("AdventurePanel/_backBtn");
+		RunUntil(() => Shown == null, 3f);
 	}
 
 	// The events' daily chapter, whose 30 minutes are over, tapped in the events list: it offers a reopening for gems.

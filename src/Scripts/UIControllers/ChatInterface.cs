@@ -124,7 +124,7 @@ public class ChatInterface : SolvaraMonoSingleton<ChatInterface>
             base.gameObject.SetActive(false);
         }
         
-        this._openChatBtn.OnClick += new Action(this.OpenFullFrame);
+        this._openChatBtn.OnClick += this.OpenFullFrame;
         this._backBtn.OnClick += delegate
         {
             this._fullDisplayGO.SetActive(false);
@@ -184,7 +184,7 @@ public class ChatInterface : SolvaraMonoSingleton<ChatInterface>
             });
         };
         
-        if ((UnityEngine.Object)this._copyNameBtn)
+        if (this._copyNameBtn)
         {
             this._copyNameBtn.OnClick += delegate
             {
@@ -210,18 +210,14 @@ public class ChatInterface : SolvaraMonoSingleton<ChatInterface>
             this._userDetailGO.SetActive(false);
         };
         
-        SolvaraMonoSingleton<ChatService>.Instance.OnChatBan += delegate
-        {
-            base.StartCoroutine(this.AnnounceBanAndDisableChatCoroutine());
-        };
-        
-        SolvaraMonoSingleton<ChatService>.Instance.OnChannelUpdate += new Action(this.HandleChatUpdate);
-        SolvaraMonoSingleton<ChatService>.Instance.OnSystemBroadcast += new Action<ChatService.ChatMessage>(this.HandleAnnouncement);
-        this._messageField.onEndEdit.AddListener(new UnityAction<string>(this.OnInputTextEditComplete));
-        this._targetField.onEndEdit.AddListener(new UnityAction<string>(this.OnTargetTextEditComplete));
-        this._channelField.onEndEdit.AddListener(new UnityAction<string>(this.OnChannelTextEditComplete));
-		this._messageField.onValueChange.AddListener(new UnityAction<string>(this.OnMessageTextValueChange));
-        this._channelField.onValueChange.AddListener(new UnityAction<string>(this.OnChannelTextValueChange));
+        SolvaraMonoSingleton<ChatService>.Instance.OnChatBan += this.HandleChatBan;
+        SolvaraMonoSingleton<ChatService>.Instance.OnChannelUpdate += this.HandleChatUpdate;
+        SolvaraMonoSingleton<ChatService>.Instance.OnSystemBroadcast += this.HandleAnnouncement;
+        this._messageField.onEndEdit.AddListener(this.OnInputTextEditComplete);
+        this._targetField.onEndEdit.AddListener(this.OnTargetTextEditComplete);
+        this._channelField.onEndEdit.AddListener(this.OnChannelTextEditComplete);
+		this._messageField.onValueChange.AddListener(this.OnMessageTextValueChange);
+        this._channelField.onValueChange.AddListener(this.OnChannelTextValueChange);
         this._targetFieldPlaceholderText.text = SolvaraMonoSingleton<PersistentDataController>.Instance.LanguagePack.Translate(this._targetFieldPlaceholderText.text);
         this._messageFieldlaceholderText.text = SolvaraMonoSingleton<PersistentDataController>.Instance.LanguagePack.Translate(this._messageFieldlaceholderText.text);
         this.HandleChatUpdate();
@@ -239,37 +235,39 @@ public class ChatInterface : SolvaraMonoSingleton<ChatInterface>
     
     private void UpdateScrollItem(int rowIdx)
     {
-        int num = (rowIdx + SolvaraMonoSingleton<ChatService>.Instance.HeadMsgIdx) % SolvaraMonoSingleton<ChatService>.Instance.MaxMsgStored;
-        if (num >= SolvaraMonoSingleton<ChatService>.Instance.Messages.Count)
+        int itemIdx = (rowIdx + SolvaraMonoSingleton<ChatService>.Instance.HeadMsgIdx) % SolvaraMonoSingleton<ChatService>.Instance.MaxMsgStored;
+        if (itemIdx >= SolvaraMonoSingleton<ChatService>.Instance.Messages.Count)
         {
-            if (num < this._scrollItems.Count)
+            if (itemIdx < this._scrollItems.Count)
             {
-                this._scrollItems[num].gameObject.SetActive(false);
+                this._scrollItems[itemIdx].gameObject.SetActive(false);
             }
             return;
         }
-        while (this._scrollItems.Count <= num)
+        while (this._scrollItems.Count <= itemIdx)
         {
             this._scrollItemTemplate.gameObject.SetActive(false);
             Vector3 position = this._scrollItemTemplate.transform.position;
-            ChatPanelScrollItem chatPanelScrollItem = UnityEngine.Object.Instantiate(this._scrollItemTemplate, position, Quaternion.identity) as ChatPanelScrollItem;
-            chatPanelScrollItem.transform.parent = this._scrollerContentTransform;
-            this._scrollItems.Add(chatPanelScrollItem);
+            ChatPanelScrollItem newScrollItem = Instantiate(this._scrollItemTemplate, position, Quaternion.identity) as ChatPanelScrollItem;
+            newScrollItem.transform.parent = this._scrollerContentTransform;
+            this._scrollItems.Add(newScrollItem);
         }
-        ChatPanelScrollItem chatPanelScrollItem2 = this._scrollItems[num];
-        chatPanelScrollItem2.gameObject.SetActive(true);
-        chatPanelScrollItem2.UpdateUI(SolvaraMonoSingleton<ChatService>.Instance.Messages[rowIdx], -1);
-        Vector3 localPosition = chatPanelScrollItem2.transform.localPosition;
+        ChatPanelScrollItem scrollItem = this._scrollItems[itemIdx];
+        scrollItem.gameObject.SetActive(true);
+        scrollItem.UpdateUI(SolvaraMonoSingleton<ChatService>.Instance.Messages[rowIdx], -1);
+        Vector3 localPosition = scrollItem.transform.localPosition;
         localPosition.y = -this._nxtScrollItemSpacing;
-        chatPanelScrollItem2.transform.localPosition = localPosition;
-        this._nxtScrollItemSpacing += chatPanelScrollItem2.BodyText.preferredHeight + 9f;
+        scrollItem.transform.localPosition = localPosition;
+        this._nxtScrollItemSpacing += scrollItem.BodyText.preferredHeight + 9f;
     }
     
     protected override void OnDestroy()
     {
         if (SolvaraMonoSingleton<ChatService>.Reference != null)
         {
-            SolvaraMonoSingleton<ChatService>.Instance.OnChannelUpdate -= new Action(this.HandleChatUpdate);
+            SolvaraMonoSingleton<ChatService>.Instance.OnChannelUpdate -= this.HandleChatUpdate;
+            SolvaraMonoSingleton<ChatService>.Instance.OnSystemBroadcast -= this.HandleAnnouncement;
+            SolvaraMonoSingleton<ChatService>.Instance.OnChatBan -= this.HandleChatBan;
         }
         base.OnDestroy();
     }
@@ -314,9 +312,9 @@ public class ChatInterface : SolvaraMonoSingleton<ChatInterface>
 		
         if (this._fullDisplayGO.activeSelf)
         {
-            bool flag = this._scroller.Value > 0.95f;
+            bool wasScrolledToEnd = this._scroller.Value > 0.95f;
             this.UpdateBody();
-            if (flag)
+            if (wasScrolledToEnd)
             {
                 this._scroller.SetScrollPercentWithoutEvent(1f);
             }
@@ -340,6 +338,11 @@ public class ChatInterface : SolvaraMonoSingleton<ChatInterface>
             return;
         }
         this._closeAnnounmcenemtTime = Time.timeSinceLevelLoad + 5f;
+    }
+    
+    private void HandleChatBan()
+    {
+        base.StartCoroutine(this.AnnounceBanAndDisableChatCoroutine());
     }
     
     private IEnumerator AnnounceBanAndDisableChatCoroutine()
@@ -453,26 +456,26 @@ public class ChatInterface : SolvaraMonoSingleton<ChatInterface>
             text = this._keyboard.text;
             this._keyboard = null;
         }
-        int num = 0;
-        if (!int.TryParse(text, out num))
+        int channel = 0;
+        if (!int.TryParse(text, out channel))
         {
             this._channelField.text = string.Empty;
             return;
         }
-        if (num == SolvaraMonoSingleton<ChatService>.Instance.Channel)
+        if (channel == SolvaraMonoSingleton<ChatService>.Instance.Channel)
         {
             this._channelField.text = string.Empty;
             return;
         }
-        if (num > SolvaraMonoSingleton<PersistentDataController>.Instance.User.MaxChatChannel || num < 1)
+        if (channel > SolvaraMonoSingleton<PersistentDataController>.Instance.User.MaxChatChannel || channel < 1)
         {
             SolvaraMonoSingleton<ChatService>.Instance.InsertMsg("System", "Only channels 1 to " + SolvaraMonoSingleton<PersistentDataController>.Instance.User.MaxChatChannel + " is allowed.", ChatService.ChatMessageTypeEnum.System);
             this._channelField.text = string.Empty;
             return;
         }
         this._channelField.text = string.Empty;
-        SolvaraMonoSingleton<ChatService>.Instance.Get(num);
-        SolvaraMonoSingleton<PersistentDataController>.Instance.UserPref.LastChatChannel = num;
+        SolvaraMonoSingleton<ChatService>.Instance.Get(channel);
+        SolvaraMonoSingleton<PersistentDataController>.Instance.UserPref.LastChatChannel = channel;
     }
 
     private void OnChannelTextValueChange(string text)
