@@ -198,8 +198,8 @@ public abstract class UnitEntity : GameEntity {
   public virtual int TotMing {
     get {
       int retVal = 0;
-      int lvlBasedAtk = _unitData.HPBase + Mathf.FloorToInt((float)(_unitData.HPGain * (_unitLvl - 1)));
-      retVal += lvlBasedAtk;
+      int lvlBasedHp = _unitData.HPBase + Mathf.FloorToInt((float)(_unitData.HPGain * (_unitLvl - 1)));
+      retVal += lvlBasedHp;
       retVal += StatusControl.Parameters.HpBonus;
       retVal += Mathf.RoundToInt(retVal * (StatusControl.Parameters.HpMult - 1));
       return Mathf.Max(retVal, 0);
