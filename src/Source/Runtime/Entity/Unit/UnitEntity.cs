@@ -180,12 +180,12 @@ public abstract class UnitEntity : GameEntity {
 
   public int Level { get { return _unitLvl; } }
 
-  public virtual int UGongJi { get { return _unitData.AtkBase + Mathf.FloorToInt((float)(_unitData.AtkGain * (_unitLvl - 1))); } }
+  public virtual int UGongJi { get { return _unitData.AtkBase + Mathf.FloorToInt(_unitData.AtkGain * (_unitLvl - 1)); } }
 
   public virtual int TotGongJi {
     get {
       int retVal = 0;
-      int lvlBasedAtk = _unitData.AtkBase + Mathf.FloorToInt((float)(_unitData.AtkGain * (_unitLvl - 1)));
+      int lvlBasedAtk = _unitData.AtkBase + Mathf.FloorToInt(_unitData.AtkGain * (_unitLvl - 1));
       retVal += lvlBasedAtk;
       retVal += StatusControl.Parameters.AtkBonus;
       retVal += Mathf.RoundToInt(retVal * (StatusControl.Parameters.AtkMult - 1));
@@ -193,12 +193,12 @@ public abstract class UnitEntity : GameEntity {
     }
   }
 
-  public virtual int UMing { get { return _unitData.HPBase + Mathf.FloorToInt((float)(_unitData.HPGain * (_unitLvl - 1))); } }
+  public virtual int UMing { get { return _unitData.HPBase + Mathf.FloorToInt(_unitData.HPGain * (_unitLvl - 1)); } }
 
   public virtual int TotMing {
     get {
       int retVal = 0;
-      int lvlBasedHp = _unitData.HPBase + Mathf.FloorToInt((float)(_unitData.HPGain * (_unitLvl - 1)));
+      int lvlBasedHp = _unitData.HPBase + Mathf.FloorToInt(_unitData.HPGain * (_unitLvl - 1));
       retVal += lvlBasedHp;
       retVal += StatusControl.Parameters.HpBonus;
       retVal += Mathf.RoundToInt(retVal * (StatusControl.Parameters.HpMult - 1));
@@ -206,13 +206,13 @@ public abstract class UnitEntity : GameEntity {
     }
   }
 
-  public virtual int UHuiFu { get { return _unitData.RecBase + Mathf.FloorToInt((float)(_unitData.RecGain * (_unitLvl - 1))); } }
+  public virtual int UHuiFu { get { return _unitData.RecBase + Mathf.FloorToInt(_unitData.RecGain * (_unitLvl - 1)); } }
 
-  public virtual int TotHuiFu { get { return Mathf.Max(Mathf.RoundToInt((_unitData.RecBase + Mathf.FloorToInt((float)(_unitData.RecGain * (_unitLvl - 1))) + StatusControl.Parameters.RecBonus) * StatusControl.Parameters.RecMult), 0); } }
+  public virtual int TotHuiFu { get { return Mathf.Max(Mathf.RoundToInt((_unitData.RecBase + Mathf.FloorToInt(_unitData.RecGain * (_unitLvl - 1)) + StatusControl.Parameters.RecBonus) * StatusControl.Parameters.RecMult), 0); } }
 
-  public virtual int USuDu { get { return _unitData.SpdBase + Mathf.FloorToInt((float)(_unitData.SpdGain * (_unitLvl - 1))); } }
+  public virtual int USuDu { get { return _unitData.SpdBase + Mathf.FloorToInt(_unitData.SpdGain * (_unitLvl - 1)); } }
 
-  public virtual int TotSuDu { get { return Mathf.Max(Mathf.RoundToInt((_unitData.SpdBase + Mathf.FloorToInt((float)(_unitData.SpdGain * (_unitLvl - 1))) + StatusControl.Parameters.SpdBonus) * StatusControl.Parameters.SpdMult), 0); } }
+  public virtual int TotSuDu { get { return Mathf.Max(Mathf.RoundToInt((_unitData.SpdBase + Mathf.FloorToInt(_unitData.SpdGain * (_unitLvl - 1)) + StatusControl.Parameters.SpdBonus) * StatusControl.Parameters.SpdMult), 0); } }
 
   public UnitData AssignedUnitData { get { return _unitData; } }
 
