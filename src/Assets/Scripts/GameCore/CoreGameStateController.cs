@@ -56,11 +56,6 @@ public class CoreGameStateController : SolvaraMonoSingleton<CoreGameStateControl
         sgs.Team2CurHp = CoreGameManager.Instance.Team2CurHP;
         sgs.Team2MaxHp = CoreGameManager.Instance.Team2MaxHP;
 
-        if (sgs.Team1PlayerUnitsState == null)
-        {
-            sgs.Team1PlayerUnitsState = new UserUnitSaveState[CoreGameManager.Instance.Team1PlayerUnits.Count];
-        }
-
 		UserUnitSaveState[] buf = new UserUnitSaveState[CoreGameManager.Instance.Team1PlayerUnits.Count];
 		for (int i = 0; i < CoreGameManager.Instance.Team1PlayerUnits.Count; i++)
 		{
@@ -78,7 +73,6 @@ public class CoreGameStateController : SolvaraMonoSingleton<CoreGameStateControl
 
         if (CoreGameManager.Setup.GameMode == GameModeEnum.Duel)
         {
-            sgs.Team2PlayerUnitsState = new UserUnitSaveState[CoreGameManager.Instance.Team2PlayerUnits.Count];
 		    buf = new UserUnitSaveState[CoreGameManager.Instance.Team2PlayerUnits.Count];
             for (int i = 0; i < CoreGameManager.Instance.Team2PlayerUnits.Count; i++)
             {
