@@ -12,7 +12,7 @@ public partial class CoreGameCutscenesManager : SolvaraMonoSingleton<CoreGameCut
         SolvaraMonoSingletonPanel<CutscenesPanel>.Instance.AnimateIn(0);
         SolvaraMonoSingletonPanel<CutscenesPanel>.Instance.CutsceneSprites[0].gameObject.SetActive(true);
         SolvaraMonoSingletonPanel<CutscenesPanel>.Instance.CutsceneSprites[0].sprite =
-            Resources.Load<Sprite>("cutscenes/rossHappy"); ;
+            Resources.Load<Sprite>("cutscenes/rossHappy");
         SolvaraMonoSingletonPanel<CutscenesPanel>.Instance.CutsceneSprites[0].transform.localScale =
             new Vector3(1f, 1f, 1f);
         SolvaraMonoSingletonPanel<CutscenesPanel>.Instance.CutsceneSprites[0].transform.localPosition =
@@ -30,7 +30,7 @@ public partial class CoreGameCutscenesManager : SolvaraMonoSingleton<CoreGameCut
 
         SolvaraMonoSingletonPanel<CutscenesPanel>.Instance.CutsceneSprites[0].gameObject.SetActive(true);
         SolvaraMonoSingletonPanel<CutscenesPanel>.Instance.CutsceneSprites[0].sprite =
-            Resources.Load<Sprite>("cutscenes/bobHappy"); ;
+            Resources.Load<Sprite>("cutscenes/bobHappy");
         SolvaraMonoSingletonPanel<CutscenesPanel>.Instance.CutsceneSprites[0].transform.localScale =
             new Vector3(1f, 1f, 1f);
         SolvaraMonoSingletonPanel<CutscenesPanel>.Instance.CutsceneSprites[0].transform.localPosition =
@@ -97,7 +97,7 @@ public partial class CoreGameCutscenesManager : SolvaraMonoSingleton<CoreGameCut
 
         SolvaraMonoSingletonPanel<CutscenesPanel>.Instance.AnimateIn(0);
         SolvaraMonoSingletonPanel<CutscenesPanel>.Instance.CutsceneSprites[0].sprite =
-            Resources.Load<Sprite>("cutscenes/xenorosHappy"); ;
+            Resources.Load<Sprite>("cutscenes/xenorosHappy");
         SolvaraMonoSingletonPanel<CutscenesPanel>.Instance.CutsceneSprites[0].transform.localScale =
             new Vector3(1f, 1f, 1f);
         SolvaraMonoSingletonPanel<CutscenesPanel>.Instance.CutsceneSprites[0].transform.localPosition =
@@ -114,7 +114,7 @@ public partial class CoreGameCutscenesManager : SolvaraMonoSingleton<CoreGameCut
         }
 
         SolvaraMonoSingletonPanel<CutscenesPanel>.Instance.CutsceneSprites[0].sprite =
-            Resources.Load<Sprite>("cutscenes/scyllaHappy"); ;
+            Resources.Load<Sprite>("cutscenes/scyllaHappy");
         SolvaraMonoSingletonPanel<CutscenesPanel>.Instance.CutsceneSprites[0].transform.localScale =
             new Vector3(1f, 1f, 1f);
         SolvaraMonoSingletonPanel<CutscenesPanel>.Instance.CutsceneSprites[0].transform.localPosition =
@@ -122,7 +122,7 @@ public partial class CoreGameCutscenesManager : SolvaraMonoSingleton<CoreGameCut
         
         SolvaraMonoSingletonPanel<CutscenesPanel>.Instance.CutsceneSprites[1].gameObject.SetActive(true);
         SolvaraMonoSingletonPanel<CutscenesPanel>.Instance.CutsceneSprites[1].sprite =
-            Resources.Load<Sprite>("cutscenes/rossHappy"); ;
+            Resources.Load<Sprite>("cutscenes/rossHappy");
         SolvaraMonoSingletonPanel<CutscenesPanel>.Instance.CutsceneSprites[1].transform.localScale =
             new Vector3(1f, 1f, 1f);
         SolvaraMonoSingletonPanel<CutscenesPanel>.Instance.CutsceneSprites[1].transform.localPosition =
@@ -141,7 +141,7 @@ public partial class CoreGameCutscenesManager : SolvaraMonoSingleton<CoreGameCut
 
         SolvaraMonoSingletonPanel<CutscenesPanel>.Instance.CutsceneSprites[1].gameObject.SetActive(false);
         SolvaraMonoSingletonPanel<CutscenesPanel>.Instance.CutsceneSprites[0].sprite =
-            Resources.Load<Sprite>("cutscenes/xenorosHappy"); ;
+            Resources.Load<Sprite>("cutscenes/xenorosHappy");
         SolvaraMonoSingletonPanel<CutscenesPanel>.Instance.CutsceneSprites[0].transform.localScale =
             new Vector3(1f, 1f, 1f);
         SolvaraMonoSingletonPanel<CutscenesPanel>.Instance.CutsceneSprites[0].transform.localPosition =
@@ -174,7 +174,7 @@ public partial class CoreGameCutscenesManager : SolvaraMonoSingleton<CoreGameCut
 
         SolvaraMonoSingletonPanel<CutscenesPanel>.Instance.CutsceneSprites[1].gameObject.SetActive(false);
         SolvaraMonoSingletonPanel<CutscenesPanel>.Instance.CutsceneSprites[0].sprite =
-          Resources.Load<Sprite>("cutscenes/xenorosHappy"); ;
+          Resources.Load<Sprite>("cutscenes/xenorosHappy");
         SolvaraMonoSingletonPanel<CutscenesPanel>.Instance.CutsceneSprites[0].transform.localScale =
             new Vector3(1f, 1f, 1f);
         SolvaraMonoSingletonPanel<CutscenesPanel>.Instance.CutsceneSprites[0].transform.localPosition =
