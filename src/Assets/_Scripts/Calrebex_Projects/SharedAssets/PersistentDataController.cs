@@ -152,18 +152,18 @@ public class PersistentDataController : SolvaraMonoSingleton<PersistentDataContr
 			return;
 		}
 		
-		// Unity's API is for the main thread alone: the thread writes to the path that Start took from it
-		if (Debug.isDebugBuild) Debug.Log("Writing user data to path: " + _persistentDataPath);
-		new Thread (SerialiseNSaveThread).Start ();
-	}
-	
-	private void SerialiseNSaveThread ()
-	{
+		// The game's data and Unity's API are the main thread's: the data is serialised here, the thread only writes it
 		JsonSerializerSettings jsonSettings = new JsonSerializerSettings();
 		jsonSettings.TypeNameHandling = TypeNameHandling.Auto;
+		string json = JsonConvert.SerializeObject (_data, Newtonsoft.Json.Formatting.None, jsonSettings);
+		if (Debug.isDebugBuild) Debug.Log("Writing user data to path: " + _persistentDataPath);
+		new Thread (() => SaveThread (json)).Start ();
+	}
+	
+	private void SaveThread (string json)
+	{
 		lock (_data)
 		{
-			string json = JsonConvert.SerializeObject (_data, Newtonsoft.Json.Formatting.None, jsonSettings);
 			EncryptedFileStream.Write(_persistentDataPath, json);
 		}
 	}
