@@ -45,6 +45,11 @@ public class SummonMinionFS : FriendshipSkillBase
 		UnitEntity[] units = SolvaraMonoSingleton<CoreGameManager>.Instance.GetUnitsFromTeam(_unitEntity.TeamIndex);
 		for (int i = 0; i < units.Length; i++)
 		{
+			if (units[i] == null)
+			{
+				continue;
+			}
+
 			units[i].OnRemoveFromGame += HandleUnitDeath;
 		}
 
