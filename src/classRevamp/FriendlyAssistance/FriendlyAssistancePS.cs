@@ -26,7 +26,7 @@ public class FriendlyAssistancePS : PassiveSkillBase
     UnitEntity[] arr = SolvaraMonoSingleton<CoreGameManager>.Instance.GetUnitsFromTeam(unitEntity.TeamIndex);
     for (int i = 0; i < arr.Length; i++)
     {
-      if (arr[i] == unitEntity)
+      if (arr[i] == null || arr[i] == unitEntity)
         continue;
       arr[i].BeforeFSActivate += HandleBeforeFSActivate;
       arr[i].OnDeath += HandleOnDeath;
