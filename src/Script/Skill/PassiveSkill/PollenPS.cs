@@ -27,7 +27,7 @@ public class PollenPS : PassiveSkillBase
 
         if (userUnit != null)
         {
-            if (((int) AffectedFS & 1) > 0 && userUnit.FSSkill as SporeBurstFS != null)
+            if ((AffectedFS & PollenAffectedSkill.SporeBurst) > 0 && userUnit.FSSkill as SporeBurstFS != null)
             {
                 userUnit.FSSkill.OnInitialiseFSProjectile += HandleOnInitialiseProjectile; 
             }
@@ -42,7 +42,7 @@ public class PollenPS : PassiveSkillBase
             CreepUnit creepUnit = unitEntity as CreepUnit;
             for (int i = 0; i < creepUnit.FSSkills.Length; i++)
             {
-                if (((int) AffectedFS & 1) > 0) 
+                if ((AffectedFS & PollenAffectedSkill.SporeBurst) > 0) 
                 {
                     if (creepUnit.FSSkills[i] as SporeBurstFS != null)
                     {
