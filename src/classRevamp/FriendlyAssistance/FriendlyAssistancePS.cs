@@ -23,13 +23,13 @@ public class FriendlyAssistancePS : PassiveSkillBase
   {
     base.Init(unitEntity, skillLvl);
     _random = new UnityRandom(unitEntity.UnitIdx + CoreGameManager.Setup.RandomSeed);
-    UnitEntity[] arr = SolvaraMonoSingleton<CoreGameManager>.Instance.GetUnitsFromTeam(unitEntity.TeamIndex);
-    for (int i = 0; i < arr.Length; i++)
+    UnitEntity[] teammates = SolvaraMonoSingleton<CoreGameManager>.Instance.GetUnitsFromTeam(unitEntity.TeamIndex);
+    for (int i = 0; i < teammates.Length; i++)
     {
-      if (arr[i] == null || arr[i] == unitEntity)
+      if (teammates[i] == null || teammates[i] == unitEntity)
         continue;
-      arr[i].BeforeFSActivate += HandleBeforeFSActivate;
-      arr[i].OnDeath += HandleOnDeath;
+      teammates[i].BeforeFSActivate += HandleBeforeFSActivate;
+      teammates[i].OnDeath += HandleOnDeath;
     }
   }
 
@@ -54,9 +54,9 @@ public class FriendlyAssistancePS : PassiveSkillBase
 
       if (userUnit)
       {
-        var tempBool = userUnit.IsFriendshipSkillActivated;
+        var wasFriendshipSkillActivated = userUnit.IsFriendshipSkillActivated;
         userUnit.ActivateFriendSkill(null);
-        userUnit.IsFriendshipSkillActivated = tempBool;
+        userUnit.IsFriendshipSkillActivated = wasFriendshipSkillActivated;
       }
       else
       {

@@ -49,8 +49,8 @@ public class CatapultEntity : FriendshipSkillEntity
     {
         Go.to(transform, duration, new TweenConfig().localPosition(_targetPos));
         Sprite.scale = Vector3.one;
-        var b = Sprite.GetBounds();
-        Sprite.scale = new Vector3(_projectileRadius / b.extents.x, _projectileRadius / b.extents.x, 1f);
+        var bounds = Sprite.GetBounds();
+        Sprite.scale = new Vector3(_projectileRadius / bounds.extents.x, _projectileRadius / bounds.extents.x, 1f);
 
         //Scaleup and fade out
         float upHeight = 350f;
@@ -58,7 +58,7 @@ public class CatapultEntity : FriendshipSkillEntity
         Go.to(SpriteParentAnchor, duration * 0.5f, new TweenConfig().addTweenProperty(new SolvaraGoKitMoveAddTransformTweenProperty(new Vector3(0, upHeight, 0))).setEaseType(EaseType.QuadOut));
         Go.to(SpriteParentAnchor, duration * 0.5f, new TweenConfig().addTweenProperty(new SolvaraGoKitMoveAddTransformTweenProperty(new Vector3(0, -upHeight, 0))).setEaseType(EaseType.QuadIn).setDelay(duration * 0.5f));
 
-        var scaleTo = new Vector3(_splashRadius / b.extents.x, _splashRadius / b.extents.x, 1f);
+        var scaleTo = new Vector3(_splashRadius / bounds.extents.x, _splashRadius / bounds.extents.x, 1f);
         Go.to(Sprite, duration * 0.5f, new TweenConfig().addTweenProperty(new SolvaraGoKitTk2dBaseSpriteScaleTweenProperty(scaleTo)).setEaseType(EaseType.CircIn).setDelay(duration * 0.5f));
 
         SolvaraGoKit.TweenTk2dTextMeshProInstancesAlphaRecursively(Sprite.gameObject, 0, 0.7f, null, 0, true, EaseType.Linear);

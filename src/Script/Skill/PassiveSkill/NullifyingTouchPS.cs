@@ -30,16 +30,16 @@ public class NullifyingTouchPS : PassiveSkillBase
             if(_random.Range(0f, 1f) < PercentageChance + ChanceGain * (skillLvl - 1))
             {
                 var statusIdx = _random.Range(0, dmgObj.Target.StatusControl.Statuses.Count);
-                for (var l = 0; l < dmgObj.Target.StatusControl.Statuses.Count; l++)
+                for (var i = 0; i < dmgObj.Target.StatusControl.Statuses.Count; i++)
                 {
-                    var idx = (l + statusIdx) % dmgObj.Target.StatusControl.Statuses.Count;
+                    var idx = (i + statusIdx) % dmgObj.Target.StatusControl.Statuses.Count;
                     if (dmgObj.Target.StatusControl.Statuses[idx].BuffType == StatusData.BuffTypeEnum.Positive &&
                         dmgObj.Target.StatusControl.Statuses[idx].Duration != -1)
                     {
-                        Vector3 p = dmgObj.Target.transform.position;
-                        p.x += UnityEngine.Random.Range(-60f, 60f);
-                        p.y += UnityEngine.Random.Range(-60f, 60f);
-                        SolvaraMonoSingleton<UIToastController>.Instance.CreateTextToast(p, "-" + dmgObj.Target.StatusControl.Statuses[idx].ShortForm, SolvaraColor.Green, SolvaraColor.Green, 0.8f);
+                        Vector3 toastWorldPos = dmgObj.Target.transform.position;
+                        toastWorldPos.x += UnityEngine.Random.Range(-60f, 60f);
+                        toastWorldPos.y += UnityEngine.Random.Range(-60f, 60f);
+                        SolvaraMonoSingleton<UIToastController>.Instance.CreateTextToast(toastWorldPos, "-" + dmgObj.Target.StatusControl.Statuses[idx].ShortForm, SolvaraColor.Green, SolvaraColor.Green, 0.8f);
                         dmgObj.Target.StatusControl.Remove(dmgObj.Target.StatusControl.Statuses[idx]);
                         break;
                     }

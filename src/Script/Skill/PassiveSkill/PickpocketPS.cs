@@ -35,10 +35,10 @@ public class PickpocketPS : PassiveSkillBase
             if (_amtSoFar < MaxAmt && cu != null && 
                 _random.Range(0f, 1f) < (PercentageChance + ChanceGain * (skillLvl - 1) + unitEntity.TotSuDu/20000.0f))
             {
-                var v = Mathf.Max(Mathf.Min(_random.Range(0, cu.AssignedCreepUnitData.KillBonusCoin + 1), MaxAmt - _amtSoFar), 0);
-                SolvaraMonoSingleton<CoreGameManager>.Instance.AddCoins(v);
-                _amtSoFar += v;
-                cu.DropCurrencyEffect(v, CurrencyDropEffect.CurrencyType.Coin);
+                var coins = Mathf.Max(Mathf.Min(_random.Range(0, cu.AssignedCreepUnitData.KillBonusCoin + 1), MaxAmt - _amtSoFar), 0);
+                SolvaraMonoSingleton<CoreGameManager>.Instance.AddCoins(coins);
+                _amtSoFar += coins;
+                cu.DropCurrencyEffect(coins, CurrencyDropEffect.CurrencyType.Coin);
                 SolvaraMonoSingleton<UIToastController>.Instance.CreateTextToast(obj.WorldPos, "PICKPOCKET", SolvaraColor.ElementColor1[(int)unitEntity.AssignedUnitData.Elem], SolvaraColor.ElementColor2[(int)unitEntity.AssignedUnitData.Elem], 0.7f);
             }
         };
