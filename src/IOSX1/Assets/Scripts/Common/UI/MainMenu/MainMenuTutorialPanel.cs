@@ -68,7 +68,7 @@ public class MainMenuTutorialPanel : StackablePanel<MainMenuTutorialPanel>
 			_foregroundTransform.localScale = Vector3.zero;
 		}
 
-		if (_animateTween != null && _animateTween.state == NotKit.TweenState.Running)
+		if (_animateTween != null && _animateTween.state == TweenState.Running)
 		{
 			_animateTween.destroy();
 		}

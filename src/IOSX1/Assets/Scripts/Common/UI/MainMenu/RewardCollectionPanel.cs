@@ -134,7 +134,7 @@ public class RewardCollectionPanel : StackablePanel<RewardCollectionPanel>
 
 	public override void AnimateOut(bool setInactive = false)
 	{
-		if (_flareTween != null && _flareTween.state == NotKit.TweenState.Running)
+		if (_flareTween != null && _flareTween.state == TweenState.Running)
 		{
 			_flareTween.destroy();
 			_flareTween = null;
