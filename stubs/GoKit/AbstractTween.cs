@@ -11,12 +11,6 @@ public enum LoopType { RestartFromBeginning, PingPong }
 
 public abstract class AbstractTween
 {
-	// The names the game's scripts compare a tween's state with.
-	public static class State
-	{
-		public const TweenState Running = TweenState.Running, RUNNING = TweenState.Running, ACTIVE = TweenState.Running;
-	}
-
 	public TweenState state { get; protected set; }
 	public float duration { get; protected set; }
 	public bool autoRemoveOnComplete = true;
@@ -108,12 +102,6 @@ public abstract class AbstractTween
 
 public class Tween : AbstractTween
 {
-	// The name one script compares a tween's state with.
-	public static class TweenState
-	{
-		public const global::TweenState Running = global::TweenState.Running;
-	}
-
 	public object target { get; }
 	public bool isFrom { get; }
 	public EaseType easeType { get; }

@@ -65,7 +65,7 @@ public class UserLevelUpDialogPanel : StackablePanel<UserLevelUpDialogPanel>
 		{
 			newZPos = -500f;
 		}
-		if (_animateTween != null && _animateTween.state == AbstractTween.State.RUNNING)
+		if (_animateTween != null && _animateTween.state == TweenState.Running)
 		{
 			_animateTween.destroy();
 		}

@@ -576,7 +576,7 @@ public class CreepUnit : UnitEntity
     }
 
     // base.Die, start sequence
-    if (_hitTween != null && _hitTween.state == AbstractTween.State.Running)
+    if (_hitTween != null && _hitTween.state == TweenState.Running)
     {
       _hitTween.complete();
     }
@@ -673,7 +673,7 @@ public class CreepUnit : UnitEntity
 
   protected Job AnimateDeath(bool playSfx = true)
   {
-    if (_hitTween != null && _hitTween.state == AbstractTween.State.Running)
+    if (_hitTween != null && _hitTween.state == TweenState.Running)
     {
       _hitTween.complete();
     }

@@ -114,7 +114,7 @@ public class UIToastController : SolvaraMonoSingleton<UIToastController> {
 
         _totalDmgThisTurn = 0;
 
-        if (_damageCountTweenFlow != null && _damageCountTweenFlow.state == AbstractTween.State.Running) {
+        if (_damageCountTweenFlow != null && _damageCountTweenFlow.state == TweenState.Running) {
             _damageCountTweenFlow.destroy();
         }
 
@@ -130,7 +130,7 @@ public class UIToastController : SolvaraMonoSingleton<UIToastController> {
                 _damageCountVisible = true;
                 HitCountRootNodeGO.SetActive(true);
 
-                if (_damageCountTweenFlow != null && _damageCountTweenFlow.state == AbstractTween.State.Running) {
+                if (_damageCountTweenFlow != null && _damageCountTweenFlow.state == TweenState.Running) {
                     _damageCountTweenFlow.destroy();
                 }
 

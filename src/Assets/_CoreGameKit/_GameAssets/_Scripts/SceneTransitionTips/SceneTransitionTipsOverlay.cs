@@ -86,7 +86,7 @@ public class SceneTransitionTipsOverlay : StackablePanel<SceneTransitionTipsOver
 		if (maxZOffset > -500)
 			maxZOffset = -500;
 
-		if (_animateTween != null && _animateTween.state == TweenFlow.State.ACTIVE)
+		if (_animateTween != null && _animateTween.state == TweenState.Running)
 			_animateTween.destroy();
 
 		transform.parent = SolvaraMonoSingleton<CameraAnchor>.Instance.CenterAnchor.transform;
@@ -94,7 +94,7 @@ public class SceneTransitionTipsOverlay : StackablePanel<SceneTransitionTipsOver
 
 		_readyText.gameObject.SetActive(false);
 
-		if (_faderTween != null && _faderTween.state == TweenFlow.State.ACTIVE)
+		if (_faderTween != null && _faderTween.state == TweenState.Running)
 			_faderTween.complete();
 
 		_faderTween = SolvaraGoKit.TweenTk2dTextMeshProInstancesAlphaRecursively(_backgroundFader.gameObject, FadeInTime, 0.0f, 1.0f); 
@@ -128,7 +128,7 @@ public class SceneTransitionTipsOverlay : StackablePanel<SceneTransitionTipsOver
 
 		Destroy(_instantiatedGO);
 
-		if (_faderTween != null && _faderTween.state == TweenFlow.State.ACTIVE)
+		if (_faderTween != null && _faderTween.state == TweenState.Running)
 			_faderTween.complete();
 	
 		

@@ -360,7 +360,7 @@ public class AdventurePanel : NonStackablePanel<AdventurePanel> {
 		if (immediate) {
 			_selectionStateTransform.localPosition = new Vector3(newX, _selectionStateTransform.localPosition.y, _selectionStateTransform.localPosition.z);
 		} else {
-			if (_selectionStateTween != null && _selectionStateTween.state == Tween.TweenState.Running) {
+			if (_selectionStateTween != null && _selectionStateTween.state == TweenState.Running) {
 				_selectionStateTween.destroy();
 			}				
 			_selectionStateTween = Go.to(_selectionStateTransform, 0.7f, new TweenConfig().localPosition(new Vector3(newX, _selectionStateTransform.localPosition.y, _selectionStateTransform.localPosition.z), false).setEaseType(EaseType.QuintOut));				
