@@ -22,6 +22,26 @@ public class MaintenanceTests : AccountTest
 		Assert.Equal("Player", User.Name);
 	}
 
+	// In maintenance every call of the boot answers so; Ok restarts the client once, not once per answer.
+	[Fact]
+	public void OkOnAMaintenanceAnsweredByEveryBootCallRestartsOnce()
+	{
+		foreach (string endpoint in new[] { "dataUser", "serverTime", "dataWorlds", "dataUnits" })
+			Server.SetAnswer(endpoint, "maintenance:Maintenance:Server Maintenance: Back in an hour.", plain: true);
+		PlayerPrefs.SetString("MongoId", SolvaraAES.Instance.Encrypt(MongoId));
+		Application.LoadLevel("PreLoadScene");
+		Press("ConfirmBtn");
+		RunUntil(() => Dialog.IsShowing);
+		Run(1f);
+
+		foreach (string endpoint in new[] { "dataUser", "serverTime", "dataWorlds", "dataUnits" })
+			Server.SetAnswer(endpoint, Data(endpoint).ToString());
+		int serverTimeCalls = Count("/serverTime.php");
+		Press("OkBtn");
+		RunUntil(() => Application.loadedLevelName == "MainMenuScene");
+		Assert.Equal(serverTimeCalls + 1, Count("/serverTime.php"));
+	}
+
 	// The speed-hack detector's callback reports type 2; each kind of cheat is reported once.
 	[Fact]
 	public void RainbowReportsACheatTypeOnce()

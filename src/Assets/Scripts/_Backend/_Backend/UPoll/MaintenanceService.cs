@@ -70,6 +70,10 @@ public class MaintenanceService : SolvaraMonoSingleton<MaintenanceService>
     {
         SolvaraMonoSingletonPanel<DialogPanel>.Instance.AnimateIn ();
 
+        // every call answered during maintenance shows the dialog again: Ok keeps one handler
+        SolvaraMonoSingletonPanel<DialogPanel>.Instance.OkBtn.OnClick -= OpenAppStoreURL;
+        SolvaraMonoSingletonPanel<DialogPanel>.Instance.OkBtn.OnClick -= RestartClient;
+
         if(maintainenceType == MaintenanceType.UpdateApp)
         {
             SolvaraMonoSingletonPanel<DialogPanel>.Instance.OkBtn.OnClick += OpenAppStoreURL;
