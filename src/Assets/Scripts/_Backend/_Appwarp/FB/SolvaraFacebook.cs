@@ -47,7 +47,6 @@ public class SolvaraFacebook : SolvaraMonoSingleton<SolvaraFacebook>
         }
         else
         {
-            _onLoginComplete = null;
             _onLoginComplete = onComplete;
 
             FacebookManager.sessionOpenedEvent -= HandlesessionOpenedEvent;
