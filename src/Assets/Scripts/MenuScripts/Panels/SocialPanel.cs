@@ -82,6 +82,7 @@ public class SocialPanel : NonStackablePanel<SocialPanel>
             _facebookInviteBtn.gameObject.SetActive(false);
             _twitterInviteBtn.gameObject.SetActive(false);
         }
+        SolvaraMonoSingleton<UserDataService>.Instance.OnFriendDataChanged += HandleOnFriendListRefresh;
 		}
 		if (SolvaraMonoSingleton<PersistentDataController>.Instance.User.DisplayPromoCodeNode)
         {
@@ -96,8 +97,6 @@ public class SocialPanel : NonStackablePanel<SocialPanel>
             _promoCodeNode.SetActive(false);
         }
         SolvaraMonoSingleton<MainMenuBtmBar>.Instance.HighlightBtn(MainMenuBtmBar.Buttons.Social);
-        SolvaraMonoSingleton<UserDataService>.Instance.OnFriendDataChanged += HandleOnFriendListRefresh;
-        
         _friendRequestOutstandingGO.SetActive(SolvaraMonoSingleton<PersistentDataController>.Instance.User.Friends.PendingSelfApproval.Count > 0);
         _friendRequestOutstandingTextmesh.text = SolvaraMonoSingleton<PersistentDataController>.Instance.User.Friends.PendingSelfApproval.Count.ToString();
 	}
@@ -106,7 +105,7 @@ public class SocialPanel : NonStackablePanel<SocialPanel>
 	{
 		if (SolvaraMonoSingleton<UserDataService>.Reference)
 		{
-			SolvaraMonoSingleton<UserDataService>.Instance.OnFriendListRefresh -= HandleOnFriendListRefresh;
+			SolvaraMonoSingleton<UserDataService>.Instance.OnFriendDataChanged -= HandleOnFriendListRefresh;
 		}
 		base.OnDestroy();
 	}
