@@ -59,7 +59,7 @@ public class BattleTowerInventoryTab : SolvaraMonoBehaviour {
 	}
 
 	void Refresh(bool bruteForce = true) {
-		int rowCount									= (SolvaraMonoSingleton<PersistentDataController>.Instance.User.Units.Count - 1) / 5 + 1;
+		int rowCount									= SolvaraMonoSingleton<PersistentDataController>.Instance.User.Units.Count / 5 + 1;
 		_unitsSelectionGrid.SetContentLength(rowCount);
 		_unitsSelectionGrid.QuickScrollArea.ScrollableArea.Value			= _unitsSelectionGrid.QuickScrollArea.ScrollableArea.Value;
 		_unitsSelectionGrid.Refresh(bruteForce);
