@@ -662,6 +662,7 @@ public class UnitsInventoryPanel : NonStackablePanel<UnitsInventoryPanel>
 			icon.LowerTextMesh.color = Color.white;
 			icon.Icon.gameObject.SetActive(false);
 			icon.IconOverlay.gameObject.SetActive(false);
+			icon.AssociatedPlayerUnitData = null;
 		}else if(iconIdx < SolvaraMonoSingleton<PersistentDataController>.Instance.User.Units.Count + 1){
 			icon.gameObject.SetActive(true);
 			icon.Icon.gameObject.SetActive(true);
