@@ -54,8 +54,7 @@ public class BattleTowerLeaderboardsTab : SolvaraMonoBehaviour {
 		List<BattleTowerRankedUserData> rankings					= SolvaraMonoSingleton<BattleTowerService>.Instance.RankingList;
 
 		if(rowIdx < rankings.Count) {
-			int actualIdx											= rowIdx;
-			BattleTowerRankedUserData rankingItem					= rankings[actualIdx];
+			BattleTowerRankedUserData rankingItem					= rankings[rowIdx];
 
 			BattleTowerLeaderboardsTabScrollItem item				= scrollItem as BattleTowerLeaderboardsTabScrollItem;
 			item.RankingTextMesh.text								= rankingItem.Rank.ToString();
