@@ -1,4 +1,5 @@
 using System.Linq;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 public class EvolveTests : UnitsGameTest
@@ -48,5 +49,16 @@ public class EvolveTests : UnitsGameTest
 
 		Assert.Equal(message, DialogPanel.Instance.DialogBoxText.text);
 		Assert.Equal(0, Count("/unitsEvolve.php"));
+	}
+
+	[Fact]
+	public void TheEvolvedFormShowsTheBaseUnitsRecoveryBlessing()
+	{
+		// Unit 2 (owned before, so its stats show) has REC 70 at level 1; the base's REC blessing of 3 counts once (RecBlessMult 1).
+		BootWith(u => { u["Units"][0]["RecBless"] = 3; ((JArray)u["Records"]["ServerUpdated"]["UnitsOwnedBefore"]).Add(2); });
+		OpenUnits("EvolveBtn");
+		TapUnit(UnitsInventoryPanel.Instance.UnitSelectionGrid, Base);
+
+		Assert.Equal("73", Field<TMPro.TextMeshPro>(Field<UnitStatsPane>(EvolvePanel.Instance, "_evolveUnitStats"), "RecTextMesh").text);
 	}
 }

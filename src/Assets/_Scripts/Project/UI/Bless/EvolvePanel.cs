@@ -190,7 +190,7 @@ public class EvolvePanel : NonStackablePanel<EvolvePanel>
                     Mathf.FloorToInt(UserBaseUnit.HpBless * _gameUnitData.HPBlessMult),
                     Mathf.FloorToInt(UserBaseUnit.AtkBless * _gameUnitData.AtkBlessMult),
                     Mathf.FloorToInt(UserBaseUnit.SpdBless * _gameUnitData.SpdBlessMult),
-                    Mathf.FloorToInt(UserBaseUnit.RecBless * _gameUnitData.RecBase));
+                    Mathf.FloorToInt(UserBaseUnit.RecBless * _gameUnitData.RecBlessMult));
             }
             else
             {
@@ -264,7 +264,7 @@ public class EvolvePanel : NonStackablePanel<EvolvePanel>
                 Mathf.FloorToInt(UserBaseUnit.HpBless * _gameUnitData.HPBlessMult),
                 Mathf.FloorToInt(UserBaseUnit.AtkBless * _gameUnitData.AtkBlessMult),
                 Mathf.FloorToInt(UserBaseUnit.SpdBless * _gameUnitData.SpdBlessMult),
-                Mathf.FloorToInt(UserBaseUnit.RecBless * _gameUnitData.RecBase));
+                Mathf.FloorToInt(UserBaseUnit.RecBless * _gameUnitData.RecBlessMult));
         }
         else
         {
