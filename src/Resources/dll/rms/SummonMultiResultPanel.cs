@@ -21,8 +21,8 @@ public class SummonMultiResultPanel : StackablePanel<SummonMultiResultPanel>
 				UnitIcons[i].AssociatedPlayerUnitData = SummonedUnits[i];
 				tk2dSpriteCollectionData iconSpriteCollectionByUnit = SolvaraMonoSingleton<DynamicAssetsManager>.Instance.GetIconSpriteCollectionByUnit(SummonedUnits[i].UnitNum);
 				UnitIcons[i].Icon.SetSprite(iconSpriteCollectionByUnit, SummonedUnits[i].UnitNum.ToString());
-				bool flag = SolvaraMonoSingleton<PersistentDataController>.Instance.User.Records.ServerUpdated.AddUnitsOwnBeforeIfNotExist(SummonedUnits[i].UnitNum);
-				if (flag)
+				bool isNewUnit = SolvaraMonoSingleton<PersistentDataController>.Instance.User.Records.ServerUpdated.AddUnitsOwnBeforeIfNotExist(SummonedUnits[i].UnitNum);
+				if (isNewUnit)
 				{
 					UnitIcons[i].LowerTextMesh.text = "NEW";
 				}
