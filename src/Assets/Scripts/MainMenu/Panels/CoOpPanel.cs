@@ -699,7 +699,7 @@ public class CoOpPanel : NonStackablePanel< CoOpPanel > {
 				ExitGames.Client.Photon.Hashtable customProperties = playerArray[ a ].customProperties;
 				
 				// Inverse string to Json and then into an array of userunitdata
-				UserUnitData[] playerArray1 = JsonConvert.DeserializeObject<UserUnitData[]>( customProperties[ "team" ] as string );
+				UserUnitData[] playerTeam = JsonConvert.DeserializeObject<UserUnitData[]>( customProperties[ "team" ] as string );
 				
 				string userName = customProperties[ "name"] as string;
 				
@@ -716,7 +716,7 @@ public class CoOpPanel : NonStackablePanel< CoOpPanel > {
 							scrollItem.UsernameTextMesh.text = "Waiting for players...";
 							scrollItem.UsernameTextMesh.color = new Color( 0.9f, 0.9f, 0.9f );
 						} else {					
-							userData = playerArray1[ yy ];
+							userData = playerTeam[ yy ];
 							_partyTeam[ x ] = userData;
 							scrollItem.PlayerCountTextMesh.text = "P" + ( a + 1 );
 							scrollItem.PlayerCountTextMesh.color = SolvaraColor.PlayersColor[ a ];
