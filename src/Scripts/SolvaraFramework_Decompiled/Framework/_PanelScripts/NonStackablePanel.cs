@@ -37,7 +37,7 @@ public abstract class NonStackablePanel<T> : SolvaraMonoSingletonPanel<T> where 
 		_isShowing = true;
 		transform.parent = SolvaraMonoSingleton<CameraAnchor>.Instance.UnstackablePanelAnchor.transform;
 
-		Transform tweenTarget = _foregroundTransform;
+		Transform tweenTarget;
 		if(_foregroundTransform) {
 			transform.localPosition = Vector3.zero;
 			tweenTarget = _foregroundTransform;
