@@ -184,7 +184,7 @@ public class SnowBallFS : FriendshipSkillBase
         }
 
         GameObject explosionPrefab = null;
-        if (Radius>180f)
+        if (ExplosionRadius > 180f)
         {
             explosionPrefab = ObjectPoolManager.InstantiateGO(ExplosionLargePrefab.gameObject, projectile.transform.position);
         }
@@ -202,7 +202,7 @@ public class SnowBallFS : FriendshipSkillBase
         explosion.DelayBetwHits = ExplosionDelayBetweenHits;
         explosion.ActivateOthersFS = ExplosionActivateOtherFS;
         explosion.FirstHitDelay = 0.15f;
-        explosion.Init(_unitEntity, Radius + _unitEntity.Radius);
+        explosion.Init(_unitEntity, ExplosionRadius + _unitEntity.Radius);
 
         _curEntities.Add(explosion);
     }
