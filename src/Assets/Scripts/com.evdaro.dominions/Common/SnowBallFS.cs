@@ -167,13 +167,19 @@ public class SnowBallFS : FriendshipSkillBase
         if (projectile.gameObject.activeSelf)
         {
             projectile.OnCollideWithUnit += HandleCollideWithUnit;
-            projectile.BeforeFSDamageTarget += (arg1, dmgObj, arg3) => { dmgObj.Target = null; };
+            projectile.BeforeFSDamageTarget += HandleBeforeExplodingProjectileDamageTarget;
         }
         while (projectile.gameObject.activeSelf)
         {
             yield return null;
         }
         projectile.OnCollideWithUnit -= HandleCollideWithUnit;
+        projectile.BeforeFSDamageTarget -= HandleBeforeExplodingProjectileDamageTarget;
+    }
+
+    private void HandleBeforeExplodingProjectileDamageTarget(FriendshipSkillEntity projectile, DamageObject dmgObj, bool isDirect)
+    {
+        dmgObj.Target = null;
     }
 
     private void HandleCollideWithUnit(UnitEntity unit, ProjectileEntity projectile)
