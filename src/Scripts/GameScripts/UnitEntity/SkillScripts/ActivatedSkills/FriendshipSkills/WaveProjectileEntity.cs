@@ -24,97 +24,95 @@ public class WaveProjectileEntity : FriendshipSkillEntity
 
   private void OnDisable()
   {
-    if (this.WaveHitsUnit != null)
-      this.WaveHitsUnit(null);
-    if (this.BeforeFSDamageTarget != null)
-      this.BeforeFSDamageTarget(this, (DamageObject) null, true);
-    if (this.AfterFSDamageTarget == null)
+    if (WaveHitsUnit != null)
+      WaveHitsUnit(null);
+    if (BeforeFSDamageTarget != null)
+      BeforeFSDamageTarget(this, null, true);
+    if (AfterFSDamageTarget == null)
       return;
-    this.AfterFSDamageTarget(this, (DamageObject) null, true);
+    AfterFSDamageTarget(this, null, true);
   }
 
-  public virtual void Init(UnitEntity originator, float radius, float fadeOutTime, bool castOnAllies = false, Color? waveColor = null, float percentOfAtk = 0.0f, bool invisible = false)
+  public virtual void Init(UnitEntity originator, float radius, float fadeOutTime, bool castOnAllies = false, Color? waveColor = null, float percentOfAtk = 0f, bool invisible = false)
   {
-    this._originator = originator;
-    this._radius = radius;
-    this._fadeOutTime = fadeOutTime;
-    this._castOnAllies = castOnAllies;
-    this._percentOfUnitAtk = percentOfAtk;
+    _originator = originator;
+    _radius = radius;
+    _fadeOutTime = fadeOutTime;
+    _castOnAllies = castOnAllies;
+    _percentOfUnitAtk = percentOfAtk;
     if (waveColor.HasValue)
     {
       Color color = waveColor.Value;
-      color.a = invisible ? 0.0f : 1f;
-      this.WaveSprite.color = color;
-      if ((UnityEngine.Object) this.ParticleSys != (UnityEngine.Object) null)
-        this.ParticleSys.startColor = waveColor.Value;
+      color.a = invisible ? 0f : 1f;
+      WaveSprite.color = color;
+      if (ParticleSys != null)
+        ParticleSys.startColor = waveColor.Value;
     }
     else
     {
-      Color elementColor = SolvaraMonoSingleton<UIToastController>.Instance.GetElementColor(this._originator.AssignedUnitData.Elem);
-      elementColor.a = invisible ? 0.0f : 1f;
-      this.WaveSprite.color = elementColor;
-      if ((UnityEngine.Object) this.ParticleSys != (UnityEngine.Object) null)
-        this.ParticleSys.startColor = SolvaraMonoSingleton<UIToastController>.Instance.GetElementColor(this._originator.AssignedUnitData.Elem);
+      Color elementColor = SolvaraMonoSingleton<UIToastController>.Instance.GetElementColor(_originator.AssignedUnitData.Elem);
+      elementColor.a = invisible ? 0f : 1f;
+      WaveSprite.color = elementColor;
+      if (ParticleSys != null)
+        ParticleSys.startColor = SolvaraMonoSingleton<UIToastController>.Instance.GetElementColor(_originator.AssignedUnitData.Elem);
     }
-    this.WaveSprite.transform.localScale = Vector3.zero;
-    SolvaraMonoSingleton<CoreGameFixedUpdateController>.Instance.AddFixedEnumerator(this.EmitWaveCoroutine());
+    WaveSprite.transform.localScale = Vector3.zero;
+    SolvaraMonoSingleton<CoreGameFixedUpdateController>.Instance.AddFixedEnumerator(EmitWaveCoroutine());
   }
 
   private IEnumerator EmitWaveCoroutine()
   {
-    WaveProjectileEntity waveProjectileEntity = this;
-    Go.to(waveProjectileEntity.WaveSprite.transform, waveProjectileEntity._fadeOutTime, new TweenConfig().scale(new Vector3(waveProjectileEntity._radius, waveProjectileEntity._radius, waveProjectileEntity._radius)).setEaseType(EaseType.QuadOut));
-    SolvaraGoKit.TweenTk2dTextMeshProInstancesAlphaRecursively(waveProjectileEntity.WaveSprite.gameObject, waveProjectileEntity._fadeOutTime, waveProjectileEntity.WaveSprite.color.a, 0.0f);
-    if ((UnityEngine.Object) waveProjectileEntity.ParticleSys != (UnityEngine.Object) null)
-      waveProjectileEntity.ParticleSys.Play();
-    float t = 0.0f;
-    while ((double) t <= (double) waveProjectileEntity._fadeOutTime + 0.10000000149011612)
+    Go.to(WaveSprite.transform, _fadeOutTime, new TweenConfig().scale(new Vector3(_radius, _radius, _radius)).setEaseType(EaseType.QuadOut));
+    SolvaraGoKit.TweenTk2dTextMeshProInstancesAlphaRecursively(WaveSprite.gameObject, _fadeOutTime, WaveSprite.color.a, 0f);
+    if (ParticleSys != null)
+      ParticleSys.Play();
+    float t = 0f;
+    while (t <= _fadeOutTime + 0.1f)
     {
-      yield return (object) null;
+      yield return null;
       t += Time.fixedDeltaTime;
     }
-    ObjectPoolManager.RecycleToPool(waveProjectileEntity.gameObject);
+    ObjectPoolManager.RecycleToPool(gameObject);
   }
 
   private void OnTriggerEnter(Collider other)
   {
     UnitEntity colliderEntityUnit = SolvaraMonoSingleton<CoreGameManager>.Instance.GetColliderEntityUnit(other);
-    if (this._castOnAllies)
+    if (_castOnAllies)
     {
-      if ((UnityEngine.Object) colliderEntityUnit == (UnityEngine.Object) null || colliderEntityUnit.TeamIndex != this._originator.TeamIndex || this.WaveHitsUnit == null)
+      if (colliderEntityUnit == null || colliderEntityUnit.TeamIndex != _originator.TeamIndex || WaveHitsUnit == null)
         return;
-      this.WaveHitsUnit(colliderEntityUnit);
+      WaveHitsUnit(colliderEntityUnit);
     }
     else
     {
-      if ((UnityEngine.Object) colliderEntityUnit == (UnityEngine.Object) null || colliderEntityUnit.TeamIndex == this._originator.TeamIndex)
+      if (colliderEntityUnit == null || colliderEntityUnit.TeamIndex == _originator.TeamIndex)
         return;
-      if ((double) this._percentOfUnitAtk > 0.0)
-        SolvaraMonoSingleton<CoreGameFixedUpdateController>.Instance.AddFixedEnumerator(this.DamageCoroutine(colliderEntityUnit));
-      else if (this.WaveHitsUnit == null)
+      if (_percentOfUnitAtk > 0f)
+        SolvaraMonoSingleton<CoreGameFixedUpdateController>.Instance.AddFixedEnumerator(DamageCoroutine(colliderEntityUnit));
+      else if (WaveHitsUnit == null)
         return;
       else
-        this.WaveHitsUnit(colliderEntityUnit);
+        WaveHitsUnit(colliderEntityUnit);
     }
   }
 
   private IEnumerator DamageCoroutine(UnitEntity unit)
   {
-    WaveProjectileEntity waveProjectileEntity = this;
     int i = 0;
-    while (i < waveProjectileEntity.NumOfHits)
+    while (i < NumOfHits)
     {
-      DamageObject dmgObj = waveProjectileEntity._originator.CreateDamageObj(unit, (Vector2) unit.transform.position, waveProjectileEntity._percentOfUnitAtk, DamageType.FS);
-      if (waveProjectileEntity.BeforeFSDamageTarget != null)
-        waveProjectileEntity.BeforeFSDamageTarget((FriendshipSkillEntity) waveProjectileEntity, dmgObj, false);
-      waveProjectileEntity._originator.DealDamageToTargetInDmgObj(dmgObj);
-      if (waveProjectileEntity.AfterFSDamageTarget != null)
-        waveProjectileEntity.AfterFSDamageTarget((FriendshipSkillEntity) waveProjectileEntity, dmgObj, false);
-      waveProjectileEntity.CreateHitEffect(dmgObj);
-      float t = 0.0f;
-      while ((double) t <= (double) waveProjectileEntity.DelayBetwHits)
+      DamageObject dmgObj = _originator.CreateDamageObj(unit, unit.transform.position, _percentOfUnitAtk, DamageType.FS);
+      if (BeforeFSDamageTarget != null)
+        BeforeFSDamageTarget(this, dmgObj, false);
+      _originator.DealDamageToTargetInDmgObj(dmgObj);
+      if (AfterFSDamageTarget != null)
+        AfterFSDamageTarget(this, dmgObj, false);
+      CreateHitEffect(dmgObj);
+      float t = 0f;
+      while (t <= DelayBetwHits)
       {
-        yield return (object) null;
+        yield return null;
         t += Time.fixedDeltaTime;
       }
       ++i;
