@@ -54,7 +54,7 @@ public class LobExplosionFS : FriendshipSkillBase
 
 		_activeTillTime = Time.time + (NumberOfShots + 1) * DelayBetweenShots + LobDuration + 0.5f;
 
-		if ((bool) (_unitEntity as WanJiaQiu))
+		if (_unitEntity as WanJiaQiu)
 		{
 			SolvaraMonoSingleton<CoreGameFixedUpdateController>.Instance.AddFixedEnumerator(ActivateEnumeratorUserUnit());
 		}
