@@ -167,13 +167,19 @@ public class SnowBallFS : FriendshipSkillBase
         if (projectile.gameObject.activeSelf)
         {
             projectile.OnCollideWithUnit += HandleCollideWithUnit;
-            projectile.BeforeFSDamageTarget += (arg1, dmgObj, arg3) => { dmgObj.Target = null; };
+            projectile.BeforeFSDamageTarget += HandleBeforeExplodingProjectileDamageTarget;
         }
         while (projectile.gameObject.activeSelf)
         {
             yield return null;
         }
         projectile.OnCollideWithUnit -= HandleCollideWithUnit;
+        projectile.BeforeFSDamageTarget -= HandleBeforeExplodingProjectileDamageTarget;
+    }
+
+    private void HandleBeforeExplodingProjectileDamageTarget(FriendshipSkillEntity projectile, DamageObject dmgObj, bool isDirect)
+    {
+        dmgObj.Target = null;
     }
 
     private void HandleCollideWithUnit(UnitEntity unit, ProjectileEntity projectile)
@@ -184,7 +190,7 @@ public class SnowBallFS : FriendshipSkillBase
         }
 
         GameObject explosionPrefab = null;
-        if (Radius>180f)
+        if (ExplosionRadius > 180f)
         {
             explosionPrefab = ObjectPoolManager.InstantiateGO(ExplosionLargePrefab.gameObject, projectile.transform.position);
         }
@@ -202,7 +208,7 @@ public class SnowBallFS : FriendshipSkillBase
         explosion.DelayBetwHits = ExplosionDelayBetweenHits;
         explosion.ActivateOthersFS = ExplosionActivateOtherFS;
         explosion.FirstHitDelay = 0.15f;
-        explosion.Init(_unitEntity, Radius + _unitEntity.Radius);
+        explosion.Init(_unitEntity, ExplosionRadius + _unitEntity.Radius);
 
         _curEntities.Add(explosion);
     }
