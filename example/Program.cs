@@ -114,8 +114,8 @@ public static class Program
 		Scenes.Register();
 	}
 
-	// Taps the active button whose object (or the object it is part of, such as a text field) has this name and
-	// that is not held down already, or the active UI input field of this name, once the UI takes input.
+	// Taps the active, enabled button whose object (or the object it is part of, such as a text field) has this name
+	// and that is not held down already, or the active UI input field of this name, once the UI takes input.
 	// "Panel/Name" taps the button of that name inside the object whose name starts with Panel.
 	public static bool Press(string name)
 	{
@@ -124,7 +124,7 @@ public static class Program
 		name = name.Substring(name.IndexOf('/') + 1);
 		foreach (tk2dUIItem item in UnityEngine.Object.FindObjectsOfType<tk2dUIItem>())
 		{
-			if ((item.name == name || item.transform.parent?.name == name) && item.gameObject.activeInHierarchy && !item.IsPressed
+			if ((item.name == name || item.transform.parent?.name == name) && item.gameObject.activeInHierarchy && item.enabled && !item.IsPressed
 				&& (within == null || Within(item.transform, within)))
 			{
 				item.Tap();

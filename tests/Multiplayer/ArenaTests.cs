@@ -83,6 +83,21 @@ public class ArenaTests : PvpTest
 		Assert.Equal(0, Count("/arenaOpponentsGetCurrent.php"));
 	}
 
+	// An opponent beaten this week keeps its battle button disabled: the user's tap on it opens no fight.
+	[Fact]
+	public void ADefeatedOpponentsBattleButtonTakesNoTap()
+	{
+		ChangeAnswer("arenaOpponentsGetCurrent", list => list["ArenaOpponents"]["5f0a00000000000000000003"]["Defeated"] = true);
+		Boot(Level10Exp);
+		OpenArena();
+		float waited = 0f;
+		UnityHost.RunUntil(() => Program.Do("--press", "BattleBtn", ref waited), 100);
+		Run(1f);
+
+		Assert.False(Rival.BattleBtn.enabled);
+		Assert.False(PreBattlePanel.Instance.IsShowing);
+	}
+
 	// A new arena week on the server: the start is refused, the loading screen closes and the arena shows again.
 	[Fact]
 	public void AnExpiredArenaWeekCancelsTheStart()
