@@ -182,8 +182,8 @@ public static class Scenes
 		return node;
 	}
 
-	// A unit prefab of CoreGameManager's: a kinematic body and a trigger sphere, the tap item on the unit, its
-	// movement controller pointing back at it, and (a player unit) a sphere child for casting.
+	// A unit prefab of CoreGameManager's: a kinematic body, the tap item on the unit, its movement controller pointing
+	// back at it, and (a player unit) a trigger sphere and a sphere child for casting.
 	static T UnitPrefab<T>() where T : UnitEntity
 	{
 		var unit = Resources.Load<T>(typeof(T).Name);
