@@ -77,9 +77,3 @@ public static class Quintic
 {
 	public static float EaseOut(float t, float b, float c, float d) => b + c * ((float)Math.Pow(t / d - 1, 5) + 1);
 }
-
-// The game reads this time constant from here.
-public static class Power2
-{
-	public const int SECONDS_IN_HOUR = 3600;
-}
