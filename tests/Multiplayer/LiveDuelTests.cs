@@ -45,6 +45,21 @@ public class LiveDuelTests : PvpTest
 		RunUntil(() => !PhotonNetwork.inRoom, 25f);
 	}
 
+	// The team picked in the team select (the second, one unit: 12), not the active team (36), gives the meta score.
+	[Fact]
+	public void MatchmakingScoresTheTeamPicked()
+	{
+		ChangeAnswer("dataUser", user => user["TeamData"][1][0] = user["TeamData"][0][0]);
+		Boot();
+		Press("LiveDuelNode");
+		Press("_randomGameBtn");
+		Press("_teamSelectRightBtn");
+		Press("_selectedTeamSearchOrHostGameBtn");
+		RunUntil(() => PhotonNetwork.inRoom, 40f);
+
+		Assert.Equal(12, PhotonNetwork.room.customProperties["C0"]);
+	}
+
 	[Fact]
 	public void JoiningADuelNobodyHostsFails()
 	{

@@ -496,7 +496,7 @@ public class LiveDuelPanel : NonStackablePanel<LiveDuelPanel> {
 	{
 		// Get game meta score
 		int teamMetaScore = 0;
-		UserUnitData[] userUnits = SolvaraMonoSingleton<PersistentDataController>.Instance.User.GetTeam(SolvaraMonoSingleton<PersistentDataController>.Instance.User.ActiveTeamIndex);
+		UserUnitData[] userUnits = SolvaraMonoSingleton<PersistentDataController>.Instance.User.GetTeam(_curTeamShown);
 		for (int i = 0; i < userUnits.Length; i++) {
 			if (userUnits[i] == null) {
 				continue;
