@@ -105,7 +105,7 @@ public class SummonHighlightsPanel : NonStackablePanel<SummonHighlightsPanel>
 				summonHighlightsPanelScrollItem.UnitSprite.sprite = portraitSpriteByUnit;
 				summonHighlightsPanelScrollItem.UnitSpriteShadow.gameObject.SetActive(value: true);
 				Vector3 scale = summonHighlightsPanelScrollItem.UnitSpriteShadow.scale;
-				scale.x = summonHighlightsPanelScrollItem.UnitSprite.sprite.bounds.size.x / summonHighlightsPanelScrollItem.UnitSprite.sprite.bounds.size.x * 1.1f;
+				scale.x = summonHighlightsPanelScrollItem.UnitSprite.sprite.bounds.size.x / summonHighlightsPanelScrollItem.UnitSpriteShadow.CurrentSprite.boundsData[1].x * 1.1f;
 				summonHighlightsPanelScrollItem.UnitSpriteShadow.scale = scale;
 			}
 			else
