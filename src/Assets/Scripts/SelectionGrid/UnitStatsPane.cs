@@ -33,17 +33,17 @@ public class UnitStatsPane : SolvaraMonoBehaviour
 
         if (additionalExp > 0)
         {
-            int level2 = 0, curExp2 = 0;
-            UserUnitData.CalculateCurLvlAndExp(userUnitData.Exp + additionalExp, unitGameData.ExpCurve, unitGameData.MaxLvl, ref level2, ref curExp2);
+            int levelWithAddition = 0, curExpWithAddition = 0;
+            UserUnitData.CalculateCurLvlAndExp(userUnitData.Exp + additionalExp, unitGameData.ExpCurve, unitGameData.MaxLvl, ref levelWithAddition, ref curExpWithAddition);
 
             UpdateUI(unitGameData,
-                userUnitData.AttrType, level2, curExp2, 
+                userUnitData.AttrType, levelWithAddition, curExpWithAddition, 
                 Mathf.FloorToInt(userUnitData.HpBless * unitGameData.HPBlessMult + addHp), 
                 Mathf.FloorToInt(userUnitData.AtkBless * unitGameData.AtkBlessMult + addAtk), 
                 Mathf.FloorToInt(userUnitData.SpdBless * unitGameData.SpdBlessMult + addSpd), 
                 Mathf.FloorToInt(userUnitData.RecBless * unitGameData.RecBlessMult + addRec));
 
-            LevelTextMesh.color = level2 > level ? SolvaraColor.Green : Color.white;
+            LevelTextMesh.color = levelWithAddition > level ? SolvaraColor.Green : Color.white;
         }
         else
         {
