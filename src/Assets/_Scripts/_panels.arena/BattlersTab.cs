@@ -24,7 +24,7 @@ public class BattlersTab : SolvaraMonoBehaviour {
     private TMPro.TextMeshPro _victoryAuraBonusesTimeTextmesh;
     [SerializeField]
     private TMPro.TextMeshPro[] _victoryAuraBonusesInfoTitleTextmesh;
-    private Color _victoryInfoTitleDefaultColor2;
+    private Color _victoryInfoTitleDefaultBottomColor;
     [SerializeField]
     private TMPro.TextMeshPro _permannentLvlBonusTextmesh;
 
@@ -49,7 +49,7 @@ public class BattlersTab : SolvaraMonoBehaviour {
         {
             _isInitialised = true;
 
-            _victoryInfoTitleDefaultColor2 = _victoryAuraBonusesInfoTitleTextmesh[0].colorGradient.bottomLeft;
+            _victoryInfoTitleDefaultBottomColor = _victoryAuraBonusesInfoTitleTextmesh[0].colorGradient.bottomLeft;
 
             _arenaOpponentsScrollableArea.Initialise();
 
@@ -82,10 +82,10 @@ public class BattlersTab : SolvaraMonoBehaviour {
                         _bonusBg.dimensions = new Vector2(970, 890);
                         _victoryAuraDetailsGO.SetActive(false);
                         _victoryAuraDetailsArabicGO.SetActive(true);
-                        var tmpArray = _victoryAuraDetailsArabicGO.GetComponentsInChildren<TMPro.TextMeshPro>();
-                        for (int i = 0; i < tmpArray.Length; ++i)
+                        var arabicTextMeshes = _victoryAuraDetailsArabicGO.GetComponentsInChildren<TMPro.TextMeshPro>();
+                        for (int i = 0; i < arabicTextMeshes.Length; ++i)
                         {
-                            tmpArray[i].font = SolvaraMonoSingleton<DynamicAssetsManager>.Instance.GetFontData(false, tmpArray[i].font);
+                            arabicTextMeshes[i].font = SolvaraMonoSingleton<DynamicAssetsManager>.Instance.GetFontData(false, arabicTextMeshes[i].font);
                         }
                         break;
                     case Language.English:
@@ -114,8 +114,8 @@ public class BattlersTab : SolvaraMonoBehaviour {
                     else
                     {
                         var titleGradient = _victoryAuraBonusesInfoTitleTextmesh[i].colorGradient;
-                        titleGradient.bottomLeft = _victoryInfoTitleDefaultColor2;
-                        titleGradient.bottomRight = _victoryInfoTitleDefaultColor2;
+                        titleGradient.bottomLeft = _victoryInfoTitleDefaultBottomColor;
+                        titleGradient.bottomRight = _victoryInfoTitleDefaultBottomColor;
                         _victoryAuraBonusesInfoTitleTextmesh[i].colorGradient = titleGradient;
                     }
                 }
