@@ -106,7 +106,7 @@ public class FusionAnimationPanel : StackablePanel<FusionAnimationPanel>
 		transform.parent = null;
 		
 		var normalReturnTween = Go.to(_backgroundFader, 0.7f, new TweenConfig().addTweenProperty(new SolvaraGoKitTk2dBaseSpriteColorTweenProperty(Color.black)));
-		normalReturnTween.setOnCompleteHandler((obj) =>
+		normalReturnTween.setOnCompleteHandler((fadeToBlackTween) =>
 		{
 			BackgroundParticleSystem.Stop();
 			VisibleNodeGO.SetActive(false);
@@ -116,7 +116,7 @@ public class FusionAnimationPanel : StackablePanel<FusionAnimationPanel>
 			}
 			_objectsToCleanUp.Clear();
 			var tween = Go.to(_backgroundFader, 0.7f, new TweenConfig().addTweenProperty(new SolvaraGoKitTk2dBaseSpriteColorTweenProperty(Color.clear)));
-			tween.setOnCompleteHandler((obj2) =>
+			tween.setOnCompleteHandler((fadeToClearTween) =>
 			{
 				transform.localPosition = new Vector3(-2000f, -2000f, 0f);
 			});
