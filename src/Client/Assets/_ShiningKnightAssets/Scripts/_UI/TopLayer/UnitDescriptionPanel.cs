@@ -575,7 +575,7 @@ public class UnitDescriptionPanel : NonStackablePanel<UnitDescriptionPanel>
             return unitData.Rarity;
         }
         
-        int coArgMax = 0;
+        int maxRarity = 0;
         for (int i = 0; i < unitData.EvolvedForms.Length; i++)
         {
             var nextUnitNum = unitData.EvolvedForms[i].EvolveToUnitNum;
@@ -583,9 +583,9 @@ public class UnitDescriptionPanel : NonStackablePanel<UnitDescriptionPanel>
             if (nextUnitData == null)
                 continue;
                 
-            coArgMax = Mathf.Max(GetMaxRarity(nextUnitData), coArgMax);
+            maxRarity = Mathf.Max(GetMaxRarity(nextUnitData), maxRarity);
         }
         
-        return coArgMax;
+        return maxRarity;
     }
 }
