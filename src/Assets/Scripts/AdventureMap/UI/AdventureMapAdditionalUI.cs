@@ -141,16 +141,11 @@ public class AdventureMapAdditionalUI : SolvaraMonoBehaviour
 
     public void UpdateMissionCount()
     {
-        int incompleteAmount = 0;
         int completedCount = 0;
 
 		for(int i = 0; i < SolvaraMonoSingleton<PersistentDataController>.Instance.User.DailyMissions.Count; i++)
         {
-			if(!SolvaraMonoSingleton<PersistentDataController>.Instance.User.DailyMissions[i].IsComplete)
-            {
-                incompleteAmount++;
-            }
-			else if(!SolvaraMonoSingleton<PersistentDataController>.Instance.User.DailyMissions[i].Claimed)
+			if(SolvaraMonoSingleton<PersistentDataController>.Instance.User.DailyMissions[i].IsComplete && !SolvaraMonoSingleton<PersistentDataController>.Instance.User.DailyMissions[i].Claimed)
             {
                 completedCount++;
             }
