@@ -103,14 +103,14 @@ public class GoPlayLoginPanel : NonStackablePanel<GoPlayLoginPanel>
 		}
 	}
 
-	private void HandleOnLogOut(GoPlaySDK.IResult r)
+	private void HandleOnLogOut(GoPlaySDK.IResult result)
 	{
 
 	}
 
-	private void HandleOnGoPlayRegister(GoPlaySDK.IResult r)
+	private void HandleOnGoPlayRegister(GoPlaySDK.IResult result)
 	{
-		if (r.Succeeded)
+		if (result.Succeeded)
 		{
 			GoPlaySDK.Singleton<GoPlaySDK.GoPlaySdk>.Instance.Login(GoPlayUsernameInput.Text, PasswordInput.Text);
 		}
@@ -119,17 +119,17 @@ public class GoPlayLoginPanel : NonStackablePanel<GoPlayLoginPanel>
 			SolvaraMonoSingletonPanel<LoadSpinnerDialogPanel>.Instance.AnimateOut(true);
 			SolvaraMonoSingletonPanel<DialogPanel>.Instance.AnimateIn(0f);
 			SolvaraMonoSingletonPanel<DialogPanel>.Instance.UpdatePanel("Go Play Error",
-			                                                        r.Message == null ? r.ErrorCode.ToString() : r.Message
+			                                                        result.Message == null ? result.ErrorCode.ToString() : result.Message
 			                                                        , "Ok", null, true, false);
 
 			GoPlaySDK.Singleton<GoPlaySDK.GoPlaySdk>.Instance.LogOut();
 		}
 	}
 
-	private void HandleOnGoPlayLogin(GoPlaySDK.IResult r)
+	private void HandleOnGoPlayLogin(GoPlaySDK.IResult result)
 	{
 		SolvaraMonoSingletonPanel<LoadSpinnerDialogPanel>.Instance.AnimateOut(true);
-		if (r.Succeeded)
+		if (result.Succeeded)
 		{
 			if (Mode == ModeEnum.NewUser)
 			{
@@ -140,9 +140,9 @@ public class GoPlayLoginPanel : NonStackablePanel<GoPlayLoginPanel>
 			{
 				SolvaraMonoSingleton<UserDataService>.Instance.RestoreUsingGoPlay(
 					GoPlaySDK.Singleton<GoPlaySDK.GoPlaySdk>.Instance.UserSession.CurrentUser.Id,
-					(arg1, arg2) =>
+					(success, message) =>
 					{
-						if (arg1)
+						if (success)
 						{
 							AnimateOut(true);
 						}
@@ -163,16 +163,16 @@ public class GoPlayLoginPanel : NonStackablePanel<GoPlayLoginPanel>
 		{
 			SolvaraMonoSingletonPanel<DialogPanel>.Instance.AnimateIn(0f);
 			SolvaraMonoSingletonPanel<DialogPanel>.Instance.UpdatePanel("Go Play Error",
-			                                                        r.Message == null ? r.ErrorCode.ToString() : r.Message
+			                                                        result.Message == null ? result.ErrorCode.ToString() : result.Message
 			                                                        , "Ok", null, true, false);
 
 			GoPlaySDK.Singleton<GoPlaySDK.GoPlaySdk>.Instance.LogOut();
 		}
 	}
 
-	private void OnGoPlayLinkOnComplete(bool arg1, string arg2)
+	private void OnGoPlayLinkOnComplete(bool success, string message)
 	{
-		if (arg1)
+		if (success)
 		{
 			SolvaraMonoSingletonPanel<DialogPanel>.Instance.AnimateIn(0f);
 			SolvaraMonoSingletonPanel<DialogPanel>.Instance.UpdatePanel("Success",
@@ -183,7 +183,7 @@ public class GoPlayLoginPanel : NonStackablePanel<GoPlayLoginPanel>
 		else
 		{
 			SolvaraMonoSingletonPanel<DialogPanel>.Instance.AnimateIn(0f);
-			SolvaraMonoSingletonPanel<DialogPanel>.Instance.UpdatePanel(null, arg2, "Ok", null, true, false);
+			SolvaraMonoSingletonPanel<DialogPanel>.Instance.UpdatePanel(null, message, "Ok", null, true, false);
 
 			GoPlaySDK.Singleton<GoPlaySDK.GoPlaySdk>.Instance.LogOut();
 		}
