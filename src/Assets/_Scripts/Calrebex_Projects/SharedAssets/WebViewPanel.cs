@@ -83,7 +83,7 @@ public class WebViewPanel : SolvaraMonoSingletonPanel<WebViewPanel>
 		int leftInset 	= (int) (UniWebViewHelper.screenWidth * 45 / 1080 + leftOffset);
 		int rightInset 	= (int) (UniWebViewHelper.screenWidth * 45 / 1080 + leftOffset);
 
-		_webView.insets = new UniWebViewEdgeInsets ((int) topInset, leftInset, bottomInset, rightInset);
+		_webView.insets = new UniWebViewEdgeInsets (topInset, leftInset, bottomInset, rightInset);
 
 		_webView.SetUseWideViewPort (false);
 		_webView.Load();
