@@ -38,8 +38,7 @@ public class SceneTransitionUnitDetails : SceneTransitionTipsBase
 
         var randomUnit = randomSlotUnit.UnitNum;
 
-        Sprite characterSprite = null;
-        characterSprite = SolvaraMonoSingleton<DynamicAssetsManager>.Instance.GetPortraitSpriteByUnit(randomUnit);
+        Sprite characterSprite = SolvaraMonoSingleton<DynamicAssetsManager>.Instance.GetPortraitSpriteByUnit(randomUnit);
 
         if (characterSprite != null)
             MainUnitSprite.sprite = characterSprite;
