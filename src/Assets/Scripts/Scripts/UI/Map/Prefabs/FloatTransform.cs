@@ -6,12 +6,12 @@ public class FloatTransform : MonoBehaviour {
     {
         var t = transform;
         var timeOffset = Random.Range(0f, 100f);
-        var buf = t.localPosition;
+        var localPosition = t.localPosition;
 
         while(this)
         {
-            buf.y = Mathf.Sin(timeOffset + (Time.timeSinceLevelLoad * 4f)) * 5f;
-            t.localPosition = buf;
+            localPosition.y = Mathf.Sin(timeOffset + (Time.timeSinceLevelLoad * 4f)) * 5f;
+            t.localPosition = localPosition;
 
             yield return null;
         }
