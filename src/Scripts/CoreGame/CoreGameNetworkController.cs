@@ -23,9 +23,9 @@ public class CoreGameNetworkController : SolvaraMonoSingleton<CoreGameNetworkCon
     }
 
     /// <summary>
-    /// Binds the type names in a peer's game state to the game's own types only (the statuses), never to another assembly's.
+    /// Binds the type names in a peer's game state or the saved game to the game's own types only (the statuses), never to another assembly's.
     /// </summary>
-    class GameTypesBinder : Newtonsoft.Json.Serialization.DefaultSerializationBinder
+    public class GameTypesBinder : Newtonsoft.Json.Serialization.DefaultSerializationBinder
     {
         public override System.Type BindToType(string assemblyName, string typeName)
         {

@@ -99,6 +99,7 @@ public class PersistentDataController : SolvaraMonoSingleton<PersistentDataContr
 			{
                 JsonSerializerSettings jsonSettings = new JsonSerializerSettings();
                 jsonSettings.TypeNameHandling = TypeNameHandling.Auto;
+                jsonSettings.SerializationBinder = new CoreGameNetworkController.GameTypesBinder();
                 _data = JsonConvert.DeserializeObject<DataStructure>(json, jsonSettings);
 			} 
 			catch(Exception e)
